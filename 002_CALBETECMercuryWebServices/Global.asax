@@ -1,0 +1,1 @@
+<%@ Application Inherits="CALBETEC.Mercury.WebServices.Global" %>

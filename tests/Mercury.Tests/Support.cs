@@ -1,0 +1,115 @@
+using System;
+using System.Data;
+using System.Data.SqlClient;
+using System.IO;
+using System.Net;
+using System.Text;
+using System.Xml;
+using CALBETEC.Mercury.Common;
+
+namespace CALBETEC.Mercury.Tests
+{
+    /// <summary>
+    /// Direct access to the test database through the SQL Server stand-in.
+    /// </summary>
+    internal static class Db
+    {
+        public static object Scalar(string catalog, string sql, params object[] nameValues)
+        {
+            using (SqlConnection connection = new SqlConnection("server=127.0.0.1;database=" + catalog + ";user=test;pwd=test"))
+            using (SqlCommand command = new SqlCommand(sql, connection))
+            {
+                for (int i = 0; i < nameValues.Length; i += 2)
+                {
+                    command.Parameters.AddWithValue((string)nameValues[i], nameValues[i + 1] ?? DBNull.Value);
+                }
+                connection.Open();
+                return command.ExecuteScalar();
+            }
+        }
+
+        /// <summary>
+        /// Creates an employee with a login that is unique to this call; returns its id.
+        /// </summary>
+        public static int CreateEmployee(string login, string password, string firstName, string lastName)
+        {
+            return Convert.ToInt32(Scalar("CALBETEC",
+                "INSERT INTO EMPLOYEE (LOGIN_NAME, PASSWORD, FIRST_NAME, LAST_NAME) VALUES (@login, @pwd, @first, @last) RETURNING EMPLOYEE_ID",
+                "@login", login, "@pwd", Cryptography.Encrypt(password, Cryptography.EncryptionPasswordType.Default),
+                "@first", firstName, "@last", lastName));
+        }
+
+        public static string Unique(string prefix)
+        {
+            return prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
+        }
+    }
+
+    /// <summary>
+    /// Calls a web method of the running services over SOAP 1.1 and returns the result element.
+    /// </summary>
+    internal static class Soap
+    {
+        public const string BaseUrl = "http://127.0.0.1:8080/";
+        public const string Namespace = "http://calbetec.example/webservices/";
+
+        public static XmlElement Call(string service, string method, string user, string password, params object[] nameValues)
+        {
+            return Call(service, Namespace, method, user, password, nameValues);
+        }
+
+        public static XmlElement Call(string service, string ns, string method, string user, string password, params object[] nameValues)
+        {
+            StringBuilder body = new StringBuilder();
+            body.Append("<?xml version=\"1.0\" encoding=\"utf-8\"?><soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Header>");
+            if (user != null)
+            {
+                body.AppendFormat("<Authentication xmlns=\"{0}\"><Username>{1}</Username><Password>{2}</Password></Authentication>", ns, Escape(user), Escape(password));
+            }
+            body.AppendFormat("</soap:Header><soap:Body><{0} xmlns=\"{1}\">", method, ns);
+            for (int i = 0; i < nameValues.Length; i += 2)
+            {
+                body.AppendFormat("<{0}>{1}</{0}>", nameValues[i], nameValues[i + 1] is string ? Escape((string)nameValues[i + 1]) : nameValues[i + 1]);
+            }
+            body.AppendFormat("</{0}></soap:Body></soap:Envelope>", method);
+
+            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(BaseUrl + service + ".asmx");
+            request.Method = "POST";
+            request.ContentType = "text/xml; charset=utf-8";
+            request.Headers.Add("SOAPAction", "\"" + ns + method + "\"");
+            byte[] bytes = Encoding.UTF8.GetBytes(body.ToString());
+            using (Stream stream = request.GetRequestStream())
+            {
+                stream.Write(bytes, 0, bytes.Length);
+            }
+            XmlDocument response = new XmlDocument();
+            try
+            {
+                using (WebResponse webResponse = request.GetResponse())
+                {
+                    response.Load(webResponse.GetResponseStream());
+                }
+            }
+            catch (WebException ex) when (ex.Response != null)
+            {
+                response.Load(ex.Response.GetResponseStream());
+                throw new SoapFault(response.InnerText);
+            }
+            XmlNamespaceManager names = new XmlNamespaceManager(response.NameTable);
+            names.AddNamespace("s", ns);
+            return (XmlElement)response.SelectSingleNode("//s:" + method + "Result", names);
+        }
+
+        private static string Escape(string text)
+        {
+            return System.Security.SecurityElement.Escape(text);
+        }
+    }
+
+    internal class SoapFault : Exception
+    {
+        public SoapFault(string message) : base(message)
+        {
+        }
+    }
+}
