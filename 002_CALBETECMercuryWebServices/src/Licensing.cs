@@ -45,6 +45,7 @@ namespace CALBETEC.Mercury.WebServices
 							
 			public LicensingList()
 			{
+				_log = new Log(typeof(LicensingList));
 				//initialize our total licenses available, set to zero
 				// until we retrieve the information in _dsLicenses
 				_totalLicensesAvailable = 0; 
