@@ -24,10 +24,10 @@ namespace CALBETEC.Mercury.Tests
             Db.CreateEmployee(Db.Unique("emp"), "secret3", "Cy", surname);
             Db.CreateEmployee(Db.Unique("emp"), "secret4", "Dee", Db.Unique("Other"));
 
-            XmlElement all = Soap.Call("Employee", "EmployeeSearch", login, "secret1", "EmployeeSearchString", surname, "TopN", 10);
+            XmlElement all = Soap.Call("Employee", Soap.Namespace, "EmployeeSearch", login, "secret1", "EmployeeSearchString", surname, "TopN", 10);
             Assert.Equal(3, all.GetElementsByTagName("EMPLOYEE").Count);
 
-            XmlElement two = Soap.Call("Employee", "EmployeeSearch", login, "secret1", "EmployeeSearchString", surname, "TopN", 2);
+            XmlElement two = Soap.Call("Employee", Soap.Namespace, "EmployeeSearch", login, "secret1", "EmployeeSearchString", surname, "TopN", 2);
             XmlNodeList rows = two.GetElementsByTagName("EMPLOYEE");
             Assert.Equal(2, rows.Count);
             Assert.Equal("Ann", ((XmlElement)rows[0]).GetElementsByTagName("FIRST_NAME")[0].InnerText);
@@ -40,7 +40,7 @@ namespace CALBETEC.Mercury.Tests
             string surname = Db.Unique("Sur");
             Db.CreateEmployee(login, "right", "Eve", surname);
 
-            XmlElement result = Soap.Call("Employee", "EmployeeSearch", login, "wrong", "EmployeeSearchString", surname, "TopN", 5);
+            XmlElement result = Soap.Call("Employee", Soap.Namespace, "EmployeeSearch", login, "wrong", "EmployeeSearchString", surname, "TopN", 5);
             Assert.Null(result);
         }
     }

@@ -53,11 +53,6 @@ namespace CALBETEC.Mercury.Tests
         public const string BaseUrl = "http://127.0.0.1:8080/";
         public const string Namespace = "http://calbetec.example/webservices/";
 
-        public static XmlElement Call(string service, string method, string user, string password, params object[] nameValues)
-        {
-            return Call(service, Namespace, method, user, password, nameValues);
-        }
-
         public static XmlElement Call(string service, string ns, string method, string user, string password, params object[] nameValues)
         {
             StringBuilder body = new StringBuilder();
