@@ -4,10 +4,6 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient {
 
 	public partial class OrderEntryClient : MercuryComponentBase {
 
-		public OrderEntryClient()
-		{
-		}
-
 		/// <summary>
 		/// The numeric values are explicit, so existing members must not be renumbered.
 		/// </summary>

@@ -786,7 +786,7 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
 						}
 
 						//set the DELIVERYSTATUS attribute..
-						if(!row.IsDesignerStatusNull()) 
+						if(!row.IsDeliveryStatusNull()) 
 						{
 							attribute = tempDoc.CreateAttribute("DELIVERYSTATUS");
 							attribute.Value = row.DeliveryStatus.ToString();

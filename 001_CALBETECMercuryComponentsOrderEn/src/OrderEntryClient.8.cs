@@ -887,9 +887,7 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
                 if (!dataRow.IsTRACK_1_ENCNull())
                 {
                     att = doc.CreateAttribute("TRACK_1_DATA_ENC");
-                    // The encrypted track values are written with ToString(), not Base64 like the
-                    // two fields above. Whatever the column's ToString gives is what gets sent.
-                    att.Value = dataRow.TRACK_1_ENC.ToString();
+                    att.Value = Convert.ToBase64String(dataRow.TRACK_1_ENC);
                     el.Attributes.Append(att);
                 }
 
@@ -897,7 +895,7 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
                 if (!dataRow.IsTRACK_2_ENCNull())
                 {
                     att = doc.CreateAttribute("TRACK_2_DATA_ENC");
-                    att.Value = dataRow.TRACK_2_ENC.ToString();
+                    att.Value = Convert.ToBase64String(dataRow.TRACK_2_ENC);
                     el.Attributes.Append(att);
                 }
             }

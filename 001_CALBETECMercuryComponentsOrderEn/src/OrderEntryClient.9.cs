@@ -71,10 +71,8 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
                 xDoc.XmlResolver = null;
                 xDoc.LoadXml(inputXML);
                 System.Xml.XmlAttributeCollection attrColl = xDoc.DocumentElement.Attributes;
-                // InnerXml returns the attribute text in its escaped form. A host name containing
-                // "&" arrives here as "&amp;", whereas Value would give the plain text.
-                string hostName = attrColl["HOST_NAME"].InnerXml;
-                string nicAddress = attrColl["NIC_ADDRESS"].InnerXml;
+                string hostName = attrColl["HOST_NAME"].Value;
+                string nicAddress = attrColl["NIC_ADDRESS"].Value;
                 logData = String.Format("HOST_NAME: {0}, NIC_ADDRESS: {1}", hostName, nicAddress);
 
                 Log.Write(LogLevel.DEBUG, "Getting Terminal for " + logData);

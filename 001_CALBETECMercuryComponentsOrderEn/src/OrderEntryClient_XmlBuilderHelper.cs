@@ -7,17 +7,6 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
 {
 public partial class OrderEntryClient : MercuryComponentBase
 {
-  #region XML Constants
-
-  // XML Namespace Values for Receipt Types
-  internal const string XMLSCHEMA_NAMESPACE_RECEIPT_RECEIVE_PAYMENT_SCHEMA = "x-schema:receipt_receive_payment_schema";
-  internal const string XMLSCHEMA_NAMESPACE_RECEIPT_NO_SALE_SCHEMA = "x-schema:receipt_no_sale_schema";
-  internal const string XMLSCHEMA_NAMESPACE_RECEIPT_OPENING_BALANCE_SCHEMA = "x-schema:receipt_opening_balance_schema";
-  internal const string XMLSCHEMA_NAMESPACE_RECEIPT_PAID_OUT_SCHEMA = "x-schema:receipt_paid_out_schema";
-
-  #endregion
-
-
   #region Build_Gift_Card_Receipt_Node
   /// <summary>
   /// Builds one gift card line from a payment row. The card number and the authorization text are

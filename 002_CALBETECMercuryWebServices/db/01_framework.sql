@@ -1,9 +1,11 @@
 -- Employees, their logins and permissions, licences, configuration settings and counters.
 SET search_path TO calbetec;
 
+-- A login name may have several passwords: the system login SQUID_SYSTEM is used with the
+-- password each calling program names.
 CREATE TABLE EMPLOYEE (
     EMPLOYEE_ID serial PRIMARY KEY,
-    LOGIN_NAME varchar(50) NOT NULL UNIQUE,
+    LOGIN_NAME varchar(50) NOT NULL,
     PASSWORD bytea NOT NULL,
     FIRST_NAME varchar(50),
     LAST_NAME varchar(50)

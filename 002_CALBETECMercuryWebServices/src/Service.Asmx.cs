@@ -119,6 +119,8 @@ namespace CALBETEC.Mercury.WebServices
                     Log.Write(LogLevel.VERBOSE, "Setting cache data");
                     // NotRemovable with no expiration keeps the dataset until it is replaced, so
                     // the polling check, not the cache, decides freshness.
+                    // Mono's cache throws when Insert replaces a NotRemovable item, so the old one goes first.
+                    HttpContext.Current.Cache.Remove("DashboardEventDataset");
                     HttpContext.Current.Cache.Insert("DashboardEventDataset", ds, null, System.Web.Caching.Cache.NoAbsoluteExpiration, System.Web.Caching.Cache.NoSlidingExpiration, System.Web.Caching.CacheItemPriority.NotRemovable, null);               
                     // LastPollTime is written after the dataset, so the next request measures the
                     // interval from the end of this read.

@@ -39,6 +39,18 @@ namespace CALBETEC.Mercury.Tests
                 "@first", firstName, "@last", lastName));
         }
 
+        /// <summary>
+        /// Creates the login unless it exists with that password, as an installation does for
+        /// the system login the programs use.
+        /// </summary>
+        public static void EnsureEmployee(string login, string password)
+        {
+            Scalar("CALBETEC",
+                "INSERT INTO EMPLOYEE (LOGIN_NAME, PASSWORD, FIRST_NAME, LAST_NAME) SELECT @login::varchar, @pwd::bytea, @login::varchar, @login::varchar " +
+                "WHERE NOT EXISTS (SELECT 1 FROM EMPLOYEE WHERE LOGIN_NAME = @login::varchar AND PASSWORD = @pwd::bytea)",
+                "@login", login, "@pwd", Cryptography.Encrypt(password, Cryptography.EncryptionPasswordType.Default));
+        }
+
         public static string Unique(string prefix)
         {
             return prefix + Guid.NewGuid().ToString("N").Substring(0, 8);

@@ -3,7 +3,7 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient.OrderEntryWebSvc {
     [System.SerializableAttribute()]
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.ComponentModel.DesignerCategoryAttribute("code")]
-    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://webservices.example/")]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://webservices.example/webservices/")]
     public class SaveSaleResp {
         
         private int idField;

@@ -7,7 +7,9 @@ namespace CALBETEC.Mercury.Common
     /// </summary>
     public enum ConfigGroup
     {
-        AddressVerification = 3
+        AddressVerification = 3,
+        Picture = 4,
+        MNAPI = 5
     }
 
     /// <summary>

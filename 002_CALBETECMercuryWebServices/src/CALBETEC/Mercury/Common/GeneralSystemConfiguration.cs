@@ -70,6 +70,36 @@ namespace CALBETEC.Mercury.Common
             get { return GetXmlSetting(_config, "DeliveryServiceNudgeObjectURI", "DPNudge"); }
         }
 
+        public int CommPoolNudgePort
+        {
+            get { return GetInt("CommPoolNudgePort", 9100); }
+        }
+
+        public string CommPoolNudgeObjectURI
+        {
+            get { return GetXmlSetting(_config, "CommPoolNudgeObjectURI", "CP2Nudge"); }
+        }
+
+        public int PhoneLinesNudgePort
+        {
+            get { return GetInt("PhoneLinesNudgePort", 9100); }
+        }
+
+        public string PhoneLinesNudgeObjectURI
+        {
+            get { return GetXmlSetting(_config, "PhoneLinesNudgeObjectURI", "PLLSNudge"); }
+        }
+
+        public int UDANudgePort
+        {
+            get { return GetInt("UDANudgePort", 9100); }
+        }
+
+        public string UDANudgeObjectURI
+        {
+            get { return GetXmlSetting(_config, "UDANudgeObjectURI", "UDANudge"); }
+        }
+
         private int GetInt(string key, int defaultValue)
         {
             int value;

@@ -1,0 +1,206 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Xml;
+using CALBETEC.Mercury.Common;
+using CALBETEC.Mercury.Components;
+using CALBETEC.Mercury.Components.Scheduler;
+using Xunit;
+
+namespace CALBETEC.Mercury.Tests
+{
+    public class UdaSchedulerDashboardTests
+    {
+        private const string UdaNs = "http://florist.example/webservices/";
+        private const string SchedulerNs = "http://webservices.example/webservices/";
+        private const string DashboardNs = "http://vendor.example/webservices/";
+        private const string Cp2Ns = "http://webservices.example/";
+
+        private readonly string _login = Db.Unique("uda");
+
+        public UdaSchedulerDashboardTests()
+        {
+            Db.CreateEmployee(_login, "pw", "Una", "Dash");
+        }
+
+        [Fact]
+        public void QueuesAnItemAndAGroupOfFilesAndNudgesTheAgent()
+        {
+            int before = Nudges("UDA QueueFiles");
+            int refId = new Random().Next(1000000, int.MaxValue);
+
+            Assert.Equal("true", Soap.Call("UDA", UdaNs, "AddToQueue", _login, "pw",
+                "udaTransferType", "EnterpriseData", "refID", refId, "deleteOnSuccess", "true").InnerText);
+            Assert.Equal(1L, Convert.ToInt64(Db.Scalar("CALBETEC",
+                "SELECT COUNT(*) FROM UDA_QUEUE WHERE REF_ID = @r AND UDA_TRANSFER_TYP_ID = 1 AND DELETE_ON_PURGE = 1", "@r", refId)));
+
+            string a = "/doc/" + Db.Unique("a"), b = "/doc/" + Db.Unique("b");
+            Assert.Equal("true", Soap.Call("UDA", UdaNs, "AddFilesToQueue", _login, "pw", "udaTransferType", "DocCenterTemplateList",
+                "fileNames", new Raw("<string>" + a + "</string><string>" + b + "</string>"), "deleteOnSuccess", "false").InnerText);
+            int group = Convert.ToInt32(Db.Scalar("CALBETEC",
+                "SELECT MIN(FILE_GROUP_ID) FROM FILE_INDEX WHERE PHYSICAL_FILE_NAME IN (@a, @b) AND FILE_TYP_ID = 1 HAVING COUNT(DISTINCT FILE_GROUP_ID) = 1 AND COUNT(*) = 2", "@a", a, "@b", b));
+            Assert.Equal(1L, Convert.ToInt64(Db.Scalar("CALBETEC",
+                "SELECT COUNT(*) FROM UDA_QUEUE WHERE REF_ID = @g AND UDA_TRANSFER_TYP_ID = 4 AND DELETE_ON_PURGE = 0", "@g", group)));
+
+            // One nudge for the queued item, two for the files (after the queue row and after the commit).
+            Assert.True(Nudges("UDA QueueFiles") >= before + 3);
+        }
+
+        [Fact]
+        public void LoadsReschedulesAndDeletesTasksRefusingStaleAndLockedOnes()
+        {
+            ScheduleDataAccess access = new ScheduleDataAccess();
+            ScheduleDataSet created = access.Create();
+            DateTime now = DateTime.Now;
+            ScheduleDataSet.SCHEDULERow waiting = created.SCHEDULE.AddSCHEDULERow((int)Tasks.CAMPAIGN_RECURRING_TASK, Db.Unique("task"),
+                (byte)TaskPriority.LOW, 1, now, now.AddDays(1), now, "", "", "", "");
+            ScheduleDataSet.SCHEDULERow locked = created.SCHEDULE.AddSCHEDULERow((int)Tasks.CAMPAIGN_RECURRING_TASK, Db.Unique("task"),
+                (byte)TaskPriority.LOW, 2, now, now.AddDays(2), now, "", "", "", "");
+            Assert.True(access.Save(created));
+            Db.Scalar("CALBETEC", "UPDATE SCHEDULE SET SCHEDULE_STATUS_ID = 1 WHERE SCHEDULE_ID = @id", "@id", locked.SCHEDULE_ID);
+
+            XmlElement all = Soap.Call("Scheduler", SchedulerNs, "LoadTasks", _login, "pw");
+            XmlElement waitingRow = Row(all, waiting.SCHEDULE_ID);
+            XmlElement lockedRow = Row(all, locked.SCHEDULE_ID);
+            Assert.Equal("1", lockedRow["SCHEDULE_STATUS_ID"].InnerText);
+            string stamp = waitingRow["UPDATE_DATE"].InnerText;
+
+            string newDate = now.AddDays(3).ToString("s");
+            SoapFault stale = Assert.Throws<SoapFault>(() => Reschedule(waiting.SCHEDULE_ID, now.AddDays(-1).ToString("s"), newDate));
+            Assert.Contains("changed by another user", stale.Message);
+            SoapFault refused = Assert.Throws<SoapFault>(() => Reschedule(locked.SCHEDULE_ID, lockedRow["UPDATE_DATE"].InnerText, newDate));
+            Assert.Contains("locked", refused.Message);
+
+            XmlElement moved = Row(Reschedule(waiting.SCHEDULE_ID, stamp, newDate), waiting.SCHEDULE_ID);
+            Assert.Equal(newDate, DateTime.Parse(moved["SCHEDULE_DATE"].InnerText).ToString("s"));
+            Assert.Equal(now.AddDays(3).ToString("s"), Convert.ToDateTime(Db.Scalar("CALBETEC",
+                "SELECT SCHEDULE_DATE FROM SCHEDULE WHERE SCHEDULE_ID = @id", "@id", waiting.SCHEDULE_ID)).ToString("s"));
+
+            Assert.Equal("true", Soap.Call("Scheduler", SchedulerNs, "DeleteTask", _login, "pw", "scheduleID", waiting.SCHEDULE_ID).InnerText);
+            Assert.Equal("false", Soap.Call("Scheduler", SchedulerNs, "DeleteTask", _login, "pw", "scheduleID", waiting.SCHEDULE_ID).InnerText);
+            Assert.Null(Db.Scalar("CALBETEC", "SELECT SCHEDULE_ID FROM SCHEDULE WHERE SCHEDULE_ID = @id", "@id", waiting.SCHEDULE_ID));
+        }
+
+        [Fact]
+        public void DashboardCountsFlagRisesAndStayCachedForThePollingInterval()
+        {
+            GeneralSystemConfiguration config = new GeneralSystemConfiguration();
+            ICP2Nudge pool = (ICP2Nudge)Activator.GetObject(typeof(ICP2Nudge), "tcp://localhost:" + config.CommPoolNudgePort + "/" + config.CommPoolNudgeObjectURI);
+            try
+            {
+                // Interval 0: every read goes to the database. A run within the last minute may
+                // have left a 1-minute interval cached, so wait for that to pass.
+                SetPollingInterval(0);
+                pool.SetCommunicationStatus(0);
+                XmlElement first = Events();
+                for (int i = 0; i < 70 && Count(first, 0) != 0; i++)
+                {
+                    Thread.Sleep(1000);
+                    first = Events();
+                }
+                Assert.Equal(0, Count(first, 0));
+
+                Queue();
+                pool.SetCommunicationStatus(2);
+                SetPollingInterval(1);
+                XmlElement second = Events();
+                Assert.Equal(new[] { "0", "1", "2", "3", "4" }, Rows(second).Select(r => r["EVENT_TYP_ID"].InnerText));
+                Assert.Equal(1, Count(second, 0));
+                Assert.True(Count(second, 2) > Count(first, 2));
+                Assert.Equal(2, Count(second, 4));
+                Assert.Equal(new[] { "false", "true", "true" }, new[] { 1, 2, 4 }.Select(i => Rows(second)[i]["STATUS"].InnerText));
+
+                // Within the minute the cached counts come back.
+                Queue();
+                Assert.Equal(Count(second, 2), Count(Events(), 2));
+
+                Assert.Equal("DashboardEventBegin", Soap.Call("DashboardService", DashboardNs, "PublishDashboardEventType", null, null).InnerText);
+            }
+            finally
+            {
+                pool.SetCommunicationStatus(0);
+                SetPollingInterval(1);
+            }
+        }
+
+        [Fact]
+        public void Cp2NotificationNudgesThePoolWithTheRequestedKind()
+        {
+            int catalog = Nudges("CP2 CatalogRequest");
+            int payload = Nudges("CP2 GenericPayloadRequest");
+
+            foreach (int method in new[] { 0, 1, 2 })
+            {
+                Assert.Null(Soap.Call("CP2GenericInternetProtocol", Cp2Ns, "CP2InternetNotification", _login, "pw", "genericInternetMethod", method));
+            }
+
+            Assert.Equal(catalog + 1, Nudges("CP2 CatalogRequest"));
+            Assert.Equal(payload + 1, Nudges("CP2 GenericPayloadRequest"));
+        }
+
+        private XmlElement Reschedule(int scheduleId, string updateDate, string scheduleDate)
+        {
+            return Soap.Call("Scheduler", SchedulerNs, "RescheduleTask", _login, "pw", "task", new Raw(
+                "<ScheduleID>" + scheduleId + "</ScheduleID><UpdateDateTime>" + updateDate + "</UpdateDateTime><ScheduleDateTime>" + scheduleDate + "</ScheduleDateTime>"));
+        }
+
+        private void Queue()
+        {
+            Soap.Call("UDA", UdaNs, "AddToQueue", _login, "pw", "udaTransferType", "FlorZipCode", "refID", 1, "deleteOnSuccess", "false");
+        }
+
+        private XmlElement Events()
+        {
+            return Soap.Call("DashboardService", DashboardNs, "GetDashboardEvents", _login, "pw");
+        }
+
+        private static void SetPollingInterval(int minutes)
+        {
+            Db.Scalar("CALBETEC", "UPDATE CONFIG_SETTING SET SETTING_VALUE = @v WHERE NAME = 'DashboardPollingInterval'", "@v", minutes.ToString());
+        }
+
+        private static XmlElement[] Rows(XmlElement result)
+        {
+            return result.GetElementsByTagName("DashboardEventTable").Cast<XmlElement>().ToArray();
+        }
+
+        private static int Count(XmlElement result, int eventType)
+        {
+            return int.Parse(Rows(result)[eventType]["COUNT"].InnerText);
+        }
+
+        private static XmlElement Row(XmlElement result, int scheduleId)
+        {
+            return result.GetElementsByTagName("SCHEDULE").Cast<XmlElement>().Single(r => r["SCHEDULE_ID"].InnerText == scheduleId.ToString());
+        }
+
+        /// <summary>
+        /// How many nudges of this kind the nudge stand-in has recorded.
+        /// </summary>
+        private static int Nudges(string kind)
+        {
+            string log = Environment.GetEnvironmentVariable("MERCURY_NUDGE_LOG")
+                ?? Path.Combine(Environment.GetEnvironmentVariable("MERCURY_RUN") ?? "/tmp/mercury-run", "nudge.log");
+            return File.Exists(log) ? File.ReadAllLines(log).Count(l => l.EndsWith(" " + kind)) : 0;
+        }
+
+        /// <summary>
+        /// A SOAP argument written as XML, as it is.
+        /// </summary>
+        private class Raw
+        {
+            private readonly string _xml;
+
+            public Raw(string xml)
+            {
+                _xml = xml;
+            }
+
+            public override string ToString()
+            {
+                return _xml;
+            }
+        }
+    }
+}
