@@ -1386,7 +1386,7 @@ namespace CALBETEC.Mercury.WebServices
 					Marshal.StructureToPtr(matchedAddressPtr[index], tempAddressBlockPointer, false);
 					// Advance to the next slot in the block. Each slot is exactly
 					// Marshal.SizeOf(MatchedAddress) bytes, so the 30 slots sit back to back.
-					tempAddressBlockPointer = (IntPtr)((Int32)tempAddressBlockPointer + Marshal.SizeOf(matchedAddressPtr[index]));
+					tempAddressBlockPointer = (IntPtr)((Int64)tempAddressBlockPointer + Marshal.SizeOf(matchedAddressPtr[index]));
 				}
 
 				getAddressResult.AddressMatched = addressBlockPointer;
@@ -1418,7 +1418,7 @@ namespace CALBETEC.Mercury.WebServices
 						//if you want to expose the pointer, but for now this is the safest way
 						//to go with the existing code.
 						Marshal.DestroyStructure(structureSizeLocationPointer, typeof(MatchedAddress));
-						structureSizeLocationPointer = (IntPtr)((Int32)structureSizeLocationPointer + Marshal.SizeOf(matchedAddressPtr[index]));
+						structureSizeLocationPointer = (IntPtr)((Int64)structureSizeLocationPointer + Marshal.SizeOf(matchedAddressPtr[index]));
 					}
 
 
@@ -1461,7 +1461,7 @@ namespace CALBETEC.Mercury.WebServices
 					Marshal.DestroyStructure(matchedAddressPointer, typeof(GetAddress));
 
 					//prep for next pass in case of multiple
-					matchedAddressPointer = (IntPtr)((Int32)matchedAddressPointer + Marshal.SizeOf(getAddressArray[index]));
+					matchedAddressPointer = (IntPtr)((Int64)matchedAddressPointer + Marshal.SizeOf(getAddressArray[index]));
 
 					//Copy the results from the Structure to the State variables.
 					firstVerificationPhaseResult.AddressMatched[index].FirmName      = getAddressArray[index].FirmName;
@@ -1507,7 +1507,7 @@ namespace CALBETEC.Mercury.WebServices
 					// The error path throws after its own cleanup, so on this path the cursor
 					// still starts at the beginning of the block.
 					Marshal.DestroyStructure(structureSizeLocationPointer, typeof(MatchedAddress));						
-					structureSizeLocationPointer = (IntPtr)((Int32)structureSizeLocationPointer + Marshal.SizeOf(matchedAddressPtr[index]));
+					structureSizeLocationPointer = (IntPtr)((Int64)structureSizeLocationPointer + Marshal.SizeOf(matchedAddressPtr[index]));
 				}
 
 				if (freeMemoryAllocationPointer != IntPtr.Zero)

@@ -408,7 +408,8 @@ namespace CALBETEC.Mercury.WebServices
 			}
 			catch (Exception ex)
 			{
-				string message = ex.Message;
+				// Mono's SqlException.Message repeats the server's text; the error itself is exact.
+				string message = ex is SqlException ? ((SqlException)ex).Errors[0].Message : ex.Message;
 				string messageText = "";
 
 				// Check to see if the message is for Authentication or CALBETEC Mercury Setup errors

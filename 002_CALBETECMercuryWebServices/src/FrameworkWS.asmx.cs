@@ -140,7 +140,8 @@ namespace CALBETEC.Mercury.WebServices
                 string ipAddress = System.Web.HttpContext.Current.Request.UserHostAddress;
                 Boolean licenseResult = licensingList.AddLicense(ipAddress, applicationName);
 
-                //store back in the cache just in case
+                //store back in the cache just in case (Mono's cache fails to replace a NotRemovable item in place)
+                Context.Cache.Remove("licensingListKey");
                 Context.Cache.Insert("licensingListKey", licensingList, null, System.Web.Caching.Cache.NoAbsoluteExpiration, System.Web.Caching.Cache.NoSlidingExpiration, System.Web.Caching.CacheItemPriority.NotRemovable, null);
 
                 TimingStop("RequestUserLicense");
@@ -189,6 +190,7 @@ namespace CALBETEC.Mercury.WebServices
 
                 string ipAddress = System.Web.HttpContext.Current.Request.UserHostAddress;
                 Boolean releaseResult = licensingList.RemoveLicense(ipAddress, applicationName);
+                Context.Cache.Remove("licensingListKey");
                 Context.Cache.Insert("licensingListKey", licensingList, null, System.Web.Caching.Cache.NoAbsoluteExpiration, System.Web.Caching.Cache.NoSlidingExpiration, System.Web.Caching.CacheItemPriority.NotRemovable, null);
 
                 TimingStop("ReleaseUserLicense");
@@ -410,8 +412,8 @@ namespace CALBETEC.Mercury.WebServices
 
             CheckSoapAuthentication(Authentication, Context);
 
-			// Create an instance of the StoreDataset...
-			StoreDataset result = new StoreDataset();
+			// Load the stores into a StoreDataset...
+			StoreDataset result = new CALBETEC.Mercury.Components.Delivery.StoreDataAccess().Load();
 
             TimingStop("GetStoreList");
 

@@ -24,3 +24,8 @@ namespace CALBETEC.Mercury.WebServices.Util
 {
     internal static class NamespaceMarker { }
 }
+
+namespace CALBETEC.Mercury.Components.StoreDataAccess
+{
+    internal static class NamespaceMarker { }
+}

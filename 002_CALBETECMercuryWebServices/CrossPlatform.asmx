@@ -1,0 +1,1 @@
+<%@ WebService Class="CALBETEC.Mercury.WebServices.CrossPlatform" %>
