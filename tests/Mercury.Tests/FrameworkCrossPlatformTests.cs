@@ -184,7 +184,7 @@ namespace CALBETEC.Mercury.Tests
             {
                 SqlException ex = Assert.Throws<SqlException>(() => DataAccess("ExecuteNonQuery", types, Database.Mercury, CommandType.StoredProcedure,
                     "MercurySetupVerificationRequest", new IDbDataParameter[] { returnParameter }));
-                Assert.Equal("Unknown permission level Q for window 1\u00FF" + login, ex.Errors[0].Message);
+                Assert.Equal("Unknown permission level Q for window 501\u00FF" + login, ex.Errors[0].Message);
             }
             finally
             {
