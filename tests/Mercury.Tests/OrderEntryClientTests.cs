@@ -84,19 +84,35 @@ namespace CALBETEC.Mercury.Tests
         }
 
         [Fact]
-        public void PosTerminalsSessionsAndReceiptsReturnErrorXmlWhenRefused()
+        public void PosTerminalsReturnErrorXmlWhenRefused()
         {
             Assert.Equal(string.Format(NULL_SET, 9999, "POSTerminalList"), _client.GetPOSTerminalList());
             Assert.Equal(string.Format(NULL_SET, 21, "POSTerminal"), _client.GetPOSTerminal("<pos_terminal HOST_NAME=\"h\" NIC_ADDRESS=\"n\"/>"));
+        }
+
+        [Fact]
+        public void PosSessionHistoryReturnsErrorXmlWhenRefused()
+        {
             Assert.Equal(string.Format(NULL_SET, 21, "POSSessionHistory"), _client.GetPOSSessionHistory("<pos_session POS_SESSION_ID=\"1\"/>"));
+        }
+
+        [Fact]
+        public void ReceiptReturnsErrorXmlWhenRefused()
+        {
             Assert.Equal(string.Format(NULL_SET, 9999, "POSReceipt"), _client.GetPOSReceipt("<receipt POS_TRANSACTION_ID=\"1\" SALE_ID=\"0\" POS_SESSION_ID=\"0\"/>"));
         }
 
         [Fact]
-        public void StandingOrdersAndTicketStatusAreRefused()
+        public void StandingOrderTemplateSaveIsRefused()
         {
-            Assert.Throws<ClientException>(() => _client.SaveStandingOrderTemplate(
-                "<standing_order STANDING_ORDER_ID=\"1\" CUST_ID=\"1\" STORE_ID=\"1\" DELIVERY_ZONE_ID=\"1\"/>"));
+            Assert.False(_client.SaveStandingOrderTemplate("<standing_order STANDING_ORDER_ID=\"1\" CUST_ID=\"1\" STORE_ID=\"1\">" +
+                "<ticket DELIVERY_ZONE_ID=\"1\"/><recipient NAME=\"Rosa\"/><payment PAYMENT_TYPE_ID=\"1\" AMT=\"20\"/></standing_order>"));
+        }
+
+        [Fact]
+        public void TicketSearchAndStatusReturnErrorXmlWhenRefused()
+        {
+            Assert.Equal(string.Format(NULL_SET, 22, "TicketSearch"), _client.TicketSearch("<search StoreID=\"1\" OEInd=\"0\" MaxResultsInd=\"10\"/>"));
             Assert.Equal(string.Format(NULL_SET, 9999, "TicketStatus"), _client.GetTicketStatus("<ticket TICKET_ID=\"1\"/>"));
         }
 
