@@ -116,16 +116,16 @@ namespace CALBETEC.Mercury.Common
     public class MercurySoapException : SoapException
     {
         public MercurySoapException(string message, HttpContext context)
-            : base(message, SoapException.ServerFaultCode, Actor(context))
+            : base(message, SoapException.ServerFaultCode, RequestUrl(context))
         {
         }
 
         public MercurySoapException(string message, HttpContext context, Exception inner)
-            : base(message, SoapException.ServerFaultCode, Actor(context), inner)
+            : base(message, SoapException.ServerFaultCode, RequestUrl(context), inner)
         {
         }
 
-        private static string Actor(HttpContext context)
+        private static string RequestUrl(HttpContext context)
         {
             return context == null ? string.Empty : context.Request.Url.AbsoluteUri;
         }
