@@ -2,7 +2,6 @@
 // A TDS 7.4 listener on 127.0.0.1 that hands every statement to PostgreSQL (see Session.cs).
 //   MERCURY_SQL_PORT       port to listen on (default 1433)
 //   MERCURY_PG_CONNECTION  Npgsql connection string (default Host=127.0.0.1;Port=5432;Username=postgres;Database=mercury)
-//   MERCURY_SQL_TRACE      when set, log each request (statements, procedure calls, errors) to stdout
 using System.Net;
 using System.Net.Sockets;
 using System.Text;

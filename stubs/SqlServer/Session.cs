@@ -13,8 +13,6 @@ sealed class Session
 {
     const byte Done = 0xFD, DoneProc = 0xFE, DoneInProc = 0xFF;
     static long lastTxId;
-    static readonly bool trace = !string.IsNullOrEmpty(Environment.GetEnvironmentVariable("MERCURY_SQL_TRACE"));
-    static void Trace(string text) { if (trace) Console.WriteLine(text); }
 
     readonly TcpClient client;
     readonly NetworkStream net;
@@ -73,7 +71,6 @@ sealed class Session
                 {
                     lock (gate)
                     {
-                        Trace("  attention");
                         if (busy) { attn = true; try { current?.Cancel(); } catch { } }
                         else { var w = new TdsWriter(); w.Done(Done, TdsWriter.DoneAttn); Packets.Write(net, w.ToArray(), packetSize); }
                     }
@@ -114,7 +111,6 @@ sealed class Session
         int size = BitConverter.ToInt32(d, 8);
         packetSize = size is >= 512 and <= 32767 ? size : 4096;
         loginDb = db = new TdsReader(d, BitConverter.ToUInt16(d, 68)).Chars(BitConverter.ToUInt16(d, 70));
-        Trace($"login to {db}");
         var w = new TdsWriter();
         try
         {
@@ -166,7 +162,6 @@ sealed class Session
         }
         catch (Exception e) when (e is not IOException)
         {
-            Trace($"  error: {Text(e)}");
             w.Error(Text(e));
             w.Done(m.Type == 0x03 ? DoneProc : Done, TdsWriter.DoneError);
         }
@@ -254,7 +249,6 @@ sealed class Session
             return;
         }
 
-        Trace($"  sql: {sql.Trim()}");
         string word = SqlText.FirstWord(sql);
         int curCmd = word switch { "INSERT" or "MERGE" => 0xC3, "DELETE" => 0xC4, "UPDATE" => 0xC5, _ => 0xC1 };
         var results = Query(sql, ps, out int affected, fmtonly);
@@ -446,7 +440,6 @@ sealed class Session
 
     void Procedure(TdsWriter w, string name, List<RpcParam> ps)
     {
-        Trace($"  procedure: {name}({string.Join(", ", ps.Select(p => p.Name))})");
         var candidates = Functions(name);
         if (candidates.Count == 0) throw new InvalidOperationException($"Could not find stored procedure '{name}'.");
         var f = candidates.FirstOrDefault(c => ps.All(p => ArgIndex(c, p) >= 0 || Skippable(p))) ?? candidates[0];
@@ -524,7 +517,6 @@ sealed class Session
         var r = new TdsReader(data);
         r.SkipAllHeaders();
         int request = r.U16();
-        Trace($"  transaction request {request}");
         switch (request)
         {
             case 5: // begin
