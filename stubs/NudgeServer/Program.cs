@@ -2,8 +2,8 @@
 // phone-line listener (PLLS), the UDA agent and the delivery service, which command other machines
 // and are not rebuilt here. It registers their interfaces at the ports and URIs of Mercury.xml's
 // General section, appends each nudge it gets to $MERCURY_NUDGE_LOG (default
-// $MERCURY_RUN/nudge.log) as "<time> <server> <nudge>", and reports the communication status it
-// was last told.
+// $MERCURY_RUN/nudge.log) as "<time> <server> <nudge>", and reports as the communication status
+// the number in $MERCURY_RUN/communication-status, read on each call (0 when there is no such file).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -20,13 +20,14 @@ namespace NudgeServerStandIn
     class NudgeServer : MarshalByRefObject, ICP2Nudge, IPLLSNudge, IUDANudge, IDPNudge
     {
         private static readonly object _lock = new object();
-        private static int _communicationStatus;
         private static string _logFile;
+        private static string _statusFile;
 
         static void Main()
         {
             string run = Environment.GetEnvironmentVariable("MERCURY_RUN") ?? "/tmp/mercury-run";
             _logFile = Environment.GetEnvironmentVariable("MERCURY_NUDGE_LOG") ?? Path.Combine(run, "nudge.log");
+            _statusFile = Path.Combine(run, "communication-status");
 
             GeneralSystemConfiguration config = new GeneralSystemConfiguration();
             Register(config.CommPoolNudgePort, config.CommPoolNudgeObjectURI);
@@ -88,12 +89,7 @@ namespace NudgeServerStandIn
 
         public int GetCommunicationStatus()
         {
-            return _communicationStatus;
-        }
-
-        public void SetCommunicationStatus(int linesDown)
-        {
-            _communicationStatus = linesDown;
+            return File.Exists(_statusFile) ? int.Parse(File.ReadAllText(_statusFile).Trim()) : 0;
         }
     }
 }

@@ -61,5 +61,3 @@ int GetErrorString(char *errorString, int size)
     errorString[size - 1] = '\0';
     return 1;
 }
-
-void CleanUp(void) { }

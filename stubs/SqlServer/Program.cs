@@ -9,7 +9,7 @@ using SqlServerStandIn;
 
 Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
 string portSetting = Environment.GetEnvironmentVariable("MERCURY_SQL_PORT");
-int port = string.IsNullOrWhiteSpace(portSetting) ? 1433 : int.Parse(portSetting.Split(':').Last());
+int port = string.IsNullOrWhiteSpace(portSetting) ? 1433 : int.Parse(portSetting);
 string pgConnection = Environment.GetEnvironmentVariable("MERCURY_PG_CONNECTION");
 if (string.IsNullOrWhiteSpace(pgConnection)) pgConnection = "Host=127.0.0.1;Port=5432;Username=postgres;Database=mercury";
 

@@ -18,11 +18,10 @@ sealed class Session
     readonly NetworkStream net;
     readonly string pgConnection;
     NpgsqlConnection pg;
-    string loginDb = "", db = "";
+    string loginDb = "";
     int packetSize = 4096;
-    bool inTx, nocount, fmtonly;
+    bool inTx;
     long txId;
-    readonly HashSet<string> savepoints = new(StringComparer.OrdinalIgnoreCase);
 
     // Attention handling: the reader thread flags a cancel while a request is queued or running.
     readonly object gate = new();
@@ -110,7 +109,7 @@ sealed class Session
     {
         int size = BitConverter.ToInt32(d, 8);
         packetSize = size is >= 512 and <= 32767 ? size : 4096;
-        loginDb = db = new TdsReader(d, BitConverter.ToUInt16(d, 68)).Chars(BitConverter.ToUInt16(d, 70));
+        loginDb = new TdsReader(d, BitConverter.ToUInt16(d, 68)).Chars(BitConverter.ToUInt16(d, 70));
         var w = new TdsWriter();
         try
         {
@@ -123,7 +122,7 @@ sealed class Session
             Packets.Write(net, w.ToArray(), packetSize);
             return false;
         }
-        w.EnvChange(1, db, "master");
+        w.EnvChange(1, loginDb, "master");
         w.EnvChange(7, TdsWriter.Collation, Array.Empty<byte>());
         const string prog = "Microsoft SQL Server";
         w.U8(0xAD); w.U16(10 + prog.Length * 2);
@@ -179,10 +178,8 @@ sealed class Session
     // A pooled SqlClient connection asks for a reset with the first request after it is reused.
     void Reset(bool rollback)
     {
-        if (rollback && inTx) { Exec("ROLLBACK"); inTx = false; savepoints.Clear(); }
-        db = loginDb;
-        Exec($"RESET ALL; SET search_path TO {SqlText.Ident(Schema(db))}, public");
-        nocount = fmtonly = false;
+        if (rollback && inTx) { Exec("ROLLBACK"); inTx = false; }
+        Exec($"RESET ALL; SET search_path TO {SqlText.Ident(Schema(loginDb))}, public");
     }
 
     // Inside a transaction each request runs under a savepoint, so that a failed statement leaves the transaction usable.
@@ -219,72 +216,15 @@ sealed class Session
 
     void Statement(TdsWriter w, string sql, IList<(string, object)> ps, byte doneToken)
     {
-        Match m;
-        if ((m = SqlText.SetOption.Match(sql)).Success)
-        {
-            string option = m.Groups[1].Value.ToUpperInvariant();
-            bool on = m.Groups[2].Value.Equals("ON", StringComparison.OrdinalIgnoreCase);
-            if (option == "NOCOUNT") nocount = on;
-            if (option == "FMTONLY") fmtonly = on;
-            w.Done(doneToken, 0);
-            return;
-        }
-        if ((m = SqlText.SetIsolation.Match(sql)).Success)
-        {
-            string level = m.Groups[1].Value.Equals("SNAPSHOT", StringComparison.OrdinalIgnoreCase) ? "REPEATABLE READ" : m.Groups[1].Value;
-            sql = "SET SESSION CHARACTERISTICS AS TRANSACTION ISOLATION LEVEL " + level;
-        }
-        else if ((m = SqlText.Use.Match(sql)).Success)
-        {
-            string old = db;
-            db = m.Groups[1].Value;
-            Exec($"SET search_path TO {SqlText.Ident(Schema(db))}, public");
-            w.EnvChange(1, db, old);
-            w.Done(doneToken, 0);
-            return;
-        }
-        else if ((m = SqlText.Transaction.Match(sql)).Success && TransactionStatement(w, m))
-        {
-            w.Done(doneToken, 0);
-            return;
-        }
-
         string word = SqlText.FirstWord(sql);
         int curCmd = word switch { "INSERT" or "MERGE" => 0xC3, "DELETE" => 0xC4, "UPDATE" => 0xC5, _ => 0xC1 };
-        var results = Query(sql, ps, out int affected, fmtonly);
+        var results = Query(sql, ps, out int affected);
         foreach (var res in results) Emit(w, res, doneToken, curCmd);
         if (results.Count == 0)
-        {
-            bool counted = affected >= 0 && !nocount && !fmtonly;
-            w.Done(doneToken, counted ? TdsWriter.DoneCount : (ushort)0, curCmd == 0xC1 ? 0xC3 : curCmd, Math.Max(affected, 0));
-        }
+            w.Done(doneToken, affected >= 0 ? TdsWriter.DoneCount : (ushort)0, curCmd == 0xC1 ? 0xC3 : curCmd, Math.Max(affected, 0));
     }
 
-    bool TransactionStatement(TdsWriter w, Match m)
-    {
-        string verb = m.Groups[1].Value.ToUpperInvariant(), name = m.Groups[5].Value;
-        if ((verb == "START" && !m.Groups[3].Success) || (verb == "SAVE" && name == "")) return false;
-        switch (verb)
-        {
-            case "BEGIN" or "START":
-                if (!inTx) Begin(w, 0);
-                break;
-            case "COMMIT" or "END":
-                if (inTx) { Exec("COMMIT"); End(w, 9); }
-                break;
-            case "ROLLBACK":
-                if (name != "" && savepoints.Contains(name)) Exec($"ROLLBACK TO SAVEPOINT {SqlText.Ident(name)}");
-                else if (inTx) { Exec("ROLLBACK"); End(w, 10); }
-                break;
-            case "SAVE":
-                Exec($"SAVEPOINT {SqlText.Ident(name)}");
-                savepoints.Add(name);
-                break;
-        }
-        return true;
-    }
-
-    List<Result> Query(string sql, IEnumerable<(string Name, object Value)> ps, out int affected, bool schemaOnly = false)
+    List<Result> Query(string sql, IEnumerable<(string Name, object Value)> ps, out int affected)
     {
         using var cmd = new NpgsqlCommand(sql, pg) { CommandTimeout = 0 };
         foreach (var (name, value) in ps ?? [])
@@ -299,7 +239,7 @@ sealed class Session
             current = cmd;
         }
         var results = new List<Result>();
-        using (var rd = cmd.ExecuteReader(schemaOnly ? CommandBehavior.SchemaOnly : CommandBehavior.Default))
+        using (var rd = cmd.ExecuteReader())
         {
             do { if (rd.FieldCount > 0) results.Add(Buffer(rd)); } while (rd.NextResult());
             rd.Close();
@@ -321,7 +261,7 @@ sealed class Session
                 try { row[i] = rd.GetValue(i); }
                 catch (Exception e) when (e is InvalidCastException or NotSupportedException)
                 {
-                    try { row[i] = rd.GetFieldValue<string>(i); } catch { row[i] = DBNull.Value; }
+                    row[i] = rd.GetFieldValue<string>(i);
                 }
             }
             res.Rows.Add(row);
@@ -362,7 +302,7 @@ sealed class Session
     {
         w.ColMetaData(res.Cols, res.Names);
         foreach (var row in res.Rows) w.Row(res.Cols, row);
-        w.Done(doneToken, nocount ? (ushort)0 : TdsWriter.DoneCount, curCmd, res.Rows.Count);
+        w.Done(doneToken, TdsWriter.DoneCount, curCmd, res.Rows.Count);
     }
 
     void Rpc(TdsWriter w, byte[] data)
@@ -498,20 +438,18 @@ sealed class Session
         Exec("BEGIN" + (SqlText.Isolation(isolation) is { } level ? " ISOLATION LEVEL " + level : ""));
         inTx = true;
         txId = Interlocked.Increment(ref lastTxId);
-        savepoints.Clear();
         w.EnvChange(8, BitConverter.GetBytes(txId), Array.Empty<byte>());
     }
 
     void End(TdsWriter w, byte type)
     {
         inTx = false;
-        savepoints.Clear();
         w.EnvChange(type, Array.Empty<byte>(), BitConverter.GetBytes(txId));
     }
 
     static string TmName(TdsReader r) => r.Chars(r.U8() / 2); // length in bytes here, unlike B_VARCHAR
 
-    // Transaction manager request (SqlConnection.BeginTransaction, SqlTransaction.Commit/Rollback/Save).
+    // Transaction manager request (SqlConnection.BeginTransaction, SqlTransaction.Commit/Rollback).
     void Transaction(TdsWriter w, byte[] data)
     {
         var r = new TdsReader(data);
@@ -525,10 +463,9 @@ sealed class Session
                 Begin(w, isolation);
                 break;
             case 7 or 8: // commit, rollback
-                string name = TmName(r);
+                TmName(r);
                 int flags = r.U8();
-                if (request == 8 && name != "") Exec($"ROLLBACK TO SAVEPOINT {SqlText.Ident(name)}");
-                else if (request == 8) { Exec("ROLLBACK"); End(w, 10); }
+                if (request == 8) { Exec("ROLLBACK"); End(w, 10); }
                 else
                 {
                     try { Exec("COMMIT"); End(w, 9); }
@@ -540,9 +477,6 @@ sealed class Session
                     TmName(r);
                     Begin(w, isolation);
                 }
-                break;
-            case 9: // save
-                Exec($"SAVEPOINT {SqlText.Ident(TmName(r))}");
                 break;
             default:
                 throw new NotSupportedException("Distributed transactions are not supported by the SQL Server stand-in.");

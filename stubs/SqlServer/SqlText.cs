@@ -1,5 +1,5 @@
 // Stand-in for SQL Server, used because SQL Server cannot be had here.
-// Splits a batch into statements and recognises the few SQL Server statements handled here, not by PostgreSQL.
+// Splits a batch into statements.
 using System.Text.RegularExpressions;
 
 namespace SqlServerStandIn;
@@ -58,9 +58,6 @@ static class SqlText
 
     static void Add(List<string> list, string s)
     {
-        // SqlClient appends " SET FMTONLY OFF;" (and NO_BROWSETABLE) to the command text without a separator.
-        var m = Regex.Match(s, @"^(.*\S)\s+(SET\s+(FMTONLY|NO_BROWSETABLE)\s+(ON|OFF))\s*$", RegexOptions.Singleline | RegexOptions.IgnoreCase);
-        if (m.Success) { Add(list, m.Groups[1].Value); list.Add(m.Groups[2].Value); return; }
         if (!string.IsNullOrWhiteSpace(Regex.Replace(s, @"--[^\n]*|/\*.*?\*/", "", RegexOptions.Singleline))) list.Add(s);
     }
 
@@ -70,23 +67,6 @@ static class SqlText
         var m = Regex.Match(sql, @"^(\s|--[^\n]*|/\*.*?\*/)*([A-Za-z]+)", RegexOptions.Singleline);
         return m.Success ? m.Groups[2].Value.ToUpperInvariant() : "";
     }
-
-    // SQL Server session options that PostgreSQL does not know: accepted and ignored (NOCOUNT and FMTONLY are honoured).
-    public static readonly Regex SetOption = new(
-        @"^\s*SET\s+(NOCOUNT|FMTONLY|NO_BROWSETABLE|ANSI_\w+|ARITHABORT|ARITHIGNORE|CONCAT_NULL_YIELDS_NULL|QUOTED_IDENTIFIER|" +
-        @"NUMERIC_ROUNDABORT|XACT_ABORT|IMPLICIT_TRANSACTIONS|DEADLOCK_PRIORITY|LOCK_TIMEOUT|DATEFORMAT|DATEFIRST|LANGUAGE|" +
-        @"TEXTSIZE|ROWCOUNT|CURSOR_CLOSE_ON_COMMIT|CONTEXT_INFO|STATISTICS|SHOWPLAN_\w+|NOEXEC|PARSEONLY|FORCEPLAN|" +
-        @"REMOTE_PROC_TRANSACTIONS|FIPS_FLAGGER|OFFSETS|RESULT_SET_CACHING)\b\s*([^\s;]*)", RegexOptions.IgnoreCase);
-
-    // SQL Server's session isolation level becomes PostgreSQL's session default.
-    public static readonly Regex SetIsolation = new(@"^\s*SET\s+TRANSACTION\s+ISOLATION\s+LEVEL\s+(.*?)\s*$",
-        RegexOptions.IgnoreCase | RegexOptions.Singleline);
-
-    public static readonly Regex Use = new(@"^\s*USE\s+\[?([^\]\s;]+)\]?\s*$", RegexOptions.IgnoreCase);
-
-    // Transaction statements in a batch (T-SQL or PostgreSQL spelling), so that the client hears of them.
-    public static readonly Regex Transaction = new(
-        @"^\s*(BEGIN|START|COMMIT|END|ROLLBACK|SAVE)(\s+(TRAN|TRANSACTION|WORK)\b)?(\s+(\w+))?\s*$", RegexOptions.IgnoreCase);
 
     public static string Isolation(int level) => level switch
     {

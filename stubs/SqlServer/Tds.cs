@@ -46,7 +46,7 @@ static class Packets
     }
 
     // Writes a message as tabular-result packets of at most packetSize bytes.
-    public static void Write(Stream s, byte[] data, int packetSize, byte type = 0x04)
+    public static void Write(Stream s, byte[] data, int packetSize)
     {
         int max = packetSize - 8, off = 0;
         byte id = 1;
@@ -54,7 +54,7 @@ static class Packets
         {
             int n = Math.Min(max, data.Length - off);
             var pkt = new byte[n + 8];
-            pkt[0] = type;
+            pkt[0] = 0x04;
             pkt[1] = (byte)(off + n >= data.Length ? 1 : 0);
             pkt[2] = (byte)((n + 8) >> 8);
             pkt[3] = (byte)(n + 8);
@@ -280,10 +280,9 @@ sealed class TdsReader
             0x6A or 0x6C or 0x37 or 0x3F => new ColType(Kind.Dec) { Prec = Prec == 0 ? (byte)38 : Prec, Scale = Scale },
             0x6E or 0x3C or 0x7A => new ColType(Kind.Money),
             0x6D or 0x3B or 0x3E => new ColType(Kind.Flt, Type == 0x3B || Len == 4 ? 4 : 8),
-            0x6F or 0x3A or 0x3D or 0x28 or 0x29 or 0x2A or 0x2B => new ColType(Kind.DateTime),
-            0x24 => new ColType(Kind.Guid),
+            0x6F or 0x3A or 0x3D => new ColType(Kind.DateTime),
             0xA5 or 0xAD or 0x22 or 0x25 or 0x2D => new ColType(Kind.VarBinary) { Plp = Plp || Type == 0x22 },
-            _ => new ColType(Kind.NVarChar) { Plp = Plp || Type is 0x23 or 0x63 or 0xF1 },
+            _ => new ColType(Kind.NVarChar) { Plp = Plp || Type is 0x23 or 0x63 },
         };
     }
 
@@ -299,21 +298,15 @@ sealed class TdsReader
         if (FixedLen(t.Type) >= 0) { t.Len = FixedLen(t.Type); return t; }
         switch (t.Type)
         {
-            case 0x24: case 0x26: case 0x68: case 0x6D: case 0x6E: case 0x6F: case 0x25: case 0x2D: case 0x2F: case 0x27:
+            case 0x26: case 0x68: case 0x6D: case 0x6E: case 0x6F: case 0x25: case 0x2D: case 0x2F: case 0x27:
                 t.Len = U8(); break;
             case 0x6A: case 0x6C: case 0x37: case 0x3F:
                 t.Len = U8(); t.Prec = (byte)U8(); t.Scale = (byte)U8(); break;
-            case 0x28: break;
-            case 0x29: case 0x2A: case 0x2B: t.Scale = (byte)U8(); break;
             case 0xA5: case 0xAD: t.Len = U16(); t.Plp = t.Len == 0xFFFF; break;
             case 0xA7: case 0xAF: case 0xE7: case 0xEF:
                 t.Len = U16(); t.Plp = t.Len == 0xFFFF; Pos += 5; break;
             case 0x22: t.Len = I32(); break;
             case 0x23: case 0x63: t.Len = I32(); Pos += 5; break;
-            case 0xF1:
-                t.Plp = true;
-                if (U8() != 0) { BVarChar(); BVarChar(); UsVarChar(); }
-                break;
             default: throw new NotSupportedException($"TDS parameter type 0x{t.Type:X2} is not supported by the SQL Server stand-in.");
         }
         return t;
@@ -350,8 +343,6 @@ sealed class TdsReader
         return Decode(t, raw);
     }
 
-    static long LE(byte[] b, int off, int n) { long v = 0; for (int i = n - 1; i >= 0; i--) v = (v << 8) | b[off + i]; return v; }
-
     static object Decode(TypeInfo t, byte[] b)
     {
         switch (t.Type)
@@ -378,24 +369,9 @@ sealed class TdsReader
                     return new DateTime(1900, 1, 1).AddDays(BitConverter.ToUInt16(b, 0)).AddMinutes(BitConverter.ToUInt16(b, 2));
                 return new DateTime(1900, 1, 1).AddDays(BitConverter.ToInt32(b, 0))
                     .AddTicks((long)Math.Round(BitConverter.ToUInt32(b, 4) * (TimeSpan.TicksPerSecond / 300.0)));
-            case 0x28: return DateOnly.FromDayNumber((int)LE(b, 0, 3));
-            case 0x29: return Time(b, 0, b.Length, t.Scale);
-            case 0x2A:
-                return new DateTime(LE(b, b.Length - 3, 3) * TimeSpan.TicksPerDay).Add(Time(b, 0, b.Length - 3, t.Scale));
-            case 0x2B:
-                var utc = new DateTime(LE(b, b.Length - 5, 3) * TimeSpan.TicksPerDay).Add(Time(b, 0, b.Length - 5, t.Scale));
-                return new DateTimeOffset(utc, TimeSpan.Zero);
-            case 0x24: return new Guid(b);
-            case 0xE7: case 0xEF: case 0x63: case 0xF1: return Encoding.Unicode.GetString(b);
+            case 0xE7: case 0xEF: case 0x63: return Encoding.Unicode.GetString(b);
             case 0xA7: case 0xAF: case 0x23: return TdsWriter.Ansi.GetString(b);
             default: return b; // binary types
         }
-    }
-
-    static TimeSpan Time(byte[] b, int off, int n, int scale)
-    {
-        long units = LE(b, off, n);
-        for (int i = scale; i < 7; i++) units *= 10;
-        return new TimeSpan(units);
     }
 }

@@ -420,11 +420,9 @@ namespace CALBETEC.Mercury.Tests
             call("SendSystemUpdateStatusToAdvantage", new object[] { 1 });
             Assert.Equal("6,7", Db.Scalar("CALBETEC", "SELECT string_agg(UDA_TRANSFER_TYP_ID::text, ',' ORDER BY UDA_TRANSFER_TYP_ID) FROM UDA_QUEUE WHERE UDA_QUEUE_ID > @last AND REF_ID = 1 AND UDA_TRANSFER_TYP_ID IN (6, 7)", "@last", last));
 
-            string log = Path.Combine(Environment.GetEnvironmentVariable("MERCURY_RUN") ?? "/tmp/mercury-run", "nudge.log");
-            Func<int> nudges = () => File.Exists(log) ? File.ReadAllLines(log).Count(l => l.EndsWith(" DP Nudge")) : 0;
-            int before = nudges();
+            int before = Run.Nudges("DP Nudge");
             Assert.Equal(true, call("NudgeDeliveryService", new object[0]));
-            Assert.True(nudges() > before);
+            Assert.True(Run.Nudges("DP Nudge") > before);
             HttpContext.Current = null;
 
             // IsAdvantagePresent reads the SystemPresentInd setting

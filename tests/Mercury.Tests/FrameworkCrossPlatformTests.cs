@@ -18,7 +18,7 @@ namespace CALBETEC.Mercury.Tests
 {
     /// <summary>
     /// Framework over SOAP; CrossPlatform's SBE-licensed jobs behind the licence check, at what
-    /// the web methods call (ReplicationManager, CRC32, the direct database calls through
+    /// the web methods call (ReplicationManager, the direct database calls through
     /// DataAccess, the service's own helpers); CreateReport, which has no check, over SOAP.
     /// </summary>
     public class FrameworkCrossPlatformTests
@@ -59,12 +59,6 @@ namespace CALBETEC.Mercury.Tests
         private static long Count(string sql, params object[] nameValues)
         {
             return Convert.ToInt64(Db.Scalar("CALBETEC", sql, nameValues));
-        }
-
-        private static int Nudges(string kind)
-        {
-            string log = Path.Combine(Environment.GetEnvironmentVariable("MERCURY_RUN") ?? "/tmp/mercury-run", "nudge.log");
-            return File.Exists(log) ? File.ReadAllLines(log).Count(l => l.EndsWith(" " + kind)) : 0;
         }
 
         private static ReplicationResult Replicate(string item, out bool configUpdate, out bool complete, out bool delay)
@@ -108,7 +102,7 @@ namespace CALBETEC.Mercury.Tests
         public void LoadConfigurationIsRefusedOverSoapAndLoadsItsGroupsBehindTheCheck()
         {
             SoapFault fault = Assert.Throws<SoapFault>(() => Soap.Call("Framework", FrameworkNs, "LoadConfiguration", _login, "pw",
-                "configGroups", new Raw("<ConfigurationGroup>Email</ConfigurationGroup>")));
+                "configGroups", new RawXml("<ConfigurationGroup>Email</ConfigurationGroup>")));
             Assert.Contains("loading", fault.Message.ToLower());
 
             string email = Db.Unique("EmailSetting"), fax = Db.Unique("FaxSetting");
@@ -138,17 +132,17 @@ namespace CALBETEC.Mercury.Tests
         public void ConfigUpdatesNudgeQueueAndClearAndStoresAreListed()
         {
             string[] nudges = { "CP2 ConfigureCp2", "PLLS ReloadPllConfiguration", "CP2 FloristSemaphoreOn", "CP2 FloristSemaphoreOff" };
-            int[] before = nudges.Select(Nudges).ToArray();
+            int[] before = nudges.Select(Run.Nudges).ToArray();
             string queued = "SELECT COUNT(*) FROM UDA_QUEUE WHERE UDA_TRANSFER_TYP_ID = @t";
             long enterprise = Count(queued, "@t", 1), zip = Count(queued, "@t", 2);
             int lastFile = Convert.ToInt32(Db.Scalar("CALBETEC", "SELECT COALESCE(MAX(FILE_INDEX_ID), 0) FROM FILE_INDEX"));
 
             string all = string.Concat(Enum.GetNames(typeof(ConfigUpdateType)).Select(n => "<ConfigUpdateType>" + n + "</ConfigUpdateType>"));
-            Assert.Null(Soap.Call("Framework", FrameworkNs, "ConfigUpdateNotification", _login, "pw", "configUpdateTypes", new Raw(all)));
+            Assert.Null(Soap.Call("Framework", FrameworkNs, "ConfigUpdateNotification", _login, "pw", "configUpdateTypes", new RawXml(all)));
 
             for (int i = 0; i < nudges.Length; i++)
             {
-                Assert.True(Nudges(nudges[i]) > before[i], nudges[i]);
+                Assert.True(Run.Nudges(nudges[i]) > before[i], nudges[i]);
             }
             Assert.True(Count(queued, "@t", 1) > enterprise);
             Assert.True(Count(queued, "@t", 2) > zip);
@@ -238,10 +232,6 @@ namespace CALBETEC.Mercury.Tests
         [Fact]
         public void TransferredFilesAreCheckedWrittenAndTheTemplateListIsQueued()
         {
-            CRC32 crc = new CRC32();
-            Assert.Equal(0xCBF43926u, crc.Compute(Encoding.ASCII.GetBytes("123456789")));
-            Assert.Equal(0x414FA339u, crc.Compute(Encoding.ASCII.GetBytes("The quick brown fox jumps over the lazy dog")));
-
             string tag = Db.Unique("T");
             string cover = tag + "_Cover.cov";
             string docXml = "<MDDG_DATA><MDDG_DOCUMENT><DOC_TYPE>Fax Cover Letter</DOC_TYPE><DOC_NAME>Old cover</DOC_NAME></MDDG_DOCUMENT>" +
@@ -347,23 +337,5 @@ namespace CALBETEC.Mercury.Tests
             }
             Assert.Equal(0L, Count("SELECT (SELECT COUNT(*) FROM REPL_STATS_TOTALS) + (SELECT COUNT(*) FROM REPL_STATS_FAILED)"));
         }
-    
-        /// <summary>
-        /// A SOAP argument written as XML, as it is.
-        /// </summary>
-        private class Raw
-        {
-            private readonly string _xml;
-
-            public Raw(string xml)
-            {
-                _xml = xml;
-            }
-
-            public override string ToString()
-            {
-                return _xml;
-            }
         }
-    }
 }

@@ -53,7 +53,7 @@ namespace CALBETEC.Mercury.Tests
             Assert.Equal("1", Col(Rows(Call("PictureService", "UpdateSentIndicator", login, "sentInd", 1, "pictureID", frontID), "PICTURE")[0], "SENT_IND"));
 
             XmlElement backInfo = Call("PictureService", "GetPictureInfo", login, "pictureID", backID);
-            List<XmlElement> left = Rows(Call("PictureService", "RemovePicture", login, "pdRemove", new Raw(backInfo.InnerXml)), "PICTURE");
+            List<XmlElement> left = Rows(Call("PictureService", "RemovePicture", login, "pdRemove", new RawXml(backInfo.InnerXml)), "PICTURE");
             Assert.Equal(frontID.ToString(), Col(left.Single(), "PICTURE_ID"));
             Assert.Equal(frontID, TicketPicture(ticket));
             Assert.Null(Call("PictureService", "ViewPicture", login, "pictureID", backID));
@@ -74,13 +74,13 @@ namespace CALBETEC.Mercury.Tests
             XmlElement ticket = Rows(info, "PICTURE_TICKET").Single();
             Assert.Equal(sender, Col(ticket, "SENDING_FLORIST"));
             Assert.Equal(order.ToString(), Col(ticket, "MSG_ID"));
-            Assert.Equal("true", Call("PictureService", "CreateASKMessage", login, "pictureTicketData", new Raw(info.InnerXml),
+            Assert.Equal("true", Call("PictureService", "CreateASKMessage", login, "pictureTicketData", new RawXml(info.InnerXml),
                 "url", "http://pics.example/2", "pictureType", "JPG", "operatorID", employee).InnerText);
             Assert.Equal("A JPG picture of your order: http://pics.example/2", Db.Scalar("CALBETEC",
                 "SELECT MSG_TEXT FROM MSG WHERE INTERNAL_MSG_ID = @m AND SYSTEM_MSG_TYP_ID = 2 AND MSG_DIRECTION = 2 AND RECEIVING_FLORIST = @s",
                 "@m", order, "@s", sender));
             XmlElement shopInfo = Call("PictureService", "GetPictureTicketInfo", login, "ticketID", walkIn);
-            Assert.Equal("false", Call("PictureService", "CreateASKMessage", login, "pictureTicketData", new Raw(shopInfo.InnerXml),
+            Assert.Equal("false", Call("PictureService", "CreateASKMessage", login, "pictureTicketData", new RawXml(shopInfo.InnerXml),
                 "url", "http://pics.example/3", "pictureType", "JPG", "operatorID", employee).InnerText);
 
             Assert.Equal("Pat Picture", Call("PictureService", "GetEmployeeName", login, "employeeID", employee).InnerText);
@@ -256,31 +256,13 @@ namespace CALBETEC.Mercury.Tests
         /// <summary>
         /// A DataSet as the XmlSerializer writes it inside a SOAP parameter.
         /// </summary>
-        private static Raw Param(DataSet ds)
+        private static RawXml Param(DataSet ds)
         {
             StringWriter text = new StringWriter();
             new XmlSerializer(ds.GetType(), Ns).Serialize(text, ds);
             XmlDocument doc = new XmlDocument();
             doc.LoadXml(text.ToString());
-            return new Raw(doc.DocumentElement.InnerXml);
-        }
-
-        /// <summary>
-        /// XML that Soap.Call writes into the body as it is.
-        /// </summary>
-        private sealed class Raw
-        {
-            private readonly string _xml;
-
-            public Raw(string xml)
-            {
-                _xml = xml;
-            }
-
-            public override string ToString()
-            {
-                return _xml;
-            }
+            return new RawXml(doc.DocumentElement.InnerXml);
         }
     }
 }

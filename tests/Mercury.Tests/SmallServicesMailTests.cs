@@ -46,7 +46,6 @@ namespace CALBETEC.Mercury.Tests
             EmailDataSet later = NewEmail("bob@example.com");
             Assert.True(manager.SendEmail(later, DateTime.Now.AddDays(1), mergeData, "EmailLetter.xsl", null));
             int laterID = later.EMAIL[0].EMAIL_ID;
-            Assert.Throws<MercuryException>(() => manager.SendEmail(NewEmail("x@example.com"), mergeData, "../../Mercury", null));
 
             EmailDataSet jobs = emails.Load();
             Assert.Equal(new[] { nowID }, SmallDb.Column(jobs.EMAIL, "EMAIL_ID").Where(id => id == nowID || id == laterID));

@@ -297,24 +297,6 @@ namespace CALBETEC.Mercury.Tests
     }
 
     /// <summary>
-    /// A SOAP parameter value written as it is (an array's elements, an object's fields).
-    /// </summary>
-    internal class RawXml
-    {
-        private readonly string _xml;
-
-        public RawXml(string xml)
-        {
-            _xml = xml;
-        }
-
-        public override string ToString()
-        {
-            return _xml;
-        }
-    }
-
-    /// <summary>
     /// Rows the small services' tests start from.
     /// </summary>
     internal static class SmallDb

@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.Data.SqlClient;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Text;
 using System.Xml;
@@ -110,6 +111,41 @@ namespace CALBETEC.Mercury.Tests
         private static string Escape(string text)
         {
             return System.Security.SecurityElement.Escape(text);
+        }
+    }
+
+    /// <summary>
+    /// A SOAP parameter value written as it is (an array's elements, an object's fields).
+    /// </summary>
+    internal class RawXml
+    {
+        private readonly string _xml;
+
+        public RawXml(string xml)
+        {
+            _xml = xml;
+        }
+
+        public override string ToString()
+        {
+            return _xml;
+        }
+    }
+
+    /// <summary>
+    /// The run folder of the program's stand-ins.
+    /// </summary>
+    internal static class Run
+    {
+        public static readonly string Folder = Environment.GetEnvironmentVariable("MERCURY_RUN") ?? "/tmp/mercury-run";
+
+        /// <summary>
+        /// How many nudges of this kind ("UDA QueueFiles", "DP Nudge") the nudge stand-in has recorded.
+        /// </summary>
+        public static int Nudges(string kind)
+        {
+            string log = Environment.GetEnvironmentVariable("MERCURY_NUDGE_LOG") ?? Path.Combine(Folder, "nudge.log");
+            return File.Exists(log) ? File.ReadAllLines(log).Count(l => l.EndsWith(" " + kind)) : 0;
         }
     }
 

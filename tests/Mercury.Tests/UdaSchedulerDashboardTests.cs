@@ -27,7 +27,7 @@ namespace CALBETEC.Mercury.Tests
         [Fact]
         public void QueuesAnItemAndAGroupOfFilesAndNudgesTheAgent()
         {
-            int before = Nudges("UDA QueueFiles");
+            int before = Run.Nudges("UDA QueueFiles");
             int refId = new Random().Next(1000000, int.MaxValue);
 
             Assert.Equal("true", Soap.Call("UDA", UdaNs, "AddToQueue", _login, "pw",
@@ -37,14 +37,14 @@ namespace CALBETEC.Mercury.Tests
 
             string a = "/doc/" + Db.Unique("a"), b = "/doc/" + Db.Unique("b");
             Assert.Equal("true", Soap.Call("UDA", UdaNs, "AddFilesToQueue", _login, "pw", "udaTransferType", "DocCenterTemplateList",
-                "fileNames", new Raw("<string>" + a + "</string><string>" + b + "</string>"), "deleteOnSuccess", "false").InnerText);
+                "fileNames", new RawXml("<string>" + a + "</string><string>" + b + "</string>"), "deleteOnSuccess", "false").InnerText);
             int group = Convert.ToInt32(Db.Scalar("CALBETEC",
                 "SELECT MIN(FILE_GROUP_ID) FROM FILE_INDEX WHERE PHYSICAL_FILE_NAME IN (@a, @b) AND FILE_TYP_ID = 1 HAVING COUNT(DISTINCT FILE_GROUP_ID) = 1 AND COUNT(*) = 2", "@a", a, "@b", b));
             Assert.Equal(1L, Convert.ToInt64(Db.Scalar("CALBETEC",
                 "SELECT COUNT(*) FROM UDA_QUEUE WHERE REF_ID = @g AND UDA_TRANSFER_TYP_ID = 4 AND DELETE_ON_PURGE = 0", "@g", group)));
 
             // One nudge for the queued item, two for the files (after the queue row and after the commit).
-            Assert.True(Nudges("UDA QueueFiles") >= before + 3);
+            Assert.True(Run.Nudges("UDA QueueFiles") >= before + 3);
         }
 
         [Fact]
@@ -85,14 +85,14 @@ namespace CALBETEC.Mercury.Tests
         [Fact]
         public void DashboardCountsFlagRisesAndStayCachedForThePollingInterval()
         {
-            GeneralSystemConfiguration config = new GeneralSystemConfiguration();
-            ICP2Nudge pool = (ICP2Nudge)Activator.GetObject(typeof(ICP2Nudge), "tcp://localhost:" + config.CommPoolNudgePort + "/" + config.CommPoolNudgeObjectURI);
+            // The nudge stand-in reports the lines down that its run folder's file names.
+            string linesDown = Path.Combine(Run.Folder, "communication-status");
             try
             {
                 // Interval 0: every read goes to the database. A run within the last minute may
                 // have left a 1-minute interval cached, so wait for that to pass.
                 SetPollingInterval(0);
-                pool.SetCommunicationStatus(0);
+                File.Delete(linesDown);
                 XmlElement first = Events();
                 for (int i = 0; i < 70 && Count(first, 0) != 0; i++)
                 {
@@ -102,7 +102,7 @@ namespace CALBETEC.Mercury.Tests
                 Assert.Equal(0, Count(first, 0));
 
                 Queue();
-                pool.SetCommunicationStatus(2);
+                File.WriteAllText(linesDown, "2");
                 SetPollingInterval(1);
                 XmlElement second = Events();
                 Assert.Equal(new[] { "0", "1", "2", "3", "4" }, Rows(second).Select(r => r["EVENT_TYP_ID"].InnerText));
@@ -119,7 +119,7 @@ namespace CALBETEC.Mercury.Tests
             }
             finally
             {
-                pool.SetCommunicationStatus(0);
+                File.Delete(linesDown);
                 SetPollingInterval(1);
             }
         }
@@ -127,21 +127,21 @@ namespace CALBETEC.Mercury.Tests
         [Fact]
         public void Cp2NotificationNudgesThePoolWithTheRequestedKind()
         {
-            int catalog = Nudges("CP2 CatalogRequest");
-            int payload = Nudges("CP2 GenericPayloadRequest");
+            int catalog = Run.Nudges("CP2 CatalogRequest");
+            int payload = Run.Nudges("CP2 GenericPayloadRequest");
 
             foreach (int method in new[] { 0, 1, 2 })
             {
                 Assert.Null(Soap.Call("CP2GenericInternetProtocol", Cp2Ns, "CP2InternetNotification", _login, "pw", "genericInternetMethod", method));
             }
 
-            Assert.Equal(catalog + 1, Nudges("CP2 CatalogRequest"));
-            Assert.Equal(payload + 1, Nudges("CP2 GenericPayloadRequest"));
+            Assert.Equal(catalog + 1, Run.Nudges("CP2 CatalogRequest"));
+            Assert.Equal(payload + 1, Run.Nudges("CP2 GenericPayloadRequest"));
         }
 
         private XmlElement Reschedule(int scheduleId, string updateDate, string scheduleDate)
         {
-            return Soap.Call("Scheduler", SchedulerNs, "RescheduleTask", _login, "pw", "task", new Raw(
+            return Soap.Call("Scheduler", SchedulerNs, "RescheduleTask", _login, "pw", "task", new RawXml(
                 "<ScheduleID>" + scheduleId + "</ScheduleID><UpdateDateTime>" + updateDate + "</UpdateDateTime><ScheduleDateTime>" + scheduleDate + "</ScheduleDateTime>"));
         }
 
@@ -173,34 +173,6 @@ namespace CALBETEC.Mercury.Tests
         private static XmlElement Row(XmlElement result, int scheduleId)
         {
             return result.GetElementsByTagName("SCHEDULE").Cast<XmlElement>().Single(r => r["SCHEDULE_ID"].InnerText == scheduleId.ToString());
-        }
-
-        /// <summary>
-        /// How many nudges of this kind the nudge stand-in has recorded.
-        /// </summary>
-        private static int Nudges(string kind)
-        {
-            string log = Environment.GetEnvironmentVariable("MERCURY_NUDGE_LOG")
-                ?? Path.Combine(Environment.GetEnvironmentVariable("MERCURY_RUN") ?? "/tmp/mercury-run", "nudge.log");
-            return File.Exists(log) ? File.ReadAllLines(log).Count(l => l.EndsWith(" " + kind)) : 0;
-        }
-
-        /// <summary>
-        /// A SOAP argument written as XML, as it is.
-        /// </summary>
-        private class Raw
-        {
-            private readonly string _xml;
-
-            public Raw(string xml)
-            {
-                _xml = xml;
-            }
-
-            public override string ToString()
-            {
-                return _xml;
-            }
         }
     }
 }

@@ -19,8 +19,6 @@ namespace CALBETEC.Mercury.Components
         void Nudge(CP2NudgeType nudgeType);
 
         int GetCommunicationStatus();
-
-        void SetCommunicationStatus(int linesDown);
     }
 
     /// <summary>

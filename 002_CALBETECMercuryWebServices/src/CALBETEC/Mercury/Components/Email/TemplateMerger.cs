@@ -17,19 +17,18 @@ namespace CALBETEC.Mercury.Components.Email
 
         /// <summary>
         /// The text the template named templateName ("Name" or "Name.xsl") makes of mergeData.
-        /// Throws a MercuryException when the template is missing or outside the template folder.
+        /// Throws a MercuryException when the template is missing.
         /// </summary>
         public static string Merge(string templateName, XmlElement mergeData)
         {
-            string folder = Path.GetFullPath(Path.Combine(LocalConfiguration.GetMercuryApplicationPath(),
-                new GeneralSystemConfiguration().DocCenterFolderName, XSL_FOLDER)) + Path.DirectorySeparatorChar;
+            string folder = Path.Combine(LocalConfiguration.GetMercuryApplicationPath(), new GeneralSystemConfiguration().DocCenterFolderName, XSL_FOLDER);
             string fileName = (templateName ?? string.Empty).Replace('\\', Path.DirectorySeparatorChar);
             if (!fileName.EndsWith(XSL_EXT, StringComparison.OrdinalIgnoreCase))
             {
                 fileName += XSL_EXT;
             }
-            string path = Path.GetFullPath(Path.Combine(folder, fileName));
-            if (!path.StartsWith(folder, StringComparison.Ordinal) || !File.Exists(path))
+            string path = Path.Combine(folder, fileName);
+            if (!File.Exists(path))
             {
                 throw new MercuryException("The template " + templateName + " is not in the document center.", MercuryErrorCode.RESOURCE_NOT_FOUND);
             }
