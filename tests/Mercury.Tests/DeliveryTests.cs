@@ -385,8 +385,18 @@ namespace CALBETEC.Mercury.Tests
             back.END_MILEAGE = 140;
             trucks.SaveTruckReturn(returns, false);
             Assert.False(returns.HasErrors);
-            back = trucks.LoadTruckReturn(day, store, "").TruckReturn.Cast<TruckReturnDataset.TruckReturnRow>().Single();
+            returns = trucks.LoadTruckReturn(day, store, "");
+            back = returns.TruckReturn.Cast<TruckReturnDataset.TruckReturnRow>().Single();
             Assert.Equal(day.AddHours(17) + " 40", back.RETURN_DATETIME + " " + (back.END_MILEAGE - back.START_MILEAGE));
+            // An edit of the loaded return is saved; saved again, its loaded values are no longer
+            // the stored ones, so it gets the row error and the database keeps the first edit.
+            back.END_MILEAGE = 150;
+            trucks.SaveTruckReturn(returns, false);
+            Assert.False(returns.HasErrors);
+            back.END_MILEAGE = 160;
+            trucks.SaveTruckReturn(returns, false);
+            Assert.True(returns.HasErrors);
+            Assert.Equal(150, Db.Scalar("CALBETEC", "SELECT END_MILEAGE FROM DELIVERY_ROUTE_TRUCK_RETURN WHERE ROUTE_ID = @r", "@r", route));
 
             // LoadTruckStop, SaveDeliveryStatus: Ann delivered, Bob not at home
             int delivered = Insert("INSERT INTO NOTE_CODE (CODE, FAILED_IND) VALUES (@c, 0) RETURNING NOTE_CODE_ID", "@c", tag + "OK");

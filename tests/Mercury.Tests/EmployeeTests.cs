@@ -21,7 +21,7 @@ namespace CALBETEC.Mercury.Tests
             string login = Db.Unique("emp");
             Db.CreateEmployee(login, "secret1", "Ann", surname);
             Db.CreateEmployee(Db.Unique("emp"), "secret2", "Bob", surname);
-            Db.CreateEmployee(Db.Unique("emp"), "secret3", "Cy", surname);
+            Db.CreateEmployee(Db.Unique("emp"), "secret3", null, surname);
             Db.CreateEmployee(Db.Unique("emp"), "secret4", "Dee", Db.Unique("Other"));
 
             XmlElement all = Soap.Call("Employee", Soap.Namespace, "EmployeeSearch", login, "secret1", "EmployeeSearchString", surname, "TopN", 10);

@@ -319,7 +319,8 @@ namespace CALBETEC.Mercury.Tests
                 "<DATA_ITEM TYPE=\"SALE\" KEY=\"" + tag + "S\"><CUST_ID>1</CUST_ID><STORE_ID>1</STORE_ID><SALE_DATE>2026-12-01</SALE_DATE><SALE_AMT>10.00</SALE_AMT></DATA_ITEM>",
                 "<DATA_ITEM TYPE=\"SALE\" KEY=\"" + tag + "F\"><CUST_ID>1</CUST_ID><STORE_ID>1</STORE_ID><SALE_DATE>2026-12-01</SALE_DATE><SALE_AMT>ten</SALE_AMT></DATA_ITEM>",
             };
-            Assert.Equal("Success Success Success Success Success Failure", string.Join(" ", items.Select(i => Replicate(i).Status)));
+            ReplicationResult[] replicated = items.Select(i => Replicate(i)).ToArray();
+            Assert.Equal("Success Success Success Success Success Failure", string.Join(" ", replicated.Select(r => r.Status)));
 
             string[] expected = { tag + "E", tag + "P", tag + "T", tag + "C", " failed 1" };
             string[] reports = { "MergedEmployees", "MergedProducts", "MergedTaxCodes", "MergedCustomerCategories", "ConvertedSales" };
@@ -332,7 +333,8 @@ namespace CALBETEC.Mercury.Tests
                 Assert.Contains(lines, l => l.Contains(expected[i]) && l.Length <= 80);
                 if (i == 4)
                 {
-                    Assert.Contains(lines, l => l.StartsWith("Failed " + tag + "F: "));
+                    // The failure's reason is the database's one-line message.
+                    Assert.Contains(lines, l => l == "Failed " + tag + "F: " + replicated[5].DetailedResultMessage);
                 }
             }
             Assert.Equal(0L, Count("SELECT (SELECT COUNT(*) FROM REPL_STATS_TOTALS) + (SELECT COUNT(*) FROM REPL_STATS_FAILED)"));

@@ -346,10 +346,11 @@ namespace CALBETEC.Mercury.Tests
             Assert.Equal(new[] { tag + "RadioGC1", tag + "Flyer" },
                 Rows(new ReferralTypeDataAccess().Load().REFERRAL_TYPE).Where(r => ((string)r["DESCRIPTION"]).StartsWith(tag)).Select(r => "" + r["DESCRIPTION"] + r["GIFT_CERTIFICATE_CD"]));
 
-            // GetReferralCodeReportInformation: campaign X (radio) ran yesterday, Y (flyer) a month ago;
-            // two radio sales, one flyer sale and one voided flyer sale.
+            // GetReferralCodeReportInformation: campaign X (radio) ran yesterday, Y (flyer) a month ago,
+            // Z (radio too) never; two radio sales, one flyer sale and one voided flyer sale.
             int x = Insert("INSERT INTO CAMPAIGN (NAME, LIST_CATEGORY_ID, EXECUTION_MODE_IND, REFERRAL_TYP_ID) VALUES (@n, 1, 1, @r) RETURNING ID", "@n", tag + "X", "@r", radio);
             int y = Insert("INSERT INTO CAMPAIGN (NAME, LIST_CATEGORY_ID, EXECUTION_MODE_IND, REFERRAL_TYP_ID) VALUES (@n, 1, 1, @r) RETURNING ID", "@n", tag + "Y", "@r", flyer);
+            Insert("INSERT INTO CAMPAIGN (NAME, LIST_CATEGORY_ID, EXECUTION_MODE_IND, REFERRAL_TYP_ID) VALUES (@n, 1, 1, @r) RETURNING ID", "@n", tag + "Z", "@r", radio);
             Insert("INSERT INTO CAMPAIGN_RESULT (CAMPAIGN_ID, EXECUTION_DATE, CUSTOMER_COUNT) VALUES (@x, now() - interval '1 day', 5), (@y, now() - interval '30 days', 9) RETURNING 0", "@x", x, "@y", y);
             int sale = Random.Next(100000000, int.MaxValue - 10);
             Insert("INSERT INTO SALE (ID, CUST_ID, SALE_TYP_ID, STORE_ID, SALE_DATE, SALE_AMT, SALE_STATUS_ID, REFERRAL_TYP_ID) VALUES " +
@@ -366,7 +367,7 @@ namespace CALBETEC.Mercury.Tests
 
             report.Load(false, new object[] { x }, null, DateTime.Now.AddDays(-2), out results, out orders, out summary);
             Assert.Equal(new[] { 5 }, Rows(results.CAMPAIGN_RESULT).Select(r => (int)r["CUSTOMER_COUNT"]));
-            Assert.Equal(new[] { sale, sale + 1 }, Rows(orders.CAMPAIGN_ORDER).Select(r => (int)r["SALE_ID"]));
+            Assert.Equal(new[] { sale + " " + x, sale + 1 + " " + x }, Rows(orders.CAMPAIGN_ORDER).Select(r => r["SALE_ID"] + " " + r["CAMPAIGN_ID"]));
             Assert.Equal(0, summary.REFERRAL_CODE_SUMMARY.Count);
 
             // Without filters: the results of the last 14 days, the sales of the last 90.

@@ -29,7 +29,7 @@ namespace CALBETEC.Mercury.Tests
             Assert.Equal(1, _client.Initialize());
             int first = _client.GetNewID("SALE");
             Assert.True(first > 0);
-            Assert.Equal(first + 1, _client.GetNewID("SALE"));
+            Assert.True(_client.GetNewID("SALE") > first); // other tests draw from the counter too
 
             string sale = "<sale xmlns=\"" + SALE_NS + "\" ID=\"" + first + "\" SALE_TYPE_ID=\"4\" STORE_ID=\"1\"><tickets><ticket TICKET_POSITION=\"1\">" +
                 "<items><item ITEM_NUM=\"1\" AMT=\"5\"/></items></ticket></tickets><payments><payment PAYMENT_TYPE_ID=\"1\" AMT=\"5\"/></payments></sale>";

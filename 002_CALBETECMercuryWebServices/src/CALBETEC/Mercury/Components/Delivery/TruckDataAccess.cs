@@ -26,12 +26,14 @@ namespace CALBETEC.Mercury.Components.Delivery
             "s.DELIVERED_DATETIME FROM DELIVERY_ROUTE_STOP s LEFT JOIN DELIVERY_ORDER o ON o.TICKET_ID = s.TICKET_ID " +
             "WHERE s.ROUTE_ID = @routeId ORDER BY s.STOP_NUMBER";
 
-        // A route without a return row yet reads as one whose return columns are all null.
+        // A route without a return row yet reads as one whose return columns are all null; a stored
+        // row is compared with the loaded values by the update.
         private const string SAVE_RETURN_SQL =
             "INSERT INTO DELIVERY_ROUTE_TRUCK_RETURN AS x (ROUTE_ID, RETURN_DATETIME, START_MILEAGE, END_MILEAGE, NOTE) " +
             "SELECT @routeId, @returned::timestamp(0), @startMileage::int, @endMileage::int, @note::text " +
             "WHERE @overwrite = 1 OR (@oReturned::timestamp(0) IS NULL AND @oStartMileage::int IS NULL " +
             "AND @oEndMileage::int IS NULL AND @oNote::text IS NULL) " +
+            "OR EXISTS (SELECT 1 FROM DELIVERY_ROUTE_TRUCK_RETURN WHERE ROUTE_ID = @routeId) " +
             "ON CONFLICT (ROUTE_ID) DO UPDATE SET RETURN_DATETIME = EXCLUDED.RETURN_DATETIME, " +
             "START_MILEAGE = EXCLUDED.START_MILEAGE, END_MILEAGE = EXCLUDED.END_MILEAGE, NOTE = EXCLUDED.NOTE " +
             "WHERE @overwrite = 1 OR (x.RETURN_DATETIME::timestamp(0) IS NOT DISTINCT FROM @oReturned::timestamp(0) " +

@@ -12,7 +12,7 @@ namespace CALBETEC.Mercury.Components.Employee
     {
         private const string EMPLOYEE_SEARCH_SQL =
             "SELECT EMPLOYEE_ID, LOGIN_NAME, FIRST_NAME, LAST_NAME FROM EMPLOYEE " +
-            "WHERE FIRST_NAME || ' ' || LAST_NAME ILIKE '%' || COALESCE(@search, '') || '%' " +
+            "WHERE COALESCE(FIRST_NAME, '') || ' ' || COALESCE(LAST_NAME, '') ILIKE '%' || COALESCE(@search, '') || '%' " +
             "OR LOGIN_NAME ILIKE '%' || COALESCE(@search, '') || '%' " +
             "ORDER BY LAST_NAME, FIRST_NAME LIMIT @topN";
 

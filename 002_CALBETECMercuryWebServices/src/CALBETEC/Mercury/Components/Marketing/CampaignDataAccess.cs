@@ -47,15 +47,17 @@ namespace CALBETEC.Mercury.Components.Marketing
         private const string RESULT_SQL =
             "SELECT r.CAMPAIGN_RESULT_ID, r.CAMPAIGN_ID, c.NAME AS CAMPAIGN_NAME, r.EXECUTION_DATE, r.CUSTOMER_COUNT " +
             "FROM CAMPAIGN_RESULT r JOIN CAMPAIGN c ON c.ID = r.CAMPAIGN_ID WHERE TRUE";
-        // A campaign's orders are the sales, not voided (status 4), that carry its referral code.
+        // A campaign's orders are the sales, not voided (status 4), that carry its referral code. Each
+        // sale is listed once, under the first campaign ({0}: of the filtered ones) with its code.
         private const string ORDER_SQL =
             "SELECT s.ID AS SALE_ID, c.ID AS CAMPAIGN_ID, c.NAME AS CAMPAIGN_NAME, s.REFERRAL_TYP_ID, s.CUST_ID, s.SALE_DATE, s.SALE_AMT " +
-            "FROM SALE s LEFT JOIN CAMPAIGN c ON c.REFERRAL_TYP_ID = s.REFERRAL_TYP_ID " +
+            "FROM SALE s LEFT JOIN LATERAL (SELECT ID, NAME FROM CAMPAIGN WHERE REFERRAL_TYP_ID = s.REFERRAL_TYP_ID{0} ORDER BY ID LIMIT 1) c ON true " +
             "WHERE s.REFERRAL_TYP_ID IS NOT NULL AND s.SALE_STATUS_ID <> 4";
         private const string SUMMARY_SQL =
             "SELECT s.REFERRAL_TYP_ID, t.DESCRIPTION, COUNT(*)::int AS ORDER_COUNT, SUM(s.SALE_AMT) AS ORDER_TOTAL " +
             "FROM SALE s JOIN REFERRAL_TYPE t ON t.REFERRAL_TYP_ID = s.REFERRAL_TYP_ID WHERE s.SALE_STATUS_ID <> 4";
         private const string RESULT_CAMPAIGN = " AND r.CAMPAIGN_ID = ANY(string_to_array(@campaignIds, ',')::int[])";
+        private const string ORDER_CAMPAIGN = " AND ID = ANY(string_to_array(@campaignIds, ',')::int[])";
         private const string REFERRAL_FILTER = " AND {0}.REFERRAL_TYP_ID = ANY(string_to_array(@refCodeIds, ',')::int[])";
         private const string SALE_CAMPAIGN = " AND s.REFERRAL_TYP_ID IN (SELECT REFERRAL_TYP_ID FROM CAMPAIGN WHERE ID = ANY(string_to_array(@campaignIds, ',')::int[]))";
         private const string ORDER_DEFAULT_RANGE = " AND s.SALE_DATE > now() - interval '90 days' AND s.SALE_DATE < now() + interval '7 days'";
@@ -141,7 +143,7 @@ namespace CALBETEC.Mercury.Components.Marketing
             DataAccess.ExecuteDataset(Database, CommandType.Text, resultSql + " ORDER BY r.EXECUTION_DATE, r.CAMPAIGN_RESULT_ID",
                 campaignResultDataSet, Parameters(campaignIds, refCodeIds, minExecution));
 
-            string orderSql = Filter(ORDER_SQL, campaignIds, refCodeIds) + (filtered ? "" : ORDER_DEFAULT_RANGE);
+            string orderSql = Filter(string.Format(ORDER_SQL, campaignIds == null ? "" : ORDER_CAMPAIGN), campaignIds, refCodeIds) + (filtered ? "" : ORDER_DEFAULT_RANGE);
             DataAccess.ExecuteDataset(Database, CommandType.Text, orderSql + " ORDER BY s.SALE_DATE, s.ID",
                 campaignOrderDataSet, Parameters(campaignIds, refCodeIds, null));
         }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Data.SqlClient;
 using System.Xml;
 using CALBETEC.Mercury.Common;
 using CALBETEC.Mercury.Common.Data;
@@ -136,10 +137,11 @@ namespace CALBETEC.Mercury.Components.Replication
                 Log.Write(LogLevel.Error, "Unable to replicate {0} {1}.", ex, type, key);
                 result.Status = ReplicationResult.ReplicationResultStatus.Failure;
                 result.SummaryResultMessage = "Unable to replicate " + type + " " + key + ".";
-                result.DetailedResultMessage = ex.Message;
+                // Mono's SqlException.Message repeats the server's text; the error itself is exact.
+                result.DetailedResultMessage = ex is SqlException ? ((SqlException)ex).Errors[0].Message : ex.Message;
                 if (type == "SALE")
                 {
-                    RecordFailedSale(key, ex.Message);
+                    RecordFailedSale(key, result.DetailedResultMessage);
                 }
             }
             return result;
