@@ -132,7 +132,9 @@ CREATE TABLE PRODUCT_CATEGORY (
     NAME varchar(50) NOT NULL
 );
 
--- A store's products (WIRE_PRODUCT_CODE.PRODUCT_ID is PRODUCT.ID).
+-- A store's products (WIRE_PRODUCT_CODE.PRODUCT_ID is PRODUCT.ID). PRODUCT_STATEMENT_CATEGORY_ID
+-- sorts the product's lines on a receipt: 4 delivery charges, 3 relay charges, any other the
+-- subtotal.
 CREATE TABLE PRODUCT (
     ID serial PRIMARY KEY,
     STORE_ID int NOT NULL,
@@ -140,6 +142,7 @@ CREATE TABLE PRODUCT (
     DESCRIPTION varchar(255),
     PRICE numeric(12,2) NOT NULL DEFAULT 0,
     PRODUCT_CATEGORY_ID int REFERENCES PRODUCT_CATEGORY,
+    PRODUCT_STATEMENT_CATEGORY_ID int,
     OCCASION_ID int,
     QUICK_PICK_IND smallint NOT NULL DEFAULT 0,
     ACTIVE_IND smallint NOT NULL DEFAULT 1

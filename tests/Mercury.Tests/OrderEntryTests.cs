@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Linq;
 using System.Xml;
 using CALBETEC.Mercury.Common;
 using CALBETEC.Mercury.Components.OrderEntry;
@@ -76,6 +77,8 @@ namespace CALBETEC.Mercury.Tests
             NewSale s = new NewSale(_save.GetNewID("SALE"), Store(), 2).Item(0, 20m).Item(0, 2m).Item(1, 30m)
                 .Payment(2, 40m, "4111111111111111").Payment(1, 12m, null).Recipient(1, "Rosa", "555-0199");
             s.Answer(3, "web").Answer(4, "no").CardRecipient(0, "Ann").CardRecipient(0, "Bob");
+            ((ItemDataSet._ItemRow)s.Items._Item.Rows[1]).ITEM_EXT_REF = Convert.ToInt32(Db.Scalar("CALBETEC",
+                "INSERT INTO PRODUCT (STORE_ID, PROD_CODE, PRODUCT_STATEMENT_CATEGORY_ID) VALUES (1, @c, 4) RETURNING ID", "@c", Db.Unique("DLV")));
             s.Save();
             int saleID = s.SaleID;
 
@@ -84,8 +87,10 @@ namespace CALBETEC.Mercury.Tests
             Assert.Equal(new short[] { 1, 2 }, new[] { ((TicketDataSet.TicketRow)tickets.Ticket.Rows[0]).TICKET_POSITION, ((TicketDataSet.TicketRow)tickets.Ticket.Rows[1]).TICKET_POSITION });
             int recipientID = ((TicketDataSet.TicketRow)tickets.Ticket.Rows[1]).RECIPIENT_ID;
             Assert.Equal(2, _get.GetItems(s.TicketIDs[0])._Item.Rows.Count);
-            Assert.Equal(3, _get.GetItemsPerSale(saleID)._Item.Rows.Count);
-            Assert.Equal(2, _get.GetPayments(saleID).Payment.Rows.Count);
+            // The POS receipt reads each item's statement category (its product's: 4 a delivery
+            // charge) and each payment's processed flag, as the client does, without a null check.
+            Assert.Equal(new[] { 0, 4, 0 }, _get.GetItemsPerSale(saleID)._Item.Cast<ItemDataSet._ItemRow>().Select(i => i.PRODUCT_STATEMENT_CATEGORY_ID));
+            Assert.Equal(new short[] { 0, 0 }, _get.GetPayments(saleID).Payment.Cast<PaymentDataSet.PaymentRow>().Select(p => p.PROCESSED_IND));
             CreditCardPaymentDataSet.GetCreditCardPaymentsRow card = (CreditCardPaymentDataSet.GetCreditCardPaymentsRow)_get.GetCreditCardPayments(saleID).GetCreditCardPayments.Rows[0];
             Assert.Equal("XXXXXXXXXXXX1111", card.CREDIT_CARD_NBR);
             Assert.Equal(40m, card.CHARGE_AMT);
@@ -223,11 +228,17 @@ namespace CALBETEC.Mercury.Tests
             Assert.Equal("Dora Designer", ((TicketStatusDataSet.GetTicketStatusRow)status.GetTicketStatus.Rows[0]).DesignerDesigner);
             Assert.Equal("Unassigned", ((TicketStatusDataSet.GetTicketStatusRow)status.GetTicketStatus.Rows[1]).DesignerStatus);
 
+            // Re-saved as the client sends it, with the designer taken off: the item takes the null.
+            ((ItemDataSet._ItemRow)s.Items._Item.Rows[0]).SetDESIGNER_IDNull();
+            s.Save();
+            Assert.Equal("Unassigned", ((TicketStatusDataSet.GetTicketStatusRow)_get.GetTicketStatus(s.SaleID).GetTicketStatus.Rows[0]).DesignerStatus);
+
             Assert.Equal(2, _get.SaveTicketStatus(s.SaleID, 3, new DateTime(2030, 1, 2, 10, 0, 0)));
             foreach (TicketStatusDataSet.GetTicketStatusRow row in _get.GetTicketStatus(s.SaleID).GetTicketStatus.Rows)
             {
                 Assert.Equal("3", row.DeliveryStatus);
                 Assert.Equal(new DateTime(2030, 1, 2, 10, 0, 0), row.DeliveryDate);
+                Assert.True(row.IsDeliveryDriverNull());
             }
             Assert.Equal(0, _get.SaveTicketStatus(-9, 3, DateTime.Now));
         }
@@ -310,6 +321,10 @@ namespace CALBETEC.Mercury.Tests
             Assert.Equal(0m, Db.Scalar("CALBETEC", "SELECT sum(AMT_PAID) FROM TICKET WHERE SALE_ID = @id", "@id", s.SaleID));
             Assert.True(_save.AllocatePayment(payments, 1, s.StoreID, s.SaleID, 15m));
             Assert.Equal(1, Convert.ToInt32(Db.Scalar("CALBETEC", "SELECT PAID_IN_FULL FROM TICKET WHERE ID = @id", "@id", s.TicketIDs[0])));
+            Assert.Equal(5m, Db.Scalar("CALBETEC", "SELECT AMT_PAID FROM TICKET WHERE ID = @id", "@id", s.TicketIDs[1]));
+            // The client sends AMT_PAID 0 with every save; the allocated amount stays.
+            s.Tickets.Ticket[1].AMT_PAID = 0m;
+            s.Save();
             Assert.Equal(5m, Db.Scalar("CALBETEC", "SELECT AMT_PAID FROM TICKET WHERE ID = @id", "@id", s.TicketIDs[1]));
 
             string shorthand = Db.Unique("FH");

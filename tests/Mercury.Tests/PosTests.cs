@@ -118,6 +118,12 @@ namespace CALBETEC.Mercury.Tests
             int terminal = NewTerminal().TERMINAL_ID;
             int sale = NewSale(store, 5, customer, 70, 5, DateTime.Now), payment = NewSale(store, 8, customer, 40, 0, DateTime.Now);
             NewTicket(sale, 75, 20, null);
+            // Neither a cancelled sale nor one paid in cash at the counter adds to the balance.
+            int cancelled = NewSale(store, 5, customer, 100, 0, DateTime.Now), paid = NewSale(store, 5, customer, 25, 0, DateTime.Now);
+            NewTicket(cancelled, 100, 0, null);
+            NewTicket(paid, 25, 0, null);
+            Db.Scalar("CALBETEC", "UPDATE SALE SET SALE_STATUS_ID = 4 WHERE ID = @c; INSERT INTO SALE_PAYMENT (SALE_ID, ITEM_NUM, PAYMENT_TYP_ID, AMT) VALUES (@p, 1, 1, 25)",
+                "@c", cancelled, "@p", paid);
 
             int session = (int)Save(terminal, null, OPENING_BALANCE, emp, login, 100, store: store)["POS_SESSION_ID"];
             int saleTx = Id(Save(terminal, session, SALE, emp, login, 50, credit: 25, sale: sale, store: store));

@@ -36,7 +36,7 @@ namespace CALBETEC.Mercury.Components.OrderEntry
             " WHERE i.TICKET_ID = t.ID AND i.DELETED_IND = 0) AS DesignerDesigner, " +
             "(SELECT max(DESIGN_DATE) FROM ITEM WHERE TICKET_ID = t.ID AND DELETED_IND = 0) AS DesignerDate, " +
             "COALESCE(d.STATUS_ID, t.DELIVERED_IND)::varchar AS DeliveryStatus, COALESCE(d.STATUS_DATETIME, t.DATE_DELIVERED) AS DeliveryDate, " +
-            "d.ROUTE AS DeliveryRoute, concat_ws(' ', e.FIRST_NAME, e.LAST_NAME) AS DeliveryDriver " +
+            "d.ROUTE AS DeliveryRoute, NULLIF(concat_ws(' ', e.FIRST_NAME, e.LAST_NAME), '') AS DeliveryDriver " +
             "FROM TICKET t " +
             "LEFT JOIN LATERAL (SELECT * FROM TICKET_STATUS WHERE TICKET_ID = t.ID AND STATUS_TYP = 'P' ORDER BY ID DESC LIMIT 1) p ON true " +
             "LEFT JOIN LATERAL (SELECT * FROM TICKET_STATUS WHERE TICKET_ID = t.ID AND STATUS_TYP = 'D' ORDER BY ID DESC LIMIT 1) d ON true " +

@@ -115,15 +115,19 @@ namespace CALBETEC.Mercury.Components.OrderEntry
             "+ x.HOUSE_AMT + x.GIFT_CERTIFICATE_AMT + x.GIFT_CARD_AMT";
 
         // One row a transaction; a zero id is no filter, and all three zero give no rows. The
-        // customer's balance is what his tickets still owe; the change is what was tendered over
-        // the sale's total. A store without STORE_RECEIPT settings prints one copy of each slip,
+        // customer's balance is what the tickets of his sales that are not cancelled still owe
+        // (amount and tax, less what was allocated to them), less what was paid for those sales at
+        // the counter (any tender but a house charge); the change is what was tendered over the
+        // sale's total. A store without STORE_RECEIPT settings prints one copy of each slip,
         // cuts the paper and prints the signature slips.
         private const string RECEIPT_SQL =
             "SELECT x.ID AS POS_TRANSACTION_ID, x.POS_TRANSACTION_TYP_ID, x.POS_SESSION_ID, ses.POS_TERMINAL_ID AS TERMINAL_ID, " +
             "x.TRANSACTION_DATETIME AS RECEIPT_DATETIME, " + EMPLOYEE_NAME + " AS EMPLOYEE_NAME, " +
             "x.SALE_ID, s.SALE_TYP_ID AS SALE_TYPE_ID, s.SALE_STATUS_ID, COALESCE(s.TAX_1_AMT, 0) AS TAX_1_AMT, COALESCE(s.TAX_2_AMT, 0) AS TAX_2_AMT, " +
             "COALESCE(CAST(s.CUST_ID AS varchar), '') AS ACCOUNT_NUMBER, COALESCE(s.ORDERED_BY, '') AS ACCOUNT_NAME, " +
-            "COALESCE((SELECT SUM(k.AMT - k.AMT_PAID) FROM TICKET k JOIN SALE ks ON ks.ID = k.SALE_ID WHERE ks.CUST_ID = s.CUST_ID), 0) AS NEW_BALANCE_DUE, " +
+            "COALESCE((SELECT SUM((SELECT SUM(k.AMT + k.TAX_DOLLARS - k.AMT_PAID) FROM TICKET k WHERE k.SALE_ID = ks.ID) - " +
+            " (SELECT COALESCE(SUM(p.AMT), 0) FROM SALE_PAYMENT p WHERE p.SALE_ID = ks.ID AND p.PAYMENT_TYP_ID <> 3 AND p.DELETED_IND = 0)) " +
+            " FROM SALE ks WHERE ks.CUST_ID = s.CUST_ID AND ks.SALE_STATUS_ID <> 4), 0) AS NEW_BALANCE_DUE, " +
             TENDERED + " AS TENDERED_AMT, CASE WHEN s.ID IS NULL THEN 0 ELSE GREATEST(" + TENDERED + " - abs(s.SALE_AMT + s.TAX_AMT), 0) END AS CHANGE_DUE_AMT, " +
             "ses.OPENING_BALANCE_AMT, CASE WHEN x.POS_TRANSACTION_TYP_ID = 7 THEN x.CASH_AMT ELSE 0 END AS PAID_OUT_AMT, COALESCE(p.DESCRIPTION, '') AS PAID_OUT_DESC, " +
             "COALESCE(x.TAX_1_AMT, 0) AS PAIDOUT_TAX_1_AMT, COALESCE(x.TAX_2_AMT, 0) AS PAIDOUT_TAX_2_AMT, " +

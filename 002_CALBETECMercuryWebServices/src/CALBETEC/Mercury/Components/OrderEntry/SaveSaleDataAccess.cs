@@ -86,6 +86,17 @@ namespace CALBETEC.Mercury.Components.OrderEntry
             "UPDATE MSG SET TICKET_ID = @ticketID WHERE MSG_ID = (SELECT MSG_ID FROM MSG WHERE RECEIVING_FLORIST = @fillingFlorist " +
             "AND COALESCE(TICKET_ID, 0) = 0 ORDER BY MSG_DATETIME DESC, MSG_ID DESC LIMIT 1)";
 
+        // An item carries the statement category of its product (ITEM_EXT_REF); 0 when it has none.
+        private const string ITEM_CATEGORY_SQL =
+            "UPDATE ITEM i SET PRODUCT_STATEMENT_CATEGORY_ID = COALESCE((SELECT p.PRODUCT_STATEMENT_CATEGORY_ID FROM PRODUCT p " +
+            "WHERE p.ID = i.ITEM_EXT_REF), 0) WHERE i.TICKET_ID IN (SELECT ID FROM TICKET WHERE SALE_ID = @saleID)";
+
+        // The columns the server keeps itself: the paid amounts AllocatePayment writes, refunds,
+        // pictures, routes, and the card processing's answers and flags. A merge leaves them stored.
+        private static readonly string[] SERVER_COLUMNS =
+            { "AMT_PAID", "PAID_IN_FULL", "REFUND_IND", "PICTURE_ID", "ROUTE_STATUS_ID", "CREDIT_SALE_ID",
+              "ACTION_CODE", "APPROVAL_CODE", "AVS_RESPONSE", "APPROVED_IND", "PROCESSED_IND" };
+
         private const string ALLOCATE_SQL =
             "WITH a AS (INSERT INTO PAYMENT_ALLOCATION (SALE_ID, CUST_ID, STORE_ID, TICKET_ID, AMT) VALUES (@saleID, @custID, @storeID, @ticketID, @amt)) " +
             "UPDATE TICKET SET AMT_PAID = AMT_PAID + @amt, PAID_IN_FULL = CASE WHEN AMT_PAID + @amt >= AMT + TAX_DOLLARS THEN 1 ELSE 0 END " +
@@ -98,9 +109,10 @@ namespace CALBETEC.Mercury.Components.OrderEntry
         /// <summary>
         /// Stores a whole sale in one transaction. The sale and ticket ids are the caller's (a new
         /// one is drawn when missing); items, payments, recipients, answers, card recipients and
-        /// phoned-in orders with an id of zero or less are new and get their key here. Rows are
-        /// merged: a null column keeps what is stored. Answers, card recipients and phoned-in
-        /// orders replace the stored ones of their sale or ticket.
+        /// phoned-in orders with an id of zero or less are new and get their key here. A stored
+        /// row takes the values it is sent, nulls included, but for the server's own columns.
+        /// Answers, card recipients and phoned-in orders replace the stored ones of their sale or
+        /// ticket.
         /// </summary>
         public SaveSaleResp SaveSale(SaleDataSet sale,
                                      TicketDataSet tickets,
@@ -160,6 +172,7 @@ namespace CALBETEC.Mercury.Components.OrderEntry
                     }
                 }
                 SaveRows(tx, "ITEM", items == null ? null : items._Item);
+                Execute(tx, ITEM_CATEGORY_SQL, "@saleID", saleID);
                 if (payments != null)
                 {
                     foreach (PaymentDataSet.PaymentRow row in payments.Payment.Rows)
@@ -643,8 +656,8 @@ namespace CALBETEC.Mercury.Components.OrderEntry
         /// <summary>
         /// Inserts the row into the table, or merges it into the stored row with the same key;
         /// returns the key. A key of zero or less takes the next value of the table's serial key.
-        /// Null columns are left out, so an insert takes the column's default and a merge keeps
-        /// the stored value. The row's columns are the table's, except those named in skip.
+        /// A null column takes the column's default (an insert leaves it out); a merge leaves the
+        /// SERVER_COLUMNS as stored. The row's columns are the table's, except those named in skip.
         /// </summary>
         private int Save(MercuryDataTransaction tx, string table, string key, DataRow row, params string[] skip)
         {
@@ -660,14 +673,23 @@ namespace CALBETEC.Mercury.Components.OrderEntry
                 {
                     throw new MercuryException("Column " + name + " is not a column of " + table + ".");
                 }
-                if (row[column] == DBNull.Value || (isNew && name == key) || Array.IndexOf(skip, name) >= 0)
+                if ((isNew && name == key) || Array.IndexOf(skip, name) >= 0)
                 {
+                    continue;
+                }
+                bool kept = Array.IndexOf(SERVER_COLUMNS, name) >= 0;
+                if (row[column] == DBNull.Value)
+                {
+                    if (!isNew && !kept)
+                    {
+                        updates.Append(", ").Append(name).Append(" = DEFAULT");
+                    }
                     continue;
                 }
                 string separator = names.Length == 0 ? "" : ", ";
                 names.Append(separator).Append(name);
                 values.Append(separator).Append("@").Append(name).Append("::").Append(SqlType(column.DataType));
-                if (name != key)
+                if (name != key && !kept)
                 {
                     updates.Append(", ").Append(name).Append(" = EXCLUDED.").Append(name);
                 }
