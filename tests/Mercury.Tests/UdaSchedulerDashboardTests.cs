@@ -3,8 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Xml;
-using CALBETEC.Mercury.Common;
-using CALBETEC.Mercury.Components;
 using CALBETEC.Mercury.Components.Scheduler;
 using Xunit;
 
