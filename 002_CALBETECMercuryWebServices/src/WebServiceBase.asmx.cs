@@ -113,10 +113,10 @@ namespace CALBETEC.Mercury.WebServices
 
             try
             {
-                // Backward Compatibility
+                // Backward Compatibility: the system login, whose password is the Mercury setting General/SystemPassword
                 //Check Authentication
-                if (authentication.Username.ToUpper().Equals("SQUID_SYSTEM") && 
-                    authentication.Password.ToUpper().Equals("SYSTEM_PASSWORD_PLACEHOLDER"))
+                if (String.Equals(authentication.Username, "SQUID_SYSTEM", StringComparison.OrdinalIgnoreCase) && authentication.Password != null &&
+                    authentication.Password.Equals(LocalConfiguration.GetMercurySetting(MercurySettingType.Machine, "General", "SystemPassword", null)))
                     return 9999;
 
                 result = WebServiceUtil.AuthenticateUser(authentication.Username, authentication.Password);

@@ -97,9 +97,9 @@ namespace CALBETEC.Mercury.WebServices
                                         paramList);
                 return success;
 			}
-			catch
+			catch (Exception ex)
 			{
-                throw new MercuryException(MercuryErrorCode.INVALID_SOAP_CREDENTIALS);
+                throw new MercuryException(MercuryErrorCode.INVALID_SOAP_CREDENTIALS, ex);
 			}
 		}
         		

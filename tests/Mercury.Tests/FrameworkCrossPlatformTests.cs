@@ -82,6 +82,9 @@ namespace CALBETEC.Mercury.Tests
             Assert.Equal(id.ToString(), Soap.Call("Framework", FrameworkNs, "AuthenticateUser", _login, "pw", "userName", login, "password", "secret").InnerText);
             Assert.Throws<SoapFault>(() => Soap.Call("Framework", FrameworkNs, "AuthenticateUser", _login, "pw", "userName", login, "password", "wrong"));
             Assert.Throws<SoapFault>(() => Soap.Call("Framework", FrameworkNs, "AuthenticateUser", _login, "bad", "userName", login, "password", "secret"));
+            // The system login's password matches only as written; a header without a password is invalid.
+            Assert.Contains("not valid", Assert.Throws<SoapFault>(() => Soap.Call("Framework", FrameworkNs, "LoadPermissions", "SQUID_SYSTEM", "system_password_placeholder", "userID", id)).Message);
+            Assert.Contains("not valid", Assert.Throws<SoapFault>(() => Soap.Call("Framework", FrameworkNs, "LoadPermissions", "SQUID_SYSTEM", null, "userID", id)).Message);
 
             // Window 500 is a window, not a resource: only window 501 (POSSale) comes back.
             XmlElement permissions = Soap.Call("Framework", FrameworkNs, "LoadPermissions", _login, "pw", "userID", id);

@@ -72,7 +72,8 @@ namespace CALBETEC.Mercury.Tests
             body.Append("<?xml version=\"1.0\" encoding=\"utf-8\"?><soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Header>");
             if (user != null)
             {
-                body.AppendFormat("<Authentication xmlns=\"{0}\"><Username>{1}</Username><Password>{2}</Password></Authentication>", ns, Escape(user), Escape(password));
+                body.AppendFormat("<Authentication xmlns=\"{0}\"><Username>{1}</Username>{2}</Authentication>", ns, Escape(user),
+                    password == null ? "" : "<Password>" + Escape(password) + "</Password>");
             }
             body.AppendFormat("</soap:Header><soap:Body><{0} xmlns=\"{1}\">", method, ns);
             for (int i = 0; i < nameValues.Length; i += 2)

@@ -122,14 +122,21 @@ namespace CALBETEC.Mercury.Common.Data
             // connection the caller opened stays open.
             PrepareCommand(cmd, connection, null, commandType, commandText, commandParameters, out mustCloseConnection);
 
-            // Finally, execute the command.
-            int retval = cmd.ExecuteNonQuery();
-
-            // Detach the SqlParameters from the command object, so they can be used again.
-            cmd.Parameters.Clear();
-            if (mustCloseConnection)
+            int retval;
+            try
             {
-                connection.Close();
+                // Finally, execute the command.
+                retval = cmd.ExecuteNonQuery();
+
+                // Detach the SqlParameters from the command object, so they can be used again.
+                cmd.Parameters.Clear();
+            }
+            finally
+            {
+                if (mustCloseConnection)
+                {
+                    connection.Close();
+                }
             }
             return retval;
         }
@@ -212,19 +219,24 @@ namespace CALBETEC.Mercury.Common.Data
             IDbDataAdapter dataAdapter = CreateDataAdapter(cmd);
             DataSet ds = new DataSet();
 
-            // Fill the DataSet using default values for DataTable names, etc
-            dataAdapter.Fill(ds);
+            try
+            {
+                // Fill the DataSet using default values for DataTable names, etc
+                dataAdapter.Fill(ds);
 
-            // Detach the SqlParameters from the command object, so they can be used again
-            cmd.Parameters.Clear();
+                // Detach the SqlParameters from the command object, so they can be used again
+                cmd.Parameters.Clear();
+            }
+            finally
+            {
+                // Close only what was opened here, and dispose the adapter only after Fill has
+                // consumed all result sets.
+                if (mustCloseConnection)
+                    connection.Close();
 
-            // Close only what was opened here, and dispose the adapter only after Fill has
-            // consumed all result sets.
-            if (mustCloseConnection)
-                connection.Close();
-
-            if (dataAdapter is IDisposable)
-                ((IDisposable)dataAdapter).Dispose();
+                if (dataAdapter is IDisposable)
+                    ((IDisposable)dataAdapter).Dispose();
+            }
 
             // Return the dataset
             return ds;
@@ -265,17 +277,22 @@ namespace CALBETEC.Mercury.Common.Data
                 i++;
             }
 
-            // Fill the DataSet using default values for DataTable names, etc
-            dataAdapter.Fill(datasetInstance);
-            
-            // Detach the SqlParameters from the command object, so they can be used again
-            cmd.Parameters.Clear();
+            try
+            {
+                // Fill the DataSet using default values for DataTable names, etc
+                dataAdapter.Fill(datasetInstance);
 
-            if (mustCloseConnection)
-                connection.Close();
-            
-            if (dataAdapter is IDisposable)
-                ((IDisposable)dataAdapter).Dispose();
+                // Detach the SqlParameters from the command object, so they can be used again
+                cmd.Parameters.Clear();
+            }
+            finally
+            {
+                if (mustCloseConnection)
+                    connection.Close();
+
+                if (dataAdapter is IDisposable)
+                    ((IDisposable)dataAdapter).Dispose();
+            }
 
             // Return the dataset
             return datasetInstance;
@@ -397,36 +414,43 @@ namespace CALBETEC.Mercury.Common.Data
             PrepareCommand(cmd, connection, null, commandType, commandText, commandParameters, out mustCloseConnection);
 
             // Execute the command & return the results
-            object retval = cmd.ExecuteScalar();
-
-            // Stored procedures may deliver the value through the return value instead of a result set
-            if (retval == null)
+            object retval;
+            try
             {
-                try
-                {
-                    // Any exception while reading the parameters is swallowed, leaving retval
-                    // null.
-                    foreach ( IDbDataParameter param in cmd.Parameters )
-                    {
-                        if ( param.Direction == ParameterDirection.ReturnValue )
-                        {
-                            retval = param.Value;
-                            break;
-                        }
+                retval = cmd.ExecuteScalar();
 
+                // Stored procedures may deliver the value through the return value instead of a result set
+                if (retval == null)
+                {
+                    try
+                    {
+                        // Any exception while reading the parameters is swallowed, leaving retval
+                        // null.
+                        foreach ( IDbDataParameter param in cmd.Parameters )
+                        {
+                            if ( param.Direction == ParameterDirection.ReturnValue )
+                            {
+                                retval = param.Value;
+                                break;
+                            }
+
+                        }
+                    }
+                    catch
+                    {
+                        // no action 
                     }
                 }
-                catch
-                {
-                    // no action 
-                }
-            }
 
-            // Detach the SqlParameters from the command object, so they can be used again
-            cmd.Parameters.Clear();
-            if (mustCloseConnection)
+                // Detach the SqlParameters from the command object, so they can be used again
+                cmd.Parameters.Clear();
+            }
+            finally
             {
-                connection.Close();
+                if (mustCloseConnection)
+                {
+                    connection.Close();
+                }
             }
             return retval;
         }
@@ -503,7 +527,7 @@ namespace CALBETEC.Mercury.Common.Data
 
         public static IDbDataAdapter CreateDataAdapter(string selectCommandText, Database database)
         {
-            return CreateDataAdapter(selectCommandText, database);
+            return CreateDataAdapter(selectCommandText, CreateConnection(database));
         }
 
         public static IDbDataAdapter CreateDataAdapter(string selectCommandText, IDbConnection selectConnection)
@@ -562,15 +586,15 @@ namespace CALBETEC.Mercury.Common.Data
             return CreateCommand(cmdText, (IDbConnection)null, mercTransaction);
         }
         /// <summary>
-        /// The command gets the configured timeout but no connection. The caller must attach one
-        /// before executing.
+        /// The command gets the configured timeout and a new, closed connection to the database; the
+        /// caller sets its text.
         /// </summary>
         public static IDbCommand CreateCommand(Database database)
         {
             switch (database)
             {
                 case Database.Advantage:
-                    OdbcCommand odbcCommand = new OdbcCommand(LoadConnectionString(database));
+                    OdbcCommand odbcCommand = new OdbcCommand(null, new OdbcConnection(LoadConnectionString(database)));
                     if (odbcCommand != null)
                     {
                         odbcCommand.CommandTimeout = _commandTimeout;
@@ -578,7 +602,7 @@ namespace CALBETEC.Mercury.Common.Data
                     return odbcCommand;
 
                 default:
-                    SqlCommand sqlCommand = new SqlCommand(LoadConnectionString(database));
+                    SqlCommand sqlCommand = new SqlCommand(null, new SqlConnection(LoadConnectionString(database)));
                     if (sqlCommand != null)
                     {
                         sqlCommand.CommandTimeout = _commandTimeout;
@@ -878,12 +902,12 @@ namespace CALBETEC.Mercury.Common.Data
         private static IDbDataParameter CreateBinaryParameter(IDbCommand command, ParameterDirection parameterDirection, string parameterName, object parameterValue)
         {
             IDbDataParameter dataParameter = null;
-            // SQL Server commands get a Text-typed parameter. Every other command is cast to
+            // SQL Server commands get a VarBinary-typed parameter. Every other command is cast to
             // OleDbCommand, so passing an ODBC command here throws InvalidCastException.
             if (command is SqlCommand)
             {
                 SqlParameter sqlParameter = ((SqlCommand)command).CreateParameter();
-                sqlParameter.SqlDbType = SqlDbType.Text;
+                sqlParameter.SqlDbType = SqlDbType.VarBinary;
                 sqlParameter.Direction = parameterDirection;
                 sqlParameter.ParameterName = parameterName;
                 dataParameter = sqlParameter;
