@@ -121,7 +121,13 @@ namespace CALBETEC.Mercury.WebServices
                     // the polling check, not the cache, decides freshness.
                     // Mono's cache throws when Insert replaces a NotRemovable item, so the old one goes first.
                     HttpContext.Current.Cache.Remove("DashboardEventDataset");
-                    HttpContext.Current.Cache.Insert("DashboardEventDataset", ds, null, System.Web.Caching.Cache.NoAbsoluteExpiration, System.Web.Caching.Cache.NoSlidingExpiration, System.Web.Caching.CacheItemPriority.NotRemovable, null);               
+                    // Only a dataset whose timer row sits at its index is kept, since the polling check
+                    // above reads it there; any other is returned once and the next call reads again.
+                    if (ds.DashboardEventTable.Rows.Count > (int) DashboardEventType.DashboardEventTimer &&
+                        ds.DashboardEventTable[(short) DashboardEventType.DashboardEventTimer].EVENT_TYP_ID == (int) DashboardEventType.DashboardEventTimer)
+                    {
+                        HttpContext.Current.Cache.Insert("DashboardEventDataset", ds, null, System.Web.Caching.Cache.NoAbsoluteExpiration, System.Web.Caching.Cache.NoSlidingExpiration, System.Web.Caching.CacheItemPriority.NotRemovable, null);               
+                    }
                     // LastPollTime is written after the dataset, so the next request measures the
                     // interval from the end of this read.
                     HttpContext.Current.Cache["LastPollTime"] = DateTime.Now;
