@@ -466,6 +466,9 @@ namespace CALBETEC.Mercury.WebServices
 
 					stringReader = new StringReader(dataBlob);
 					xmlTextReader = new XmlTextReader(stringReader);
+					// A blob's items need no document type; none is read and nothing outside the blob is fetched.
+					xmlTextReader.DtdProcessing = DtdProcessing.Prohibit;
+					xmlTextReader.XmlResolver = null;
 
 					xmlTextReader.WhitespaceHandling = WhitespaceHandling.None;
 
