@@ -410,7 +410,7 @@ namespace CALBETEC.Mercury.WebServices
 			{
 				// Mono's SqlException.Message repeats the server's text; the error itself is exact.
 				string message = ex is SqlException ? ((SqlException)ex).Errors[0].Message : ex.Message;
-				string messageText = "";
+				string messageText = "Unable to verify CALBETEC Mercury Setup: " + message;
 
 				// Check to see if the message is for Authentication or CALBETEC Mercury Setup errors
 				int authErr = message.IndexOf('\u00FF');
@@ -723,12 +723,12 @@ namespace CALBETEC.Mercury.WebServices
 
 			CheckSoapAuthentication(this.Authentication, Context);
 
+			MercuryDataTransaction sqlTransaction = null;
 			try 
 			{
 				TimingStart();
 
 				System.Data.DataSet ds = new System.Data.DataSet();
-				MercuryDataTransaction sqlTransaction = null;
 
 				switch(reportType)
 				{
@@ -833,6 +833,14 @@ namespace CALBETEC.Mercury.WebServices
 				string message = "Unable to create a report.";
 				Log.Write(LogLevel.Fatal, message, ex);
 				throw new MercurySoapException(message, Context, ex);
+			}
+			finally
+			{
+				// A transaction left by a failure is rolled back and its connection closed.
+				if (sqlTransaction != null)
+				{
+					sqlTransaction.Dispose();
+				}
 			}
 
 			return true;

@@ -314,6 +314,7 @@ namespace CALBETEC.Mercury.WebServices
                                 if(appPath.Length < 4)
                                 {
                                     Log.Write(LogLevel.WARN, "No directory path supplied.");
+                                    break;
                                 }
                                 else
                                 {
