@@ -1703,9 +1703,9 @@ namespace CALBETEC.Mercury.WebServices
 		[SoapHeader("Authentication", Direction=SoapHeaderDirection.In)]
 		public bool RefundSale(int originalSaleID, int refundSaleID, int[] ticketIDs, int[] ticketPositions)
 		{
-			// Starts as true, so an unlicensed shop or a caught exception still reports success to
-			// the caller.
-			bool result = true;
+			// Starts as false, so an unlicensed shop or a caught exception reports no refund to the
+			// caller.
+			bool result = false;
 
 			try
 			{

@@ -192,6 +192,8 @@ namespace CALBETEC.Mercury.Tests
             int[] tickets = original.TicketIDs;
 
             Assert.False(_save.RefundSale(original.SaleID, refund.SaleID, tickets, new[] { 1, 1 }));
+            Assert.Equal("false", Call("RefundSale", "originalSaleID", original.SaleID, "refundSaleID", refund.SaleID,
+                "ticketIDs", new RawXml("<int>" + tickets[0] + "</int><int>" + tickets[1] + "</int>"), "ticketPositions", new RawXml("<int>1</int><int>2</int>")).InnerText);
             Assert.Equal(0L, Count("SELECT count(*) FROM TICKET WHERE SALE_ID = @id AND REFUND_IND = 1", original.SaleID));
             Assert.True(_save.RefundSale(original.SaleID, refund.SaleID, tickets, new[] { 1, 2 }));
             Assert.Equal(2L, Count("SELECT count(*) FROM ITEM i JOIN TICKET t ON t.ID = i.TICKET_ID WHERE t.SALE_ID = @id AND i.CREDIT_SALE_ID IS NOT NULL", original.SaleID));
