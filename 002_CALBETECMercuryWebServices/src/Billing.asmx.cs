@@ -65,15 +65,21 @@ namespace CALBETEC.Mercury.WebServices
 				TimingStart();
                 ds = _billingDataAccess.GetStatementBatches(storeID);
 			}
+			catch (MercurySoapException)
+			{
+				throw;
+			}
 			catch (MercuryException mEx)
 			{
 				string errorDescription = GetErrorDescription(WSBillingError.ErrorLoadStatementBatches);
 				Log.Write(LogLevel.ERROR, errorDescription, mEx);				
+				throw new MercurySoapException(errorDescription, Context, mEx);
 			}
 			catch (Exception ex)
 			{
 				string errorDescription = GetErrorDescription(WSBillingError.ErrorUnexpected);
 				Log.Write(LogLevel.ERROR, errorDescription, ex);				
+				throw new MercurySoapException(errorDescription, Context, ex);
 			}
 			finally
 			{
@@ -113,11 +119,13 @@ namespace CALBETEC.Mercury.WebServices
 			{
 				string errorDescription = GetErrorDescription(WSBillingError.ErrorLoadStatementsInBatch);
 				Log.Write(LogLevel.ERROR, errorDescription, mEx);				
+				throw new MercurySoapException(errorDescription, Context, mEx);
 			}
 			catch (Exception ex)
 			{
 				string errorDescription = GetErrorDescription(WSBillingError.ErrorUnexpected);
 				Log.Write(LogLevel.ERROR, errorDescription, ex);				
+				throw new MercurySoapException(errorDescription, Context, ex);
 			}
 			finally
 			{

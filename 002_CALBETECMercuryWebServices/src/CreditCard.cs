@@ -44,10 +44,12 @@ namespace CALBETEC.Mercury.WebServices
             catch (MercuryException mfe)
             {
                 Log.Write(LogLevel.Error, "Unable to get unsettled credit card transactions", mfe);
+                throw new MercurySoapException(Resources.GetString("ERROR_LOADING_DATA"), Context, mfe);
             }
             catch(Exception e)
             {
                 Log.Write(LogLevel.Error, "Unexpected error", e);
+                throw new MercurySoapException(Resources.GetString("ERROR_LOADING_DATA"), Context, e);
             }
             finally
             {
@@ -78,10 +80,12 @@ namespace CALBETEC.Mercury.WebServices
             catch (MercuryException mfe)
             {
                 Log.Write(LogLevel.Error, "Unable to get credit card transactions", mfe);
+                throw new MercurySoapException(Resources.GetString("ERROR_LOADING_DATA"), Context, mfe);
             }
             catch(Exception e)
             {
                 Log.Write(LogLevel.Error, "Unexpected error", e);
+                throw new MercurySoapException(Resources.GetString("ERROR_LOADING_DATA"), Context, e);
             }
             finally
             {
@@ -112,6 +116,7 @@ namespace CALBETEC.Mercury.WebServices
             catch (Exception e)
             {
                 Log.Write(LogLevel.Error, "Unable to delete credit card transaction", e);
+                throw new MercurySoapException(Resources.GetString("ERROR_DELETING_DATA"), Context, e);
             }
             finally
             {

@@ -141,19 +141,21 @@ namespace CALBETEC.Mercury.WebServices
             {
                 Log.Write(CALBETEC.Mercury.Common.LogLevel.DEBUG, 
                     "Exception in CustomerSearch web method", soapEx);
-                // Only SOAP exceptions reach the client; MercuryException and any other exception
-                // are logged and the method returns null.
+                // SOAP exceptions reach the client as they are; MercuryException and any other
+                // exception are logged and reach it as a loading fault.
                 throw soapEx;
             }
             catch (MercuryException mEx)
             {
                 Log.Write(CALBETEC.Mercury.Common.LogLevel.DEBUG, 
                     "Exception in CustomerSearch web method", mEx);
+                throw new MercurySoapException(Resources.GetString("ERROR_LOADING_DATA"), Context, mEx);
             }
             catch (Exception ex)
             {
                 Log.Write(CALBETEC.Mercury.Common.LogLevel.DEBUG, 
                     "Exception in CustomerSearch web method", ex);
+                throw new MercurySoapException(Resources.GetString("ERROR_LOADING_DATA"), Context, ex);
             }
             finally
             {
@@ -185,14 +187,19 @@ namespace CALBETEC.Mercury.WebServices
 				TimingStart();
 
                 CheckSoapAuthentication(this.Authentication, Context);
-				// Every exception, including an authentication failure, is logged and swallowed,
-				// so the client sees a null dataset.
+				// An authentication failure reaches the client as it is; any other exception is
+				// logged and reaches it as an updating fault.
 				dataSet = _customer.CustomerMerge(masterID, childIDs);
+			}
+			catch (MercurySoapException)
+			{
+				throw;
 			}
 			catch (Exception ex)
 			{
 				Log.Write(CALBETEC.Mercury.Common.LogLevel.DEBUG, 
 					"Exception in CustomerSearch web method", ex);
+				throw new MercurySoapException(Resources.GetString("ERROR_UPDATING_DATA"), Context, ex);
 			}
 			finally
 			{

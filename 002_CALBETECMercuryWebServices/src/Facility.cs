@@ -63,13 +63,19 @@ namespace CALBETEC.Mercury.WebServices
 					hospitalInd
                     );
             }
+			catch (MercurySoapException)
+			{
+				throw;
+			}
 			catch (MercuryException mfe)
 			{
 				Log.Write(LogLevel.Error, "Error getting facilities from Facility search", mfe);
+				throw new MercurySoapException(Resources.GetString("ERROR_LOADING_DATA"), Context, mfe);
 			}
 			catch(Exception ex)
 			{
 				Log.Write(LogLevel.Error, "Error getting facilities from Facility search", ex);
+				throw new MercurySoapException(Resources.GetString("ERROR_LOADING_DATA"), Context, ex);
 			}
 			finally
 			{

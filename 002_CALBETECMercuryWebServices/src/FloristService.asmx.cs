@@ -81,8 +81,7 @@ namespace CALBETEC.Mercury.WebServices
 				if (!WebServiceUtil.IsModuleLicensed(Context,
 					LicenseModule.CALBETECDirectory))
 				{
-					// This exception derives from neither catch type's exclusion, so it is logged
-					// here and the client gets null instead of a fault.
+					// This exception, like an authentication failure, reaches the client as it is.
 					throw new MercurySoapException(Resources.GetString("IDLS_ErrorModuleNotLicensed"),
 						Context);
 				}
@@ -105,17 +104,23 @@ namespace CALBETEC.Mercury.WebServices
 					prodPrice,
 					facilityID);
 			}
+			catch(MercurySoapException)
+			{
+				throw;
+			}
 			catch(MercuryException me)
 			{             
 				// The message comes from the resource file through the enum name, for example
 				// IDLS_ErrorLoadFloristSearch.
 				string msg = GetErrorDescription(WSFloristError.ErrorLoadFloristSearch);					   
 				Log.Write(CALBETEC.Mercury.Common.LogLevel.DEBUG, msg, me);
+				throw new MercurySoapException(msg, Context, me);
 			}
 			catch(Exception ex)
 			{
 				string msg = GetErrorDescription(WSFloristError.ErrorUnexpected);					   
 				Log.Write(CALBETEC.Mercury.Common.LogLevel.DEBUG, msg, ex);
+				throw new MercurySoapException(msg, Context, ex);
 			}
 			finally
 			{

@@ -65,13 +65,19 @@ namespace CALBETEC.Mercury.WebServices
                     ShowInActive,
                     TopN);
             }
+			catch (MercurySoapException)
+			{
+				throw;
+			}
 			catch (MercuryException mfe)
 			{
 				Log.Write(LogLevel.Error, "Error getting products from Product search", mfe);
+				throw new MercurySoapException(Resources.GetString("ERROR_LOADING_DATA"), Context, mfe);
 			}
 			catch(Exception ex)
 			{
 				Log.Write(LogLevel.Error, "Error getting products from Product search", ex);
+				throw new MercurySoapException(Resources.GetString("ERROR_LOADING_DATA"), Context, ex);
 			}
 			finally
 			{

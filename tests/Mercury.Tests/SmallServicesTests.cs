@@ -49,7 +49,7 @@ namespace CALBETEC.Mercury.Tests
         public void BillingRefusesWithoutItsLicence()
         {
             string login = SmallDb.Login();
-            Assert.Null(Soap.Call("Billing", Soap.Namespace, "GetStatementBatches", login, Password, "storeID", 1));
+            Assert.Contains("not licensed", Assert.Throws<SoapFault>(() => Soap.Call("Billing", Soap.Namespace, "GetStatementBatches", login, Password, "storeID", 1)).Message);
             SoapFault fault = Assert.Throws<SoapFault>(() => Soap.Call("Billing", Soap.Namespace, "GetStatementsInBatch", login, Password, "batchID", 1, "maxRows", 5));
             Assert.Contains("not licensed", fault.Message);
         }
@@ -144,8 +144,10 @@ namespace CALBETEC.Mercury.Tests
             XmlElement again = Soap.Call("CustomerService", WebServicesNs, "CustomerMerge", login, Password,
                 "masterID", master, "childIDs", new RawXml(IntArray(first)));
             Assert.Equal(new[] { "0" }, Texts(again, "CUSTOMER_MERGE", "MERGED_IND"));
-            Assert.Null(Soap.Call("CustomerService", WebServicesNs, "CustomerMerge", login, Password,
+            Assert.Throws<SoapFault>(() => Soap.Call("CustomerService", WebServicesNs, "CustomerMerge", login, Password,
                 "masterID", first, "childIDs", new RawXml(IntArray(second))));
+            Assert.Contains("not valid", Assert.Throws<SoapFault>(() => Soap.Call("CustomerService", WebServicesNs, "CustomerMerge", login, "wrong",
+                "masterID", master, "childIDs", new RawXml(IntArray(first)))).Message);
 
             int group = int.Parse(Soap.Call("CustomerService", WebServicesNs, "AddBatchGroup", login, Password,
                 "values", new RawXml(IntArray(3, 1, 3))).InnerText);
@@ -196,8 +198,8 @@ namespace CALBETEC.Mercury.Tests
         public void FloristServiceRefusesWithoutItsLicence()
         {
             string login = SmallDb.Login();
-            Assert.Null(Soap.Call("FloristService", WebServicesNs, "FloristSearch", login, Password, "numberOfRecords", 5, "type", 0,
-                "storeMin", 0, "calbetecOnlyInd", 0, "mercuryTerminalInd", 0, "sundayDeliveryInd", 0, "prodID", 0, "prodPrice", 0));
+            Assert.Contains("not licensed", Assert.Throws<SoapFault>(() => Soap.Call("FloristService", WebServicesNs, "FloristSearch", login, Password,
+                "numberOfRecords", 5, "type", 0, "storeMin", 0, "calbetecOnlyInd", 0, "mercuryTerminalInd", 0, "sundayDeliveryInd", 0, "prodID", 0, "prodPrice", 0)).Message);
             SoapFault fault = Assert.Throws<SoapFault>(() => Soap.Call("FloristService", WebServicesNs, "GetFloristDetails", login, Password, "storeID", 1));
             Assert.Contains("not licensed", fault.Message);
         }
@@ -258,6 +260,8 @@ namespace CALBETEC.Mercury.Tests
             Assert.Equal(new[] { "A", "C" }, search(ProductArgs(storeID, code, 0, category, 30, 0, 0, 1, 10)));
             Assert.Equal(new[] { "A" }, search(ProductArgs(storeID, code, 0, 0, 0, 3, 1, 0, 10)));
             Assert.Empty(search(ProductArgs(SmallDb.Id(), code, 0, 0, 0, 0, 0, 1, 10)));
+            Assert.Contains("not valid", Assert.Throws<SoapFault>(() => Soap.Call("Product", FloristServicesNs, "ProductSearch", login, "wrong",
+                ProductArgs(storeID, code, 0, 0, 0, 0, 0, 0, 10))).Message);
         }
 
         private static CustomerSearchDataset Search(CustomerDataAccess customers, string input = null, string customerName = null, string city = null,
