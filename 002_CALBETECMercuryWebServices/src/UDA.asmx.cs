@@ -69,7 +69,7 @@ namespace CALBETEC.Mercury.WebServices
 
 			try  
 			{
-				return InsertIntoUDAQueue(udaTransferType, refID, deleteOnSuccess);
+				return InsertIntoUDAQueue(udaTransferType, refID, deleteOnSuccess, null);
 			}
 			catch (Exception exc)
 			{               
@@ -138,7 +138,7 @@ namespace CALBETEC.Mercury.WebServices
 					// The queue entry refers to the FILE_GROUP_ID read from the first row after
 					// Save has run. An empty fileNames array leaves no row here, so this throws
 					// and the catch below rolls the transaction back.
-					success = InsertIntoUDAQueue(udaTransferType, newRowFileId.FILE_GROUP_ID, deleteOnSuccess);
+					success = InsertIntoUDAQueue(udaTransferType, newRowFileId.FILE_GROUP_ID, deleteOnSuccess, transaction);
 
 					// If the save was successful for both components, perform a commit and nudge the UDA
 					// Otherwise, perform a rollback.
@@ -194,9 +194,10 @@ namespace CALBETEC.Mercury.WebServices
 		}
 
 		/// <summary>
-		/// Places an item in the UDA queue.
+		/// Places an item in the UDA queue, inside the caller's transaction when one is given
+		/// (the caller then nudges the agent after its commit).
 		/// </summary>
-		private bool InsertIntoUDAQueue(UDATransferType udaTransferType, int refID, bool deleteOnSuccess)
+		private bool InsertIntoUDAQueue(UDATransferType udaTransferType, int refID, bool deleteOnSuccess, MercuryDataTransaction transaction)
 		{
 			TimingStart();
 			bool success = false;
@@ -220,14 +221,14 @@ namespace CALBETEC.Mercury.WebServices
 
 				//Save the queue.
 				Log.Write(LogLevel.DEBUG, "Saving to UDA queue.");
-				success=udaQueueDA.Save(dsUDAQueue);
+				success=udaQueueDA.Save(dsUDAQueue, transaction);
 
 				// if the save was successful nudge UDA to see if there is any work to process
-				if (success)
+				if (success && transaction == null)
 				{
 					Log.Write(LogLevel.DEBUG, "Nudging UDA.");
-					// The agent is nudged only when Save reports success. A failed save returns
-					// false without a nudge.
+					// The agent is nudged only when Save reports success and the row is committed.
+					// A failed save returns false without a nudge.
 					NudgeUtil.NudgeUDA(UDANudgeType.QueueFiles);
 
 				}

@@ -1,7 +1,9 @@
 using System;
+using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Xml;
 using CALBETEC.Mercury.Components.Scheduler;
 using Xunit;
@@ -34,15 +36,28 @@ namespace CALBETEC.Mercury.Tests
                 "SELECT COUNT(*) FROM UDA_QUEUE WHERE REF_ID = @r AND UDA_TRANSFER_TYP_ID = 1 AND DELETE_ON_PURGE = 1", "@r", refId)));
 
             string a = "/doc/" + Db.Unique("a"), b = "/doc/" + Db.Unique("b");
-            Assert.Equal("true", Soap.Call("UDA", UdaNs, "AddFilesToQueue", _login, "pw", "udaTransferType", "DocCenterTemplateList",
-                "fileNames", new RawXml("<string>" + a + "</string><string>" + b + "</string>"), "deleteOnSuccess", "false").InnerText);
+            using (SqlConnection connection = new SqlConnection("server=127.0.0.1;database=CALBETEC;user=test;pwd=test"))
+            {
+                connection.Open();
+                using (SqlTransaction queueLock = connection.BeginTransaction())
+                {
+                    // While the queue is locked, the files' queue row waits inside the transaction that holds their index rows.
+                    new SqlCommand("LOCK TABLE UDA_QUEUE IN SHARE MODE", connection, queueLock).ExecuteNonQuery();
+                    Task<XmlElement> added = Task.Run(() => Soap.Call("UDA", UdaNs, "AddFilesToQueue", _login, "pw", "udaTransferType", "DocCenterTemplateList",
+                        "fileNames", new RawXml("<string>" + a + "</string><string>" + b + "</string>"), "deleteOnSuccess", "false"));
+                    Assert.True(SpinWait.SpinUntil(() => Convert.ToInt64(Db.Scalar("CALBETEC", "SELECT COUNT(*) FROM pg_locks w JOIN pg_locks f ON f.pid = w.pid " +
+                        "WHERE NOT w.granted AND w.relation = 'uda_queue'::regclass AND f.granted AND f.relation = 'file_index'::regclass")) > 0, 10000));
+                    queueLock.Commit();
+                    Assert.Equal("true", added.Result.InnerText);
+                }
+            }
             int group = Convert.ToInt32(Db.Scalar("CALBETEC",
                 "SELECT MIN(FILE_GROUP_ID) FROM FILE_INDEX WHERE PHYSICAL_FILE_NAME IN (@a, @b) AND FILE_TYP_ID = 1 HAVING COUNT(DISTINCT FILE_GROUP_ID) = 1 AND COUNT(*) = 2", "@a", a, "@b", b));
             Assert.Equal(1L, Convert.ToInt64(Db.Scalar("CALBETEC",
                 "SELECT COUNT(*) FROM UDA_QUEUE WHERE REF_ID = @g AND UDA_TRANSFER_TYP_ID = 4 AND DELETE_ON_PURGE = 0", "@g", group)));
 
-            // One nudge for the queued item, two for the files (after the queue row and after the commit).
-            Assert.True(Run.Nudges("UDA QueueFiles") >= before + 3);
+            // One nudge for the queued item, one for the files after their commit.
+            Assert.True(Run.Nudges("UDA QueueFiles") >= before + 2);
         }
 
         [Fact]

@@ -38,24 +38,28 @@ namespace CALBETEC.Mercury.Components.UDA
         }
 
         /// <summary>
-        /// Inserts the new rows, all or none. False, with the error on the row, when that fails.
+        /// Inserts the new rows, all or none: inside the caller's transaction when one is given,
+        /// else in one of its own. False, with the error on the row, when that fails.
         /// </summary>
-        public bool Save(UDAQueueDataSet ds)
+        public bool Save(UDAQueueDataSet ds, MercuryDataTransaction callerTransaction = null)
         {
             UDAQueueDataSet.UDA_QUEUERow current = null;
             try
             {
-                using (MercuryDataTransaction transaction = new MercuryDataTransaction(Database))
+                using (MercuryDataTransaction transaction = callerTransaction == null ? new MercuryDataTransaction(Database) : null)
                 {
                     foreach (UDAQueueDataSet.UDA_QUEUERow row in ds.UDA_QUEUE.Select(null, null, DataViewRowState.Added))
                     {
                         current = row;
-                        DataAccess.ExecuteNonQuery(transaction, CommandType.Text, INSERT_SQL,
+                        DataAccess.ExecuteNonQuery(callerTransaction ?? transaction, CommandType.Text, INSERT_SQL,
                             DataAccess.CreateParameter(Database, "@UDA_TRANSFER_TYP_ID", row.UDA_TRANSFER_TYP_ID),
                             DataAccess.CreateParameter(Database, "@REF_ID", row.REF_ID),
                             DataAccess.CreateParameter(Database, "@DELETE_ON_PURGE", row.DELETE_ON_PURGE));
                     }
-                    transaction.Commit();
+                    if (transaction != null)
+                    {
+                        transaction.Commit();
+                    }
                 }
                 ds.AcceptChanges();
                 return true;
