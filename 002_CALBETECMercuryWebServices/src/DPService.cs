@@ -266,7 +266,7 @@ namespace CALBETEC.Mercury.WebServices
 			{
 				// log the exception
 				string errorDescription = GetErrorDescription 
-					(WSDeliveryError.ErrorLoadStore);
+					(WSDeliveryError.ErrorLoadPriority);
 				Log.Write (LogLevel.ERROR, errorDescription, MercEx);
 				
 				// rethrow a soap exception with the resource specific error
@@ -2347,6 +2347,10 @@ namespace CALBETEC.Mercury.WebServices
 				throw new MercurySoapException(errorDescription, 
 					Context, ex);
 			}
+			finally
+			{
+				TimingStop(MethodInfo.GetCurrentMethod().Name);
+			}
 		}
 
 		/// <summary>
@@ -2930,8 +2934,8 @@ namespace CALBETEC.Mercury.WebServices
 			{
 				TimingStart();
 				// Unlike the other methods, this licence check sits inside the try block. The
-				// exception it throws therefore passes through the catch handlers below before
-				// reaching the caller.
+				// exception it throws passes through the catch handlers below, which let it
+				// reach the caller unchanged.
 				if (!WebServiceUtil.IsModuleLicensed(Context, LicenseModule.GPSDevice))
 				{
 					string errorDescription = GetErrorDescription (WSDeliveryError.ErrorModuleNotLicensed);
@@ -2944,6 +2948,10 @@ namespace CALBETEC.Mercury.WebServices
 				// call the RouteCompletedLoad method of the Route Data Access class and 
 				// return the result
 				return dataAccess.RouteCompletedLoad ();
+			}
+			catch (MercurySoapException)
+			{
+				throw;
 			}
 			catch (MercuryException MercEx)
 			{

@@ -119,7 +119,7 @@ namespace CALBETEC.Mercury.WebServices
                         // Names that already end in ".xsl" are used as given. Any other name gets
                         // the extension appended, so "Invoice" becomes
                         // "<app>DocCenter\xsl\Invoice.xsl".
-                        if (tmpTemplateName.Substring(tmpTemplateName.Length-4,4).CompareTo(DOC_CENTER_XSL_EXT)==0) 
+                        if (tmpTemplateName.EndsWith(DOC_CENTER_XSL_EXT)) 
                         {	
                             // Doc Center Templates
                             tmpTemplateName = LocalConfiguration.GetMercuryApplicationPath() + DOC_CENTER_XSL_PATH + tmpTemplateName;
@@ -159,9 +159,12 @@ namespace CALBETEC.Mercury.WebServices
                         XmlNode root = xslDoc.DocumentElement;
                         // The subject comes from the template's html/head/title element. This path
                         // is searched from the document root, so the title can sit anywhere under
-                        // an html element.
+                        // an html element. A template without one leaves the subject unset.
                         XmlNode node = root.SelectSingleNode("//html/head/title");
-                        tmpEmailSubject = node.InnerText.ToString();
+                        if (node != null)
+                        {
+                            tmpEmailSubject = node.InnerText.ToString();
+                        }
 
                         // Check for Subject
                         if (tmpEmailSubject.Length > 0)
