@@ -618,10 +618,10 @@ namespace CALBETEC.Mercury.WebServices
 
 						//extract the last line of the address
 						int startIndex			= 0;
-						firstAddressLineToBeUsed = addressLine1.Substring(startIndex, firstLineCarriageReturnIndex);
+						firstAddressLineToBeUsed = addressLine1.Trim().Substring(startIndex, firstLineCarriageReturnIndex);
 										
 						startIndex					= (firstLineCarriageReturnIndex + 1);
-						secondAddressLineToBeUsed	= new StringBuilder(addressLine1.Substring(startIndex));
+						secondAddressLineToBeUsed	= new StringBuilder(addressLine1.Trim().Substring(startIndex));
 
 						if (!secondAddressLineToBeUsed.ToString().EndsWith("\n") && !addressLine2.StartsWith("\n"))
 						{
@@ -907,10 +907,10 @@ namespace CALBETEC.Mercury.WebServices
 
 					//extract the last line of the address
 					int startIndex			= 0;
-					firstAddressLineToBeUsed = addressLine1.Substring(startIndex, firstLineCarriageReturnIndex);
+					firstAddressLineToBeUsed = addressLine1.Trim().Substring(startIndex, firstLineCarriageReturnIndex);
 										
 					startIndex					= (firstLineCarriageReturnIndex + 1);
-					secondAddressLineToBeUsed = new StringBuilder(addressLine1.Substring(startIndex));
+					secondAddressLineToBeUsed = new StringBuilder(addressLine1.Trim().Substring(startIndex));
 
 					if (!secondAddressLineToBeUsed.ToString().EndsWith("\n") && !addressLine2.StartsWith("\n"))
 					{
@@ -1264,7 +1264,7 @@ namespace CALBETEC.Mercury.WebServices
 			//THE CITY MATCHED.  WHICH MAY BE A GOOD CLUE, BUT THEY ASKED FOR THIS >:D	
  			
 			//split the address addresslines ad diminish
-			string tempAddressLine1	 = addressLine1;
+			string tempAddressLine1	 = addressLine1.Trim();
 			string[] carriageReturnToken = tempAddressLine1.Split('\n');
 
 			ArrayList removedLines		= new ArrayList();
@@ -1377,8 +1377,8 @@ namespace CALBETEC.Mercury.WebServices
 				//tool is used pout in the real World then the MAXIUMUM_ADDRESSES should be adjusted based
 				//upon the expectation of how many matchings made for a given address.
 				IntPtr tempAddressBlockPointer = addressBlockPointer;
-				// This second cursor is kept at the block start so the cleanup loops can walk all
-				// 30 slots. The fill loop above only moves tempAddressBlockPointer.
+				// This second cursor is kept at the block start so the error path's cleanup loop can
+				// walk all 30 slots. The fill loop above only moves tempAddressBlockPointer.
 				IntPtr structureSizeLocationPointer = addressBlockPointer;
 				for (int index = 0; index < MAXIMUM_ADDRESSES; index++)
 				{
@@ -1502,10 +1502,11 @@ namespace CALBETEC.Mercury.WebServices
 
 
 				//ZERO OUT THE STRUCTURES COPIED INTO THE ALLOCATED BLOCK
-				for (int index = 0; index < MAXIMUM_ADDRESSES; index++)
+				// The copy loop above already destroyed the slots it read, so only the slots after
+				// them are destroyed here.
+				structureSizeLocationPointer = matchedAddressPointer;
+				for (int index = getAddressResult.NumberOfItems; index < MAXIMUM_ADDRESSES; index++)
 				{
-					// The error path throws after its own cleanup, so on this path the cursor
-					// still starts at the beginning of the block.
 					Marshal.DestroyStructure(structureSizeLocationPointer, typeof(MatchedAddress));						
 					structureSizeLocationPointer = (IntPtr)((Int64)structureSizeLocationPointer + Marshal.SizeOf(matchedAddressPtr[index]));
 				}
@@ -1686,7 +1687,7 @@ namespace CALBETEC.Mercury.WebServices
 						{
 							// This loop relies on MIFMIDFileNames having been filled by
 							// ValidateAddressAndAssignZone. If the list is null, the exception is
-							// caught below and an empty assignment is returned.
+							// caught below and an assignment with no zones is returned.
 							for (int mifmidFileIndex = 0; mifmidFileIndex < MIFMIDFileNames.Count; mifmidFileIndex ++)
 							{
 								MIFMIDZoneID mifmidFile = (MIFMIDZoneID)MIFMIDFileNames[mifmidFileIndex];
@@ -1757,9 +1758,9 @@ namespace CALBETEC.Mercury.WebServices
 								foreach (string zoneCounty in postalCodeList)
 								{
 									// For USA addresses, only the first 5 characters of the postal
-									// code are compared. A code shorter than 5 characters throws
-									// here, and the catch below returns an empty assignment.
-									if ((address.Country.ToUpper() == "USA") && 
+									// code are compared. A code shorter than 5 characters matches
+									// no postal zone.
+									if ((address.Country.ToUpper() == "USA") && (address.PostalCode.Length >= 5) &&
 										(zoneCounty == address.PostalCode.Substring(0, 5)))
 									{
 										zoneResult.ZoneID = deliveryZoneRow.DELIVERY_ZONE_ID;
@@ -1811,7 +1812,8 @@ namespace CALBETEC.Mercury.WebServices
 				//create and return an empty matched address descriptor.
 				MatchedAddressZoneAssignment noMatchedAddressZoneAssignment = new MatchedAddressZoneAssignment();
 				// Any failure other than a SOAP exception is logged and swallowed. The caller gets
-				// a default assignment whose fields are null and whose zone count is 0.
+				// the input address with no zones and a zone count of 0.
+				noMatchedAddressZoneAssignment.Address = address;
 				return noMatchedAddressZoneAssignment;
 			}
 
@@ -1835,7 +1837,7 @@ namespace CALBETEC.Mercury.WebServices
                 || _addressConfig.CentrusLicensePassword == 0     )
             {
                //set the error string
-               errorStr = webserviceBase.GetErrorDescription(DPAddressVerificationWebserviceError.ErrorInitializingLibraries);
+               errorStr = new DPAddressVerificationWebserviceBase().GetErrorDescription(DPAddressVerificationWebserviceError.ErrorInitializingLibraries);
 
                //write the error string into the log file
                Log.Write(LogLevel.ERROR, errorStr);
@@ -1902,12 +1904,14 @@ namespace CALBETEC.Mercury.WebServices
 			}
 			catch(Exception exception)
 			{
-				// Errors other than SOAP exceptions are only logged here. Control returns to the
-				// constructor normally.
+				// Other errors are logged and thrown as well, so the constructor does not mark the
+				// libraries initialized and the next construction initializes them again.
 				errorStr = MercuryException.GetErrorDescription(MercuryErrorCode.Unknown);
 
 				//write the Exception in to the log file
 				Log.Write(LogLevel.ERROR, errorStr, exception);
+
+				throw new MercurySoapException(errorStr, Context, exception);
 			}
 			//No Finally block as we do not require a Clean up.
 
@@ -2015,7 +2019,7 @@ namespace CALBETEC.Mercury.WebServices
 				//f) Sixth character should be a numeral
 				for (int index = 0; index <= 5; index+=2)
 				{
-					if ((postalCode[index] > '9') || (postalCode[index] < '0'))       
+					if ((index + 1 < postalCode.Length) && ((postalCode[index] > '9') || (postalCode[index] < '0')))
 					{
 						if ((postalCode[index + 1] <= '9') && (postalCode[index + 1] >= '0'))  
 						{
@@ -2049,7 +2053,7 @@ namespace CALBETEC.Mercury.WebServices
                //e) Fifth character should be numeral
                //f) Sixth character should be a character
                //Seventh character should be a number
-               if ((postalCode[0] > '9') || (postalCode[0] < '0'))       
+               if ((postalCode.Length >= 7) && ((postalCode[0] > '9') || (postalCode[0] < '0')))
                {
                   if ((postalCode[1] <= '9') && (postalCode[1] >= '0'))  
                   {

@@ -84,6 +84,56 @@ namespace CALBETEC.Mercury.Tests
         }
 
         [Fact]
+        public void ReportsAFailedLibraryInitializationAndRetriesIt()
+        {
+            Func<string, object[], object> call;
+            NewService(out call);
+            Action<string, string> set = (name, value) => Db.Scalar("CALBETEC", "UPDATE CONFIG_SETTING SET SETTING_VALUE = @v WHERE NAME = @n", "@v", value, "@n", name);
+            Func<string, string> get = name => (string)Db.Scalar("CALBETEC", "SELECT SETTING_VALUE FROM CONFIG_SETTING WHERE NAME = @n", "@n", name);
+            string path = get("CentrusDatasetPath"), password = get("CentrusLicensePassword");
+            HttpRuntime.Cache.Remove("LibInitialized");
+            try
+            {
+                // No dataset path: the service reports the libraries' own error.
+                set("CentrusDatasetPath", "0");
+                Exception failed = Assert.ThrowsAny<Exception>(() => new AddressVerificationService());
+                Assert.Equal("An error occurred while initializing the address libraries.", failed.Message);
+
+                // An unreadable password: the failure is reported and not remembered as done.
+                set("CentrusDatasetPath", path);
+                set("CentrusLicensePassword", "x");
+                Assert.ThrowsAny<Exception>(() => new AddressVerificationService());
+                Assert.Null(HttpRuntime.Cache["LibInitialized"]);
+
+                set("CentrusLicensePassword", password);
+                new AddressVerificationService();
+                Assert.Equal("LibInitialized", HttpRuntime.Cache["LibInitialized"]);
+            }
+            finally
+            {
+                set("CentrusDatasetPath", path);
+                set("CentrusLicensePassword", password);
+                HttpContext.Current = null;
+            }
+        }
+
+        [Fact]
+        public void IdentifiesTheCountryOfShortAndSpacedPostalCodes()
+        {
+            Func<string, object[], object> call;
+            NewService(out call);
+            try
+            {
+                Func<string, string> country = code => (string)call("IdentifyCountryFromPostalCode", new object[] { code });
+                Assert.Equal("||CANADA|CANADA", string.Join("|", country("A1B2C"), country("K1A 0B"), country("K1A 0B1"), country("K1A0B1")));
+            }
+            finally
+            {
+                HttpContext.Current = null;
+            }
+        }
+
+        [Fact]
         public void AssignsTheMapZoneThatHoldsTheAddress()
         {
             // A map zone around 1 River Rd (42.8125 N, 73.937 W); 15 Front St lies outside it.
