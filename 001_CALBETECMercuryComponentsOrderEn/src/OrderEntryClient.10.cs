@@ -158,8 +158,6 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
 			int transactionID = 0;
 			int saleID = 0;
 			int sessionID = 0;
-			// The change-due override is never read from the input, so it is always passed on as
-			// null.
 			Decimal? tenderedOverrideAmt = null;
 			Decimal? changeDueOverrideAmt = null;
 			bool isZOutXOut = false;
@@ -197,6 +195,11 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
 					// Parsed with the current culture, so the decimal separator in the input has
 					// to match the host's locale.
 					tenderedOverrideAmt = Convert.ToDecimal(receiveAttributes["TENDERED_OVERRIDE_AMT"].Value);
+				}
+
+				if(receiveAttributes["CHANGE_DUE_OVERRIDE_AMT"] != null)
+				{
+					changeDueOverrideAmt = Convert.ToDecimal(receiveAttributes["CHANGE_DUE_OVERRIDE_AMT"].Value);
 				}
 
 				// The override amounts and the Z-out flag are left out of the log text; only the
@@ -409,11 +412,8 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
 				attrib.Value = dataRow.EMPLOYEE_NAME;
 				receive_payment_receipt_info_node.Attributes.Append(attrib);
 
-				// PRINT_DATETIME is copied from RECEIPT_DATETIME here, while the card receipt
-				// nodes use the current time. A reprint of this receipt therefore shows the
-				// original time as its print time.
 				attrib = doc.CreateAttribute("PRINT_DATETIME");
-				attrib.Value = dataRow.RECEIPT_DATETIME.ToString("s");
+				attrib.Value = System.DateTime.Now.ToString("s");
 				receive_payment_receipt_info_node.Attributes.Append(attrib);
 
 				// Z-out and X-out reports force PAPER_CUT_IND to 0, presumably so the report

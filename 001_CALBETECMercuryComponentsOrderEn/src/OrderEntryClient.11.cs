@@ -342,7 +342,7 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
                 element.Attributes.Append(attribute);
 
                 attribute = doc.CreateAttribute("PRINT_DATETIME");
-                attribute.Value = dataRow.RECEIPT_DATETIME.ToString("s");
+                attribute.Value = DateTime.Now.ToString("s");
                 element.Attributes.Append(attribute);
 
                 attribute = doc.CreateAttribute("TRAILER");

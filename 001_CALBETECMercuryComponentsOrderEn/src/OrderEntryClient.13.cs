@@ -122,9 +122,8 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
 				xmlns.Value = posTerminalID.ToString();
 				root.Attributes.Append(xmlns);
 				xmlns = rDoc.CreateAttribute("AMT");
-				// decimal.ToString uses the current culture, so the separator in AMT follows the
-				// machine's settings; 12.50 may be written as "12,50".
-				xmlns.Value = Amt .ToString();
+				// Written with the invariant culture, so AMT always uses "." as its separator.
+				xmlns.Value = Amt.ToString(System.Globalization.CultureInfo.InvariantCulture);
 				root.Attributes.Append(xmlns);
 
 				rDoc.AppendChild(root);

@@ -75,9 +75,8 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
                 //Get the attributes of the root element
                 XmlNode root;
                 XmlAttributeCollection atts;
-                // The first child of the document is taken as the sale element. A leading XML
-                // declaration or comment would become the root here instead.
-                root = doc.FirstChild;
+                // The document element is the sale, whatever XML declaration or comment precedes it.
+                root = doc.DocumentElement;
                 atts = root.Attributes;
 
                 //Set base values for sale
@@ -894,18 +893,24 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
                                             {
                                                 wireOutRow.FLORIST_CONTACT = Convert.ToString(atts["FLORIST_CONTACT"].Value);
                                             }
-                                            wireOutRow.DELIV_DATE = ticketRow.DELIV_DATE;
+                                            if (!ticketRow.IsDELIV_DATENull())
+                                            {
+                                                wireOutRow.DELIV_DATE = ticketRow.DELIV_DATE;
+                                            }
 
                                             wireOutRow.RECIPIENT_NAME = RecipName;
 
-                                            wireOutRow.OCCASION_ID = ticketRow.OCCASION_ID;
+                                            if (!ticketRow.IsOCCASION_IDNull())
+                                            {
+                                                wireOutRow.OCCASION_ID = ticketRow.OCCASION_ID;
+                                            }
 
                                             // The stored procedure will update the column if this parameter is zero
                                             if (atts["UPDATE_MSG_TABLE"] != null && Convert.ToInt32(atts["UPDATE_MSG_TABLE"].Value) != 0)
                                             {
-                                                if (wireOutRow.IsSENDING_FLORISTNull() || wireOutRow.SENDING_FLORIST.Length == 0)
+                                                if (wireOutRow.IsFILLING_FLORISTNull() || wireOutRow.FILLING_FLORIST.Length == 0)
                                                 {
-                                                    throw new Exception("The UPDATE_MSG_TABLE attribute is true but no SENDING_FLORIST attribute has been specified in the wire_out_info node.");
+                                                    throw new Exception("The UPDATE_MSG_TABLE attribute is true but no FILLING_FLORIST attribute has been specified in the wire_out_info node.");
                                                 }
                                                 else
                                                 {

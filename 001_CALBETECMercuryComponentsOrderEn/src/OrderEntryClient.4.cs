@@ -612,7 +612,7 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
 				standingOrder.StandingOrderTemplate.AddStandingOrderTemplateRow(sotr);
 
 				parms = String.Format("StandingOrderID: {0}, CustID: {1}, StoreID: {2}, RecipientName: {3}, Sale_Amt: {4}, Payment_Typ_ID: {5}, Delivery_Zone_ID: {6}, OrderTemplate: {7}.",
-				sotr.ID, sotr.CUST_ID, sotr.STORE_ID, sotr.RECIPIENT_NAME, sotr.SALE_AMT, sotr.PAYMENT_TYP_ID, sotr.DELIVERY_ZONE_ID, sotr.ORDER_TEMPLATE);
+				sotr.ID, sotr.CUST_ID, sotr.STORE_ID, sotr.IsRECIPIENT_NAMENull() ? "" : sotr.RECIPIENT_NAME, sotr.SALE_AMT, sotr.PAYMENT_TYP_ID, sotr.DELIVERY_ZONE_ID, sotr.ORDER_TEMPLATE);
 
 				Log.Write(LogLevel.DEBUG, "Save Standing Order ID for " + parms , null);
 

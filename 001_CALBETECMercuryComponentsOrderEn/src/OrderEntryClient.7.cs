@@ -105,6 +105,10 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
 					docNode.Attributes.Append(docAttribute);
 
 					standingOrderDataSet = GetStandingOrderTemplate(standingOrderID);
+					if(standingOrderDataSet == null)
+					{
+						return MercuryErrorXML.FormatMercuryXMLError("StandingOrder dataset is null.", 9999);
+					}
 
 					// XmlAttributeCollection.Append replaces an attribute that already has the
 					// same name, so with several template rows the last row's values win. With no

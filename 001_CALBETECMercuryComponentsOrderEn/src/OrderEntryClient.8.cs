@@ -222,11 +222,17 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
                 // element is returned. If there are no rows, the result is null.
                 foreach (GetAttachedWireInInfoDataSet.GetAttachedWireInfoRow row in ds.GetAttachedWireInfo)
                 {
-                    sendingFlorist = row.SENDING_FLORIST;
-                    // SENDING_FLORIST is read before its null check below. A null value throws
-                    // here and becomes a general error. The value is used to look up
-                    // out-of-country and state/province data for that florist.
-                    oocStateProvDs = this.GetOutOfCountryAndStateProv(sendingFlorist);
+                    // The sending florist looks up out-of-country and state/province data for that
+                    // florist. A row without one gets neither those attributes nor SENDING_FLORIST.
+                    if (row.IsSENDING_FLORISTNull())
+                    {
+                        oocStateProvDs = new OutOfCountryAndStateProvDataSet();
+                    }
+                    else
+                    {
+                        sendingFlorist = row.SENDING_FLORIST;
+                        oocStateProvDs = this.GetOutOfCountryAndStateProv(sendingFlorist);
+                    }
 
                     el = doc.CreateElement("attached_wire_info");
 

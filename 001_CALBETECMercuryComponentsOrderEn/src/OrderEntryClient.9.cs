@@ -274,23 +274,20 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
 
             POSManualEntryDataSet posManualEntryDataSet = null;
 
-            // Parsing happens before the try block. A malformed document or a missing SALE_DATE or
-            // STORE_ID attribute therefore surfaces as the raw framework exception, not as a
-            // MercuryException with GeneralError.
-            System.Xml.XmlDocument xDoc = new System.Xml.XmlDocument();
-            xDoc.XmlResolver = null;
-            xDoc.LoadXml(InputXML);
-            System.Xml.XmlAttributeCollection attrColl = xDoc.DocumentElement.Attributes;
-            // Convert.ToDateTime parses with the current culture. The same SALE_DATE text can give
-            // a different date, or fail, on a server with other regional settings.
-            DateTime saleDate = Convert.ToDateTime(attrColl["SALE_DATE"].Value);
-            int storeID = Convert.ToInt32(attrColl["STORE_ID"].Value);
-            logData = String.Format("SALE_DATE: {0}, STORE_ID: {1}", saleDate, storeID);
-
-            Log.Write(LogLevel.DEBUG, "Getting POS Manual Entry for " + logData);
-
             try
             {
+                System.Xml.XmlDocument xDoc = new System.Xml.XmlDocument();
+                xDoc.XmlResolver = null;
+                xDoc.LoadXml(InputXML);
+                System.Xml.XmlAttributeCollection attrColl = xDoc.DocumentElement.Attributes;
+                // Convert.ToDateTime parses with the current culture. The same SALE_DATE text can give
+                // a different date, or fail, on a server with other regional settings.
+                DateTime saleDate = Convert.ToDateTime(attrColl["SALE_DATE"].Value);
+                int storeID = Convert.ToInt32(attrColl["STORE_ID"].Value);
+                logData = String.Format("SALE_DATE: {0}, STORE_ID: {1}", saleDate, storeID);
+
+                Log.Write(LogLevel.DEBUG, "Getting POS Manual Entry for " + logData);
+
                 posManualEntryDataSet = GetPOSManualEntry(saleDate, storeID);
 
 		        if(posManualEntryDataSet != null)

@@ -1,5 +1,6 @@
 extern alias client;
 using System;
+using System.Globalization;
 using Xunit;
 using OrderEntryClient = client::CALBETEC.Mercury.Components.OrderEntryClient.OrderEntryClient;
 using ClientException = client::CALBETEC.Mercury.Common.MercuryException;
@@ -35,6 +36,17 @@ namespace CALBETEC.Mercury.Tests
                 "<items><item ITEM_NUM=\"1\" AMT=\"5\"/></items></ticket></tickets><payments><payment PAYMENT_TYPE_ID=\"1\" AMT=\"5\"/></payments></sale>";
             Assert.Equal(9999, Assert.Throws<ClientException>(() => _client.SaveSale(sale)).ErrorID);
             Assert.Equal(9999, Assert.Throws<ClientException>(() => _client.CompleteSaleExternally(first)).ErrorID);
+        }
+
+        [Fact]
+        public void SaleConversionTakesTheDocumentElementAndWireOrdersWithoutDateOrFillingFlorist()
+        {
+            // Converted sales reach the refused save (9999); a failed conversion is a parse error.
+            Assert.Equal(9999, Assert.Throws<ClientException>(() => _client.SaveSale("<?xml version=\"1.0\" encoding=\"utf-8\"?>" + WireSale("", ""))).ErrorID);
+            Assert.Equal(9999, Assert.Throws<ClientException>(() => _client.SaveSale(WireSale("", "<wire_out_info FILLING_FLORIST=\"F1\"/>"))).ErrorID);
+            ClientException noFiller = Assert.Throws<ClientException>(() => _client.SaveSale(
+                WireSale(" DELIVERY_DATE=\"2031-05-06\" OCCASION_CODE_ID=\"1\"", "<wire_out_info UPDATE_MSG_TABLE=\"1\" SENDING_FLORIST=\"S1\"/>")));
+            Assert.Contains("no FILLING_FLORIST", noFiller.GetBaseException().Message);
         }
 
         [Fact]
@@ -107,6 +119,23 @@ namespace CALBETEC.Mercury.Tests
         {
             Assert.False(_client.SaveStandingOrderTemplate("<standing_order STANDING_ORDER_ID=\"1\" CUST_ID=\"1\" STORE_ID=\"1\">" +
                 "<ticket DELIVERY_ZONE_ID=\"1\"/><recipient NAME=\"Rosa\"/><payment PAYMENT_TYPE_ID=\"1\" AMT=\"20\"/></standing_order>"));
+            Assert.False(_client.SaveStandingOrderTemplate("<standing_order STANDING_ORDER_ID=\"1\" CUST_ID=\"1\" STORE_ID=\"1\">" +
+                "<ticket DELIVERY_ZONE_ID=\"1\"/><recipient/><payment PAYMENT_TYPE_ID=\"1\" AMT=\"20\"/></standing_order>"));
+        }
+
+        [Fact]
+        public void PriorOpeningBalanceAmountIsWrittenWithAPointInAnyCulture()
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Contains("AMT=\"0.0\"", _client.GetPOSPriorOpeningBalanceAmt("<pos_opening_balance POS_TERMINAL_ID=\"1\"/>"));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]
@@ -124,6 +153,12 @@ namespace CALBETEC.Mercury.Tests
             string found = _client.GetAbbrevDetail("<abbreviation abbrev=\"" + shorthand + "\"/>");
             Assert.Contains("Happy Birthday", found);
             Assert.Equal("<abbreviation />", _client.GetAbbrevDetail("<abbreviation abbrev=\"" + Db.Unique("none") + "\"/>"));
+        }
+
+        private static string WireSale(string ticketAttributes, string wire)
+        {
+            return "<sale xmlns=\"" + SALE_NS + "\" ID=\"1\" SALE_TYPE_ID=\"4\" STORE_ID=\"1\"><tickets><ticket ID=\"1\" TICKET_POSITION=\"1\"" + ticketAttributes + ">" +
+                "<items><item ITEM_NUM=\"1\" AMT=\"5\"/></items>" + wire + "</ticket></tickets></sale>";
         }
 
         private static int NewSale()
