@@ -15,9 +15,14 @@ namespace CALBETEC.Mercury.Tests
     /// </summary>
     internal static class Db
     {
+        public static SqlConnection Connection(string catalog)
+        {
+            return new SqlConnection("server=127.0.0.1;database=" + catalog + ";user=test;pwd=test");
+        }
+
         public static object Scalar(string catalog, string sql, params object[] nameValues)
         {
-            using (SqlConnection connection = new SqlConnection("server=127.0.0.1;database=" + catalog + ";user=test;pwd=test"))
+            using (SqlConnection connection = Connection(catalog))
             using (SqlCommand command = new SqlCommand(sql, connection))
             {
                 for (int i = 0; i < nameValues.Length; i += 2)

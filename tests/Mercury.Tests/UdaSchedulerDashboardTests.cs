@@ -36,7 +36,7 @@ namespace CALBETEC.Mercury.Tests
                 "SELECT COUNT(*) FROM UDA_QUEUE WHERE REF_ID = @r AND UDA_TRANSFER_TYP_ID = 1 AND DELETE_ON_PURGE = 1", "@r", refId)));
 
             string a = "/doc/" + Db.Unique("a"), b = "/doc/" + Db.Unique("b");
-            using (SqlConnection connection = new SqlConnection("server=127.0.0.1;database=CALBETEC;user=test;pwd=test"))
+            using (SqlConnection connection = Db.Connection("CALBETEC"))
             {
                 connection.Open();
                 using (SqlTransaction queueLock = connection.BeginTransaction())
