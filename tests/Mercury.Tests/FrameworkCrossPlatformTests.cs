@@ -25,7 +25,7 @@ namespace CALBETEC.Mercury.Tests
     {
         private const string FrameworkNs = "http://webservices.example/";
         private const string CrossNs = "http://ftdi.com/webservices/";
-        private static readonly string WebRoot = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../002_CALBETECMercuryWebServices"));
+        private static readonly string WebRoot = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../CALBETEC.Mercury.WebServices"));
         private static readonly Type DataAccessType = typeof(Database).Assembly.GetType("CALBETEC.Mercury.Common.Data.DataAccess");
 
         private readonly string _login = Db.Unique("fw");

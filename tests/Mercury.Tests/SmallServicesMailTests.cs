@@ -21,7 +21,7 @@ namespace CALBETEC.Mercury.Tests
         static SmallServicesMailTests()
         {
             // The in-process managers look for the document-center templates next to this assembly.
-            string source = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../002_CALBETECMercuryWebServices/DocCenter/xsl");
+            string source = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../CALBETEC.Mercury.WebServices/DocCenter/xsl");
             string target = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DocCenter", "xsl");
             Directory.CreateDirectory(target);
             foreach (string template in Directory.GetFiles(source, "*.xsl"))
