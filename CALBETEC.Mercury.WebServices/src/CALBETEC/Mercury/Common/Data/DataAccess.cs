@@ -29,8 +29,8 @@ namespace CALBETEC.Mercury.Common.Data
         public const string COMMENT_TYPE_REASON_TEXT = "RSNTX";
         public const string COMMENT_TYPE_NOTES = "NOTES";
         public const string COMMENT_TYPE_CREDIT_REF = "CRDRF";
-        public const string COMMNET_TYPE_MULTIPLE_RECIP = "MRECP";
-        public const string COMMNET_TYPE_TICKET_REF = "TICRF";
+        public const string COMMENT_TYPE_MULTIPLE_RECIP = "MRECP";
+        public const string COMMENT_TYPE_TICKET_REF = "TICRF";
         public const string COMMENT_TYPE_ORDERED_BY = "ORDBY";
         public const string COMMENT_TYPE_SEL_GUIDE_RECIPE = "RCPE";
         public const string COMMENT_TYPE_FLORIST_CONTACT = "FLCON";

@@ -226,7 +226,7 @@ namespace CALBETEC.Mercury.Components.OrderEntry
                         }
                         if (row.IsCOMMENT_TYP_CDNull())
                         {
-                            row.COMMENT_TYP_CD = DataAccess.COMMNET_TYPE_MULTIPLE_RECIP;
+                            row.COMMENT_TYP_CD = DataAccess.COMMENT_TYPE_MULTIPLE_RECIP;
                         }
                         Execute(tx, "DELETE FROM COMMENTS WHERE INDV_ORG_ID = @id AND INDV_ORG_TYP_CD = @typ AND COMMENT_TYP_CD = @comment",
                             "@id", row.INDV_ORG_ID, "@typ", row.INDV_ORG_TYP_CD, "@comment", row.COMMENT_TYP_CD);
