@@ -1,4 +1,5 @@
 using System;
+using CALBETEC.Mercury.Common.Data;
 
 namespace CALBETEC.Mercury.Common
 {
@@ -34,7 +35,7 @@ namespace CALBETEC.Mercury.Common
 
         public int DataAccessCommandTimeout
         {
-            get { return GetInt("DataAccessCommandTimeout", 300); }
+            get { return GetInt("DataAccessCommandTimeout", DataAccess.DEFAULT_COMMAND_TIMEOUT); }
         }
 
         public string OrderEntryWebServiceURL
