@@ -46,8 +46,8 @@ namespace CALBETEC.Mercury.Common
               tempStream                    = new MemoryStream();
               encryptionStream              = new CryptoStream(tempStream, _encryptor, CryptoStreamMode.Write);
 
-              byte [] bNameBuffer           = encoding.GetBytes(plainData);
-              encryptionStream.Write ( bNameBuffer, 0, bNameBuffer.Length );
+              byte [] bPlainData            = encoding.GetBytes(plainData);
+              encryptionStream.Write ( bPlainData, 0, bPlainData.Length );
               encryptionStream.FlushFinalBlock();
               cipherData                    = tempStream.ToArray();
           }
@@ -98,9 +98,9 @@ namespace CALBETEC.Mercury.Common
               ICryptoTransform _decryptor   = _rc2.CreateDecryptor(bKey, bIV);
               tempStream                    = new MemoryStream(encryptedData);
               decryptionStream              = new CryptoStream(tempStream, _decryptor, CryptoStreamMode.Read);
-              byte[] cipherData             = new byte[encryptedData.Length];
-              decryptionStream.Read(cipherData, 0, cipherData.Length);
-              plainData                     = encoding.GetString ( cipherData ).Replace("\0", "");
+              byte[] decryptedData          = new byte[encryptedData.Length];
+              decryptionStream.Read(decryptedData, 0, decryptedData.Length);
+              plainData                     = encoding.GetString ( decryptedData ).Replace("\0", "");
           }
           catch (Exception ex)
           {
