@@ -24,10 +24,10 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
 					throw new System.Exception("Invalid Standing Order ID, less than zero.");
 				}
 
-				OrderEntryService types = GetOrderEntryService();
-				if(types != null)
+				OrderEntryService orderEntryService = GetOrderEntryService();
+				if(orderEntryService != null)
 				{
-					dataset = types.GetStandingOrderTemplate(standingOrderID);
+					dataset = orderEntryService.GetStandingOrderTemplate(standingOrderID);
 				}
 
 			}
@@ -58,10 +58,10 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
 					throw new System.Exception("Invalid Sale ID, less than zero.");
 				}
 
-				OrderEntryService types = GetOrderEntryService();
-				if(types != null)
+				OrderEntryService orderEntryService = GetOrderEntryService();
+				if(orderEntryService != null)
 				{
-					saleChangeStatus = types.GetSaleChangeStatus(saleID, posIND, posTerminal_ID, posSession_ID);
+					saleChangeStatus = orderEntryService.GetSaleChangeStatus(saleID, posIND, posTerminal_ID, posSession_ID);
 				}
 
 			}
@@ -342,12 +342,12 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
 		{
 			XmlElement element, childElement;
 			XmlAttribute attribute;
-			DeliveryDriverDataSet dataSet2 = null;
+			DeliveryDriverDataSet deliveryDriverDataSet = null;
 		    int ticketID = 0;
 			try
 			{
 				ticketID = dataRow.ID;
-				dataSet2 = GetDeliveryDriver(ticketID);
+				deliveryDriverDataSet = GetDeliveryDriver(ticketID);
 
 				element = doc.CreateElement("ticket");
 
@@ -485,7 +485,7 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
 
 				// Driver rows overwrite the same attribute name, so only the last driver's name is
 				// kept. With no driver rows the attribute is omitted.
-				foreach(DeliveryDriverDataSet.GetDelivDriverForTicketRow row in dataSet2.GetDelivDriverForTicket.Rows)
+				foreach(DeliveryDriverDataSet.GetDelivDriverForTicketRow row in deliveryDriverDataSet.GetDelivDriverForTicket.Rows)
 				{
 					attribute = doc.CreateAttribute("DELIV_DRIVER_NAME");
 					attribute.Value = row.NAME;
@@ -718,7 +718,7 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
 			int ticketID;
 			string orderOriginatedFrom=string.Empty;
 			GetOEPhonedOrderInfoDataSet dataSet = null;
-			OutOfCountryAndStateProvDataSet dataSet2 = null;
+			OutOfCountryAndStateProvDataSet outOfCountryDataSet = null;
 
 			try
 			{
@@ -734,7 +734,7 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
 					// Country and state or province are looked up by the sending organisation ID
 					// of this row. Their rows overwrite OUT_OF_COUNTRY and STATE_PROV in the same
 					// way as the other loops.
-					dataSet2 = GetOutOfCountryAndStateProv(orderOriginatedFrom);
+					outOfCountryDataSet = GetOutOfCountryAndStateProv(orderOriginatedFrom);
 
 					element = doc.CreateElement("phoned_in_info");
 
@@ -805,7 +805,7 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
 						element.Attributes.Append(attribute);
 					}
 
-					foreach(OutOfCountryAndStateProvDataSet.GetOutOfCountryAndStateProvRow provRow in dataSet2.GetOutOfCountryAndStateProv.Rows)
+					foreach(OutOfCountryAndStateProvDataSet.GetOutOfCountryAndStateProvRow provRow in outOfCountryDataSet.GetOutOfCountryAndStateProv.Rows)
 					{
 						if(!provRow.IsOUT_OF_COUNTRYNull())
 						{

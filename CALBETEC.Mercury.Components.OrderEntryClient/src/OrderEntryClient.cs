@@ -70,12 +70,12 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
       //Wrap in a try to log errors
       try
       {
-        OrderEntryService ss = GetOrderEntryService();
+        OrderEntryService orderEntryService = GetOrderEntryService();
 
         // With no service or an empty table name, no call is made and -1 is returned. A null name
         // is not equal to String.Empty, so it is still passed to the service.
-        if (ss != null && tableName != String.Empty)
-            id = ss.GetNewID( tableName );
+        if (orderEntryService != null && tableName != String.Empty)
+            id = orderEntryService.GetNewID( tableName );
       }
       catch (MercuryException ex)
       {
@@ -167,12 +167,12 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
       //Wrap in a try to log errors
       try
       {
-        OrderEntryService ss = GetOrderEntryService();
+        OrderEntryService orderEntryService = GetOrderEntryService();
 
         // When no service is available, the default response is returned unchanged and the
         // caller's ID check decides the outcome.
-        if (ss != null)
-          response = ss.SaveSale(sale, tickets, items, payments, recipient, wireOutInfo, answers, cardRecipients, phonedInOrder);
+        if (orderEntryService != null)
+          response = orderEntryService.SaveSale(sale, tickets, items, payments, recipient, wireOutInfo, answers, cardRecipients, phonedInOrder);
       }
       catch (MercuryException ex)
       {
@@ -233,11 +233,11 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
       //Wrap in a try to log errors
       try
       {
-        OrderEntryService ss = GetOrderEntryService();
+        OrderEntryService orderEntryService = GetOrderEntryService();
 
         // The service reference is not checked here. A null service raises an exception that the
         // general catch reports as code 9999.
-        response = ss.CompleteSale(saleID);
+        response = orderEntryService.CompleteSale(saleID);
       }
       catch (MercuryException ex)
       {
@@ -269,61 +269,61 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
 
       try
       {
-        XmlDocument ns = new XmlDocument();
+        XmlDocument doc = new XmlDocument();
 
-        XmlElement ne = ns.CreateElement("sale");
+        XmlElement saleElement = doc.CreateElement("sale");
         // The namespace is added as a plain attribute holding the x-schema value. The serialized
         // root therefore reads <sale xmlns="x-schema:msg_add_sale_xml_resp_schema" ID="...">.
-        XmlAttribute att = ns.CreateAttribute("xmlns");
+        XmlAttribute att = doc.CreateAttribute("xmlns");
         att.Value = XMLSCHEMA_NAMESPACE_MSG_ADD_SALE_XML_RESP;
-        ne.Attributes.Append(att);
+        saleElement.Attributes.Append(att);
 
-        att = ns.CreateAttribute("ID");
+        att = doc.CreateAttribute("ID");
         att.Value = response.ID.ToString();
-        ne.Attributes.Append(att);
+        saleElement.Attributes.Append(att);
 
         // The attribute is omitted when the transaction ID is zero or negative. For example, 0
         // produces no POS_TRANSACTION_ID at all.
         if (response.POSTransactionID > 0)
         {
-          att = ns.CreateAttribute("POS_TRANSACTION_ID");
+          att = doc.CreateAttribute("POS_TRANSACTION_ID");
           att.Value = response.POSTransactionID.ToString();
-          ne.Attributes.Append(att);
+          saleElement.Attributes.Append(att);
         }
 
         // RESPONSE is written only for positive values, so a zero response code never reaches the
         // till.
         if (response.Response > 0)
         {
-          att = ns.CreateAttribute("RESPONSE");
+          att = doc.CreateAttribute("RESPONSE");
           att.Value = response.Response.ToString();
-          ne.Attributes.Append(att);
+          saleElement.Attributes.Append(att);
         }
 
         // The attribute is written only when the flag is true, so its value is always "1". The
         // till reads a missing attribute as "not required".
         if (response.isCreditCardProcessingRequired)
         {
-          att = ns.CreateAttribute("IS_CREDIT_CARD_PROCESSING_REQUIRED");
+          att = doc.CreateAttribute("IS_CREDIT_CARD_PROCESSING_REQUIRED");
           att.Value = response.isCreditCardProcessingRequired ? "1" : "0";
-          ne.Attributes.Append(att);
+          saleElement.Attributes.Append(att);
         }
 
         // The same rule applies here: the attribute is present only as "1", and absence means
         // debit processing is not required.
         if (response.isDebitCardProcessingRequired)
         {
-          att = ns.CreateAttribute("IS_DEBIT_CARD_PROCESSING_REQUIRED");
+          att = doc.CreateAttribute("IS_DEBIT_CARD_PROCESSING_REQUIRED");
           att.Value = response.isDebitCardProcessingRequired ? "1" : "0";
-          ne.Attributes.Append(att);
+          saleElement.Attributes.Append(att);
         }
 
-        ns.AppendChild(ne);
+        doc.AppendChild(saleElement);
 
         //Add the ticket ids back to the response xml
         if (response.ticketIDsForPrintingXML != null && response.ticketIDsForPrintingXML != String.Empty)
         {
-          XmlElement tickets = ns.CreateElement("tickets");
+          XmlElement tickets = doc.CreateElement("tickets");
           XmlDocument ticketDoc = new XmlDocument();
           // Resolving is switched off, so a DOCTYPE or external reference in the server's ticket
           // string is not fetched or expanded while parsing.
@@ -336,20 +336,20 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
 
           foreach (XmlNode item in ticketNode.ChildNodes)
           {
-            XmlElement ticket = ns.CreateElement("ticket");
-            XmlAttribute ticketAtt = ns.CreateAttribute("ID");
+            XmlElement ticket = doc.CreateElement("ticket");
+            XmlAttribute ticketAtt = doc.CreateAttribute("ID");
             ticketAtt.Value = item.Attributes["ID"].Value;
             ticket.Attributes.Append(ticketAtt);
             tickets.AppendChild(ticket);
           }
           //Append the child to the doc.
-          ne.AppendChild(tickets);
+          saleElement.AppendChild(tickets);
         }
 
         //Add the credit card responses back to the response xml
         if (response.creditCardResponsesXML != null && response.creditCardResponsesXML != String.Empty)
         {
-          XmlElement creditCardResponses = ns.CreateElement("CreditCardResponses");
+          XmlElement creditCardResponses = doc.CreateElement("CreditCardResponses");
           XmlDocument creditCardResponsesDoc = new XmlDocument();
           // Resolving is switched off, so a DOCTYPE or external reference in the server's card
           // response string is not fetched or expanded while parsing.
@@ -362,17 +362,17 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
           // with error code 9.
           foreach (XmlNode item in creditCardResponsesNode.ChildNodes)
           {
-            XmlElement creditCardResponse = ns.CreateElement("Response");
+            XmlElement creditCardResponse = doc.CreateElement("Response");
 
-            XmlAttribute itemAtt = ns.CreateAttribute("ID");
+            XmlAttribute itemAtt = doc.CreateAttribute("ID");
             itemAtt.Value = item.Attributes["ID"].Value;
             creditCardResponse.Attributes.Append(itemAtt);
 
-            itemAtt = ns.CreateAttribute("ITEM_NUM");
+            itemAtt = doc.CreateAttribute("ITEM_NUM");
             itemAtt.Value = item.Attributes["ITEM_NUM"].Value;
             creditCardResponse.Attributes.Append(itemAtt);
 
-            itemAtt = ns.CreateAttribute("ACTION_CD");
+            itemAtt = doc.CreateAttribute("ACTION_CD");
             itemAtt.Value = item.Attributes["ACTION_CD"].Value;
             creditCardResponse.Attributes.Append(itemAtt);
 
@@ -380,7 +380,7 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
             // the till must treat its absence as normal.
             if (item.Attributes["AVS_CD"] != null)
             {
-              itemAtt = ns.CreateAttribute("AVS_CD");
+              itemAtt = doc.CreateAttribute("AVS_CD");
               itemAtt.Value = item.Attributes["AVS_CD"].Value;
               creditCardResponse.Attributes.Append(itemAtt);
             }
@@ -390,13 +390,13 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
 
           }
           //Append the child to the doc.
-          ne.AppendChild(creditCardResponses);
+          saleElement.AppendChild(creditCardResponses);
         }
 
         // No XML declaration was added, so the string starts directly with the sale element.
-        responseXML = ns.OuterXml;
+        responseXML = doc.OuterXml;
 
-        ns = null;
+        doc = null;
       }
       catch (Exception ex)
       {
