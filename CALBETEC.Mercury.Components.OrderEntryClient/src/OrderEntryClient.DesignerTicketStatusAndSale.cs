@@ -205,152 +205,152 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
 					XmlAttribute attribute = null;
 
 					//loop through the dataset items..
-					foreach (TicketSearchByDesignerDataset.TicketSearchByDesignerRow digbyrow in dataSet.TicketSearchByDesigner)
+					foreach (TicketSearchByDesignerDataset.TicketSearchByDesignerRow ticketRow in dataSet.TicketSearchByDesigner)
 					{
 						//create a (column) child node..
 						XmlElement childNode = tempDoc.CreateElement("ticket");
 
 						//set the ITEM_ID attribute..
-						if(!digbyrow.IsITEM_IDNull()) 
+						if(!ticketRow.IsITEM_IDNull()) 
 						{
 							attribute = tempDoc.CreateAttribute("ITEM_ID");
-							attribute.Value = digbyrow.ITEM_ID.ToString();
+							attribute.Value = ticketRow.ITEM_ID.ToString();
 							childNode.Attributes.Append(attribute);
 						}
 
 						//set the RECIPIENT attribute..
-						if(!digbyrow.IsRECIPIENTNull()) 
+						if(!ticketRow.IsRECIPIENTNull()) 
 						{
 							attribute = tempDoc.CreateAttribute("RECIPIENT");
-							attribute.Value = digbyrow.RECIPIENT.ToString();
+							attribute.Value = ticketRow.RECIPIENT.ToString();
 							childNode.Attributes.Append(attribute);
 						}
 
 						//set the TICKET_ID attribute..
-						if(!digbyrow.IsTICKET_IDNull()) 
+						if(!ticketRow.IsTICKET_IDNull()) 
 						{
 							attribute = tempDoc.CreateAttribute("TICKET_ID");
-							attribute.Value = digbyrow.TICKET_ID.ToString();
+							attribute.Value = ticketRow.TICKET_ID.ToString();
 							childNode.Attributes.Append(attribute);
 						}
 
 						//set the SALE_ID attribute..
-						if(!digbyrow.IsSALE_IDNull()) 
+						if(!ticketRow.IsSALE_IDNull()) 
 						{
 							attribute = tempDoc.CreateAttribute("SALE_ID");
-							attribute.Value = digbyrow.SALE_ID.ToString();
+							attribute.Value = ticketRow.SALE_ID.ToString();
 							childNode.Attributes.Append(attribute);
 						}
 
 						//set the TICKET_POSITION attribute..
-						if(!digbyrow.IsTICKET_POSITIONNull()) 
+						if(!ticketRow.IsTICKET_POSITIONNull()) 
 						{
 							attribute = tempDoc.CreateAttribute("TICKET_POSITION");
-							attribute.Value = digbyrow.TICKET_POSITION.ToString();
+							attribute.Value = ticketRow.TICKET_POSITION.ToString();
 							childNode.Attributes.Append(attribute);
 						}
 
 						//set the SALE_TYP_ID attribute..
-						if(!digbyrow.IsSALE_TYP_IDNull()) 
+						if(!ticketRow.IsSALE_TYP_IDNull()) 
 						{
 							attribute = tempDoc.CreateAttribute("SALE_TYP_ID");
-							attribute.Value = digbyrow.SALE_TYP_ID.ToString();
+							attribute.Value = ticketRow.SALE_TYP_ID.ToString();
 							childNode.Attributes.Append(attribute);
 						}
 
 						//set the PRIORITY attribute..
-						if(!digbyrow.IsPRIORITYNull()) 
+						if(!ticketRow.IsPRIORITYNull()) 
 						{
 							attribute = tempDoc.CreateAttribute("PRIORITY");
-							attribute.Value = digbyrow.PRIORITY.ToString();
+							attribute.Value = ticketRow.PRIORITY.ToString();
 							childNode.Attributes.Append(attribute);
 						}
 
 						//set the CODE attribute..
-						if(!digbyrow.IsCODENull()) 
+						if(!ticketRow.IsCODENull()) 
 						{
 							attribute = tempDoc.CreateAttribute("CODE");
-							attribute.Value = digbyrow.CODE.ToString();
+							attribute.Value = ticketRow.CODE.ToString();
 							childNode.Attributes.Append(attribute);
 						}
 
 						//set the ZONE attribute..
-						if(!digbyrow.IsZONENull()) 
+						if(!ticketRow.IsZONENull()) 
 						{
 							attribute = tempDoc.CreateAttribute("ZONE");
-							attribute.Value = digbyrow.ZONE.ToString();
+							attribute.Value = ticketRow.ZONE.ToString();
 							childNode.Attributes.Append(attribute);
 						}
 
 						//set the QTY attribute..
-						if(!digbyrow.IsQTYNull()) 
+						if(!ticketRow.IsQTYNull()) 
 						{
 							attribute = tempDoc.CreateAttribute("QTY");
-							attribute.Value = digbyrow.QTY.ToString();
+							attribute.Value = ticketRow.QTY.ToString();
 							childNode.Attributes.Append(attribute);
 						}
 
 						//set the PRODUCT_CODE attribute..
-						if(!digbyrow.IsPRODUCT_CODENull()) 
+						if(!ticketRow.IsPRODUCT_CODENull()) 
 						{
 							attribute = tempDoc.CreateAttribute("PRODUCT_CODE");
-							attribute.Value = digbyrow.PRODUCT_CODE.ToString();
+							attribute.Value = ticketRow.PRODUCT_CODE.ToString();
 							childNode.Attributes.Append(attribute);
 						}
 
 						//set the PRODUCT_ID attribute..
-						if(!digbyrow.IsPRODUCT_IDNull()) 
+						if(!ticketRow.IsPRODUCT_IDNull()) 
 						{
 							attribute = tempDoc.CreateAttribute("PRODUCT_ID");
-							attribute.Value = digbyrow.PRODUCT_ID.ToString();
+							attribute.Value = ticketRow.PRODUCT_ID.ToString();
 							childNode.Attributes.Append(attribute);
 						}
 
 						//set the PRODUCT_NAME attribute..
-						if(!digbyrow.IsPRODUCT_NAMENull()) 
+						if(!ticketRow.IsPRODUCT_NAMENull()) 
 						{
 							attribute = tempDoc.CreateAttribute("PRODUCT_NAME");
-							attribute.Value = digbyrow.PRODUCT_NAME.ToString();
+							attribute.Value = ticketRow.PRODUCT_NAME.ToString();
 							childNode.Attributes.Append(attribute);
 						}
 
 						//set the PRICE attribute..
-						if(!digbyrow.IsPRICENull()) 
+						if(!ticketRow.IsPRICENull()) 
 						{
 							attribute = tempDoc.CreateAttribute("PRICE");
-							attribute.Value = digbyrow.PRICE.ToString();
+							attribute.Value = ticketRow.PRICE.ToString();
 							childNode.Attributes.Append(attribute);
 						}
 
 						//set the STORE attribute..
-						if(!digbyrow.IsSTORENull()) 
+						if(!ticketRow.IsSTORENull()) 
 						{
 							attribute = tempDoc.CreateAttribute("STORE");
-							attribute.Value = digbyrow.STORE.ToString();
+							attribute.Value = ticketRow.STORE.ToString();
 							childNode.Attributes.Append(attribute);
 						}
 						
 						//set the DESIGNER_ID attribute..
-						if(!digbyrow.IsDESIGNER_IDNull()) 
+						if(!ticketRow.IsDESIGNER_IDNull()) 
 						{
 							attribute = tempDoc.CreateAttribute("DESIGNER_ID");
-							attribute.Value = digbyrow.DESIGNER_ID.ToString();
+							attribute.Value = ticketRow.DESIGNER_ID.ToString();
 							childNode.Attributes.Append(attribute);
 						}
 
 						//set the DESIGNER_NAME attribute..
-						if(!digbyrow.IsDESIGNER_NAMENull()) 
+						if(!ticketRow.IsDESIGNER_NAMENull()) 
 						{
 							attribute = tempDoc.CreateAttribute("DESIGNER_NAME");
-							attribute.Value = digbyrow.DESIGNER_NAME.ToString();
+							attribute.Value = ticketRow.DESIGNER_NAME.ToString();
 							childNode.Attributes.Append(attribute);
 						}
 
 						//set the STATUS attribute..
-						if(!digbyrow.IsSTATUSNull()) 
+						if(!ticketRow.IsSTATUSNull()) 
 						{
 							attribute = tempDoc.CreateAttribute("STATUS");
-							attribute.Value = digbyrow.STATUS.ToString();
+							attribute.Value = ticketRow.STATUS.ToString();
 							childNode.Attributes.Append(attribute);
 						}
 
