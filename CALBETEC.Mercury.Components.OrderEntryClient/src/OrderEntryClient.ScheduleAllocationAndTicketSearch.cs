@@ -397,8 +397,8 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
 					XmlElement elemMain = xdoc.CreateElement("tickets");
 					// An empty xmlns attribute is added to the root, so the output begins <tickets
 					// xmlns="">.
-					XmlAttribute xmlns = xdoc.CreateAttribute("xmlns");
-					elemMain.Attributes.Append(xmlns);
+					XmlAttribute attribute = xdoc.CreateAttribute("xmlns");
+					elemMain.Attributes.Append(attribute);
 
 					// An empty result gives <tickets xmlns="" /> with no ticket children.
 					foreach (TicketSearchDataset.TicketSearchRow ticketRow in dataSet.TicketSearch)
@@ -406,138 +406,138 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
 						XmlElement elem = xdoc.CreateElement("ticket");
 
 						//TICKET_ID
-						xmlns = xdoc.CreateAttribute("TICKET_ID");
+						attribute = xdoc.CreateAttribute("TICKET_ID");
 						// Columns read without an Is...Null check must never be DBNull. Reading
 						// one throws, and the catch below turns that into
 						// XML_MANIPULATION_ERROR_CODE for the whole result.
-						xmlns.Value = ticketRow.TICKET_ID.ToString();
-						elem.Attributes.Append(xmlns);
+						attribute.Value = ticketRow.TICKET_ID.ToString();
+						elem.Attributes.Append(attribute);
 							
 						// SALE_ID
-						xmlns = xdoc.CreateAttribute("SALE_ID");
-						xmlns.Value = ticketRow.SALE_ID.ToString();
-						elem.Attributes.Append(xmlns);
+						attribute = xdoc.CreateAttribute("SALE_ID");
+						attribute.Value = ticketRow.SALE_ID.ToString();
+						elem.Attributes.Append(attribute);
 
 						//TICKET_POSITION
-						xmlns = xdoc.CreateAttribute("TICKET_POSITION");
-						xmlns.Value = ticketRow.TICKET_POSITION.ToString();
-						elem.Attributes.Append(xmlns);
+						attribute = xdoc.CreateAttribute("TICKET_POSITION");
+						attribute.Value = ticketRow.TICKET_POSITION.ToString();
+						elem.Attributes.Append(attribute);
 
 						//TICKET_AMT
 						if (!ticketRow.IsTICKET_AMTNull())
 						{
-							xmlns = xdoc.CreateAttribute("TICKET_AMT");
+							attribute = xdoc.CreateAttribute("TICKET_AMT");
 							// Numeric values use the current culture's ToString, so decimal
 							// separators follow the server's culture.
-							xmlns.Value = ticketRow.TICKET_AMT.ToString();
-							elem.Attributes.Append(xmlns);
+							attribute.Value = ticketRow.TICKET_AMT.ToString();
+							elem.Attributes.Append(attribute);
 						}
 
 						// DELIV_DATE
 						if (!ticketRow.IsDELIV_DATENull())
 						{
-							xmlns = xdoc.CreateAttribute("DELIV_DATE");
+							attribute = xdoc.CreateAttribute("DELIV_DATE");
 							// "s" is the sortable pattern yyyy-MM-ddTHH:mm:ss, with no time zone
 							// or offset.
-							xmlns.Value = ticketRow.DELIV_DATE.ToString("s");
-							elem.Attributes.Append(xmlns);
+							attribute.Value = ticketRow.DELIV_DATE.ToString("s");
+							elem.Attributes.Append(attribute);
 						}
 
 						// AMT_PAID
-						xmlns = xdoc.CreateAttribute("AMT_PAID");
-						xmlns.Value = ticketRow.AMT_PAID.ToString();
-						elem.Attributes.Append(xmlns);
+						attribute = xdoc.CreateAttribute("AMT_PAID");
+						attribute.Value = ticketRow.AMT_PAID.ToString();
+						elem.Attributes.Append(attribute);
 
 						// SALE_DATE
-						xmlns = xdoc.CreateAttribute("SALE_DATE");
-						xmlns.Value = ticketRow.SALE_DATE.ToString("s");
-						elem.Attributes.Append(xmlns);
+						attribute = xdoc.CreateAttribute("SALE_DATE");
+						attribute.Value = ticketRow.SALE_DATE.ToString("s");
+						elem.Attributes.Append(attribute);
 
 						// CUST_NAME
 						if (!ticketRow.IsCUST_NAMENull())
 						{
-							xmlns = xdoc.CreateAttribute("CUST_NAME");
-							xmlns.Value = ticketRow.CUST_NAME.ToString();
-							elem.Attributes.Append(xmlns);
+							attribute = xdoc.CreateAttribute("CUST_NAME");
+							attribute.Value = ticketRow.CUST_NAME.ToString();
+							elem.Attributes.Append(attribute);
 						}
 
 						// RECIP_NAME
 						if (!ticketRow.IsRECIP_NAMENull())
 						{
-							xmlns = xdoc.CreateAttribute("RECIP_NAME");
-							xmlns.Value = ticketRow.RECIP_NAME.ToString();
-							elem.Attributes.Append(xmlns);
+							attribute = xdoc.CreateAttribute("RECIP_NAME");
+							attribute.Value = ticketRow.RECIP_NAME.ToString();
+							elem.Attributes.Append(attribute);
 						}
 						
 						// SALE_TYP_ID
 						if (!ticketRow.IsSALE_TYP_IDNull())
 						{
-							xmlns = xdoc.CreateAttribute("SALE_TYP_ID");
-							xmlns.Value = ticketRow.SALE_TYP_ID.ToString();
-							elem.Attributes.Append(xmlns);
+							attribute = xdoc.CreateAttribute("SALE_TYP_ID");
+							attribute.Value = ticketRow.SALE_TYP_ID.ToString();
+							elem.Attributes.Append(attribute);
 						}
 						
 						// REFERENCE
 						if (!ticketRow.IsREFERENCENull())
 						{
-							xmlns = xdoc.CreateAttribute("REFERENCE");
-							xmlns.Value = ticketRow.REFERENCE.ToString();
-							elem.Attributes.Append(xmlns);
+							attribute = xdoc.CreateAttribute("REFERENCE");
+							attribute.Value = ticketRow.REFERENCE.ToString();
+							elem.Attributes.Append(attribute);
 						}
 
 						// PAYMENT_TYP
 						if (!ticketRow.IsPAYMENT_TYPNull())
 						{
-							xmlns = xdoc.CreateAttribute("PAYMENT_TYP");
-							xmlns.Value = ticketRow.PAYMENT_TYP.ToString();
-							elem.Attributes.Append(xmlns);
+							attribute = xdoc.CreateAttribute("PAYMENT_TYP");
+							attribute.Value = ticketRow.PAYMENT_TYP.ToString();
+							elem.Attributes.Append(attribute);
 						}
 
 						// DELIVERY_STATUS
 						if (!ticketRow.IsDELIVERY_STATUSNull())
 						{
-							xmlns = xdoc.CreateAttribute("DELIVERY_STATUS");
-							xmlns.Value = ticketRow.DELIVERY_STATUS.ToString();
-							elem.Attributes.Append(xmlns);
+							attribute = xdoc.CreateAttribute("DELIVERY_STATUS");
+							attribute.Value = ticketRow.DELIVERY_STATUS.ToString();
+							elem.Attributes.Append(attribute);
 						}
 
 						// STORE_NAME
 						if (!ticketRow.IsSTORE_NAMENull())
 						{
-							xmlns = xdoc.CreateAttribute("STORE_NAME");
-							xmlns.Value = ticketRow.STORE_NAME.ToString();
-							elem.Attributes.Append(xmlns);
+							attribute = xdoc.CreateAttribute("STORE_NAME");
+							attribute.Value = ticketRow.STORE_NAME.ToString();
+							elem.Attributes.Append(attribute);
 						}
 					
 						// SALE_STATUS_ID
-						xmlns = xdoc.CreateAttribute("SALE_STATUS_ID");
-						xmlns.Value = ticketRow.SALE_STATUS_ID.ToString();
-						elem.Attributes.Append(xmlns);
+						attribute = xdoc.CreateAttribute("SALE_STATUS_ID");
+						attribute.Value = ticketRow.SALE_STATUS_ID.ToString();
+						elem.Attributes.Append(attribute);
 
 						// REFUND_IND
-						xmlns = xdoc.CreateAttribute("REFUND_IND");
-						xmlns.Value = ticketRow.REFUND_IND.ToString();
-						elem.Attributes.Append(xmlns);
+						attribute = xdoc.CreateAttribute("REFUND_IND");
+						attribute.Value = ticketRow.REFUND_IND.ToString();
+						elem.Attributes.Append(attribute);
 
 						// ACTIVE_ROUTE
-						xmlns = xdoc.CreateAttribute("ACTIVE_ROUTE");
-						xmlns.Value = ticketRow.ACTIVE_ROUTE.ToString();
-						elem.Attributes.Append(xmlns);
+						attribute = xdoc.CreateAttribute("ACTIVE_ROUTE");
+						attribute.Value = ticketRow.ACTIVE_ROUTE.ToString();
+						elem.Attributes.Append(attribute);
 
 						// DELIVERED_IND
-						xmlns = xdoc.CreateAttribute("DELIVERED_IND");
-						xmlns.Value = ticketRow.DELIVERED_IND.ToString();
-						elem.Attributes.Append(xmlns);
+						attribute = xdoc.CreateAttribute("DELIVERED_IND");
+						attribute.Value = ticketRow.DELIVERED_IND.ToString();
+						elem.Attributes.Append(attribute);
 
 						// DESIGNER_STATUS
-						xmlns = xdoc.CreateAttribute("DESIGNER_STATUS");
-						xmlns.Value = ticketRow.DESIGNER_STATUS.ToString();
-						elem.Attributes.Append(xmlns);
+						attribute = xdoc.CreateAttribute("DESIGNER_STATUS");
+						attribute.Value = ticketRow.DESIGNER_STATUS.ToString();
+						elem.Attributes.Append(attribute);
 
 						// REFUND_STATUS
-						xmlns = xdoc.CreateAttribute("REFUND_STATUS");
-						xmlns.Value = ticketRow.REFUND_STATUS.ToString();
-						elem.Attributes.Append(xmlns);
+						attribute = xdoc.CreateAttribute("REFUND_STATUS");
+						attribute.Value = ticketRow.REFUND_STATUS.ToString();
+						elem.Attributes.Append(attribute);
 
 						elemMain.AppendChild(elem);
 					}
@@ -649,66 +649,66 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
 					XmlElement elemMain = xdoc.CreateElement("abbreviation");
 					
 
-					XmlAttribute xmlns = null;
+					XmlAttribute attribute = null;
 
 					foreach (AbbreviationDataSet.GetAbbrevDetailRow abbreviationRow in dataSet.GetAbbrevDetail)
 					{
 						XmlElement elem = xdoc.CreateElement("abbreviation");
 						if (!abbreviationRow.IsABBREVNull())
 						{
-							xmlns = xdoc.CreateAttribute("ABBREV");
-							xmlns.Value = abbreviationRow.ABBREV.ToString();
-							elem.Attributes.Append(xmlns);
+							attribute = xdoc.CreateAttribute("ABBREV");
+							attribute.Value = abbreviationRow.ABBREV.ToString();
+							elem.Attributes.Append(attribute);
 						}
 
 						if ( !abbreviationRow.IsADDRESSNull()) 
 						{
-							xmlns = xdoc.CreateAttribute("ADDRESS");
-							xmlns.Value = abbreviationRow.ADDRESS.ToString();
-							elem.Attributes.Append(xmlns);
+							attribute = xdoc.CreateAttribute("ADDRESS");
+							attribute.Value = abbreviationRow.ADDRESS.ToString();
+							elem.Attributes.Append(attribute);
 						}
 						
 						if ( !abbreviationRow.IsCITY_NAMENull()) 
 						{
-							xmlns = xdoc.CreateAttribute("CITY_NAME");
-							xmlns.Value = abbreviationRow.CITY_NAME.ToString();
-							elem.Attributes.Append(xmlns);
+							attribute = xdoc.CreateAttribute("CITY_NAME");
+							attribute.Value = abbreviationRow.CITY_NAME.ToString();
+							elem.Attributes.Append(attribute);
 						}
 					
 						if ( !abbreviationRow.IsPHONE_NBRNull()) 
 						{
-							xmlns = xdoc.CreateAttribute("PHONE_NBR");
-							xmlns.Value = abbreviationRow.PHONE_NBR.ToString();
-							elem.Attributes.Append(xmlns);
+							attribute = xdoc.CreateAttribute("PHONE_NBR");
+							attribute.Value = abbreviationRow.PHONE_NBR.ToString();
+							elem.Attributes.Append(attribute);
 						}
 
 						if ( !abbreviationRow.IsPOSTAL_CODENull()) 
 						{
-							xmlns = xdoc.CreateAttribute("POSTAL_CODE");
-							xmlns.Value = abbreviationRow.POSTAL_CODE.ToString();
-							elem.Attributes.Append(xmlns);
+							attribute = xdoc.CreateAttribute("POSTAL_CODE");
+							attribute.Value = abbreviationRow.POSTAL_CODE.ToString();
+							elem.Attributes.Append(attribute);
 						}
 
 						if ( !abbreviationRow.IsFIRM_NAMENull()) 
 						{
-							xmlns = xdoc.CreateAttribute("FIRM_NAME");
-							xmlns.Value = abbreviationRow.FIRM_NAME.ToString();
-							elem.Attributes.Append(xmlns);
+							attribute = xdoc.CreateAttribute("FIRM_NAME");
+							attribute.Value = abbreviationRow.FIRM_NAME.ToString();
+							elem.Attributes.Append(attribute);
 						}
 
 						// SHORTHAND, LONGHAND and OCCASION_ID are read without null checks. If one
 						// is DBNull, the whole conversion falls into the catch below.
-						xmlns = xdoc.CreateAttribute("SHORTHAND");
-						xmlns.Value = abbreviationRow.SHORTHAND.ToString();
-						elem.Attributes.Append(xmlns);
+						attribute = xdoc.CreateAttribute("SHORTHAND");
+						attribute.Value = abbreviationRow.SHORTHAND.ToString();
+						elem.Attributes.Append(attribute);
 
-						xmlns = xdoc.CreateAttribute("LONGHAND");
-						xmlns.Value = abbreviationRow.LONGHAND.ToString();
-						elem.Attributes.Append(xmlns);
+						attribute = xdoc.CreateAttribute("LONGHAND");
+						attribute.Value = abbreviationRow.LONGHAND.ToString();
+						elem.Attributes.Append(attribute);
 
-						xmlns = xdoc.CreateAttribute("OCCASION_ID");
-						xmlns.Value = abbreviationRow.OCCASION_ID.ToString();
-						elem.Attributes.Append(xmlns);
+						attribute = xdoc.CreateAttribute("OCCASION_ID");
+						attribute.Value = abbreviationRow.OCCASION_ID.ToString();
+						elem.Attributes.Append(attribute);
 
 						elemMain.AppendChild(elem);
 					}
