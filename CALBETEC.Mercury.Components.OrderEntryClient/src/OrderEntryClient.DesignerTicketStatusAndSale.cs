@@ -69,7 +69,7 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
 				{
 					// A null dataset, which also happens when no service proxy could be obtained,
 					// returns an error XML string with code 9999 instead of throwing.
-					returnValue = MercuryErrorXML.FormatMercuryXMLError("TicketSearchByDesigner dataset is null.", 9999);
+					returnValue = MercuryErrorXML.FormatMercuryXMLError("TicketSearchByDesigner dataset is null.", MercuryErrorXML.SERVICE_LAYER_UNEXPECTED_FAIL);
 				}
 
 			}
@@ -413,7 +413,7 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
 				{
 					// As in the ticket search, a missing proxy leads here and yields error XML
 					// with code 9999 rather than an exception.
-					returnValue = MercuryErrorXML.FormatMercuryXMLError("GetDesignAnalysis dataset is null.", 9999);
+					returnValue = MercuryErrorXML.FormatMercuryXMLError("GetDesignAnalysis dataset is null.", MercuryErrorXML.SERVICE_LAYER_UNEXPECTED_FAIL);
 				}
 
 			}
@@ -644,7 +644,7 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
 					}
 					else
 					{
-						returnValue = MercuryErrorXML.FormatMercuryXMLError("TicketStatus dataset is null.", 9999);
+						returnValue = MercuryErrorXML.FormatMercuryXMLError("TicketStatus dataset is null.", MercuryErrorXML.SERVICE_LAYER_UNEXPECTED_FAIL);
 					}
 				}
 			}
@@ -870,7 +870,7 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
 					}
 					else
 					{
-						returnValue = MercuryErrorXML.FormatMercuryXMLError("GiftCardsDataset is null.", 9999);
+						returnValue = MercuryErrorXML.FormatMercuryXMLError("GiftCardsDataset is null.", MercuryErrorXML.SERVICE_LAYER_UNEXPECTED_FAIL);
 					}
 				}
 			}
@@ -1012,7 +1012,7 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
 					}
 					else
 					{
-						returnValue = MercuryErrorXML.FormatMercuryXMLError("Sale dataset is null.", 9999);
+						returnValue = MercuryErrorXML.FormatMercuryXMLError("Sale dataset is null.", MercuryErrorXML.SERVICE_LAYER_UNEXPECTED_FAIL);
 					}
 				}
 			}

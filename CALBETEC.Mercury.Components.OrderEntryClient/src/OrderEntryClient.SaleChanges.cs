@@ -747,7 +747,7 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
 					}
 					else
 					{
-						returnXML = MercuryErrorXML.FormatMercuryXMLError("No Records Found", 1);	
+						returnXML = MercuryErrorXML.FormatMercuryXMLError("No Records Found", MercuryErrorXML.DB_NOT_FOUND);	
 					}
 
 				}

@@ -142,7 +142,7 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
                 // when I went to issue AddSale BY itself, OES threw an error when it attempted to convert the XML
                 // returned by POSSsvc into dataset.  It was because SALE_AMT, TAX_AMT, DISPLAYABLE ids where null
                 // I put the logic in here because I didnt want to ask POSSVC to change thier code.
-                if (saleRow.SALE_TYP_ID == 6)
+                if (saleRow.SALE_TYP_ID == SALE_TYPE_POS_MANUAL_ENTRY)
                 {
                     if (atts["SALE_AMT"] != null)
                     {
@@ -627,11 +627,11 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
                                                 // Set ItemType
                                                 if (IsTax == 1)
                                                 {
-                                                    item.ITEM_TYP = "T";
+                                                    item.ITEM_TYP = ITEM_TYPE_TAX;
                                                 }
                                                 else
                                                 {
-                                                    item.ITEM_TYP = "P";
+                                                    item.ITEM_TYP = ITEM_TYPE_PRODUCT;
                                                 }
 
                                                 if (atts["DESIGNER_ID"] != null)
@@ -1297,7 +1297,7 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
                                 // Answers are attached to the sale itself, with owner type "X",
                                 // not to a customer or ticket.
                                 answerRow.INDV_ORG_ID = saleID;
-                                answerRow.INDV_ORG_TYP_CD = "X";
+                                answerRow.INDV_ORG_TYP_CD = REF_TYPE_SALE_TABLE;
 
                                 if (atts["ID"] != null)
                                 {

@@ -107,7 +107,7 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
 					standingOrderDataSet = GetStandingOrderTemplate(standingOrderID);
 					if(standingOrderDataSet == null)
 					{
-						return MercuryErrorXML.FormatMercuryXMLError("StandingOrder dataset is null.", 9999);
+						return MercuryErrorXML.FormatMercuryXMLError("StandingOrder dataset is null.", MercuryErrorXML.SERVICE_LAYER_UNEXPECTED_FAIL);
 					}
 
 					// XmlAttributeCollection.Append replaces an attribute that already has the
@@ -152,7 +152,7 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
 					docAttribute = doc.CreateAttribute("xmlns");
 					// A sale status of 3 selects the filed-sale schema namespace. Every other
 					// status uses the ordinary get-sale namespace.
-					if(saleRow.SALE_STATUS_ID == 3)
+					if(saleRow.SALE_STATUS_ID == (int)SaleStatusEnum.Filed)
 					{
 						docAttribute.Value=XMLSCHEMA_NAMESPACE_MSG_GET_FILED_SALE_XML_RESP;
 					}

@@ -134,10 +134,10 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
           if (response.ID > 0)
             xmlResponse = ConvertSaveSaleResponseToXML(response);
           else
-            xmlResponse = MercuryErrorXML.FormatMercuryXMLError("Save sale was not successful, ID less than zero.", 9999);
+            xmlResponse = MercuryErrorXML.FormatMercuryXMLError("Save sale was not successful, ID less than zero.", MercuryErrorXML.SERVICE_LAYER_UNEXPECTED_FAIL);
         }
         else
-          xmlResponse = MercuryErrorXML.FormatMercuryXMLError("Unable to convert xml to the required datasets, one of the datasets is null.", 9999);
+          xmlResponse = MercuryErrorXML.FormatMercuryXMLError("Unable to convert xml to the required datasets, one of the datasets is null.", MercuryErrorXML.SERVICE_LAYER_UNEXPECTED_FAIL);
       }
       catch (MercuryException ex)
       {
@@ -204,7 +204,7 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
         if (response.ID > 0)
           xmlResponse = ConvertSaveSaleResponseToXML(response);
         else
-          xmlResponse = MercuryErrorXML.FormatMercuryXMLError("Complete sale was not successful, ID less than zero.", 9999);
+          xmlResponse = MercuryErrorXML.FormatMercuryXMLError("Complete sale was not successful, ID less than zero.", MercuryErrorXML.SERVICE_LAYER_UNEXPECTED_FAIL);
       }
       catch (MercuryException ex)
       {
