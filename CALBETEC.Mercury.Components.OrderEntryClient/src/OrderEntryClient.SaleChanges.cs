@@ -294,12 +294,12 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
             }
             catch (MercuryException me)
             {
-                Log.Write(LogLevel.ERROR, String.Format("Error Saving Gift Card Response", new object[0]), me);						
+                Log.Write(LogLevel.ERROR, "Error Saving Gift Card Response", me);						
                 throw new MercuryException(me.ErrorID, me);
             }
             catch (Exception ex)
             {
-                Log.Write(LogLevel.ERROR, String.Format("Error Saving Gift Card Response", new object[0]), ex);						
+                Log.Write(LogLevel.ERROR, "Error Saving Gift Card Response", ex);						
                 throw new MercuryException(MercuryErrorCode.APPLICATION_ERROR, ex);
             }
 
@@ -374,12 +374,12 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
             }
             catch (MercuryException me)
             {
-                Log.Write(LogLevel.ERROR, String.Format("Error Removing Gift Card Designer IDs", new object[0]), me);
+                Log.Write(LogLevel.ERROR, "Error Removing Gift Card Designer IDs", me);
                 throw new MercuryException(me.ErrorID, me);
             }
             catch (Exception ex)
             {
-                Log.Write(LogLevel.ERROR, String.Format("Error Removing Gift Card Designer IDs", new object[0]), ex);
+                Log.Write(LogLevel.ERROR, "Error Removing Gift Card Designer IDs", ex);
                 throw new MercuryException(MercuryErrorCode.APPLICATION_ERROR, ex);
             }
 

@@ -974,7 +974,7 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
                                             {
                                                 // Only the receiving ID is trimmed. The sending ID
                                                 // is kept exactly as given.
-                                                phInOrderRow.RECEIVING_INDV_ORG_ID = atts["RECEIVING_INDV_ORG_ID"].Value.ToString().Trim();
+                                                phInOrderRow.RECEIVING_INDV_ORG_ID = atts["RECEIVING_INDV_ORG_ID"].Value.Trim();
                                             }
                                             if (clerkID.HasValue)
                                             {
