@@ -576,7 +576,7 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
                     System.Xml.XmlDocument sessionHitoryRespDoc = new System.Xml.XmlDocument();
                     System.Xml.XmlElement rootElement = sessionHitoryRespDoc.CreateElement("pos_sessions");
                     System.Xml.XmlAttribute xmlns = sessionHitoryRespDoc.CreateAttribute("xmlns");
-                    xmlns.Value = XMLSCHEMA_NAMESPACE_MSG_POS_GET_SESSION_HISTORT_XML_RESP;
+                    xmlns.Value = XMLSCHEMA_NAMESPACE_MSG_POS_GET_SESSION_HISTORY_XML_RESP;
                     rootElement.Attributes.Append(xmlns);
 
                     foreach (POSSessionHistoryDataSet.GetPosSessionHistoryRow row in dataSet.GetPosSessionHistory)

@@ -13,7 +13,7 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
 		internal const string XMLSCHEMA_NAMESPACE_MSG_POS_GET_PRIOR_OPENING_BALANCE_AMT_XML_RESP = "x-schema:msg_pos_get_prior_opening_balance_amt_xml_resp_schema";
     internal const string XMLSCHEMA_NAMESPACE_MSG_POS_GET_TERMINAL_LIST_XML_RESP = "x-schema:msg_pos_get_terminal_list_xml_resp_schema";
     internal const string XMLSCHEMA_NAMESPACE_MSG_AUTHORIZE_USER_XML_RESP = "x-schema:msg_authorize_user_xml_resp_schema";
-    internal const string XMLSCHEMA_NAMESPACE_MSG_POS_GET_SESSION_HISTORT_XML_RESP = "x-schema:msg_pos_get_session_history_xml_resp_schema";
+    internal const string XMLSCHEMA_NAMESPACE_MSG_POS_GET_SESSION_HISTORY_XML_RESP = "x-schema:msg_pos_get_session_history_xml_resp_schema";
     internal const string XMLSCHEMA_NAMESPACE_MSG_POS_GET_SESSION_DETAIL_XML_RESP = "x-schema:msg_pos_get_session_detail_xml_resp_schema";
     internal const string XMLSCHEMA_NAMESPACE_MSG_BILL_GET_POS_MANUAL_ENTRY_XML_RESP = "x-schema:msg_bill_get_pos_manual_entry_xml_resp_schema";
     internal const string XMLSCHEMA_NAMESPACE_MSG_POS_GET_TERMINAL_XML_RESP = "x-schema:msg_pos_get_terminal_xml_resp_schema";
