@@ -202,7 +202,7 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
 				// caller in place of the summary.
 				if(endOfDayCount != null && endOfDayEmployee != null && endOfDayHourly != null && openDrawerDataSet != null)
 				{
-					outputXML = ConvertEndOfDaySummerToXML(POSSession, posReceiptDataRow, endOfDayCount, endOfDayEmployee, endOfDayHourly, openDrawerDataSet);
+					outputXML = ConvertEndOfDaySummaryToXML(POSSession, posReceiptDataRow, endOfDayCount, endOfDayEmployee, endOfDayHourly, openDrawerDataSet);
 				}
 				else
 				{
@@ -236,7 +236,7 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
 		/// <param name="endOfDayHourly"></param>
 		/// <param name="openDrawer"></param>
 		/// <returns></returns>
-		private string ConvertEndOfDaySummerToXML(int sessionID, 
+		private string ConvertEndOfDaySummaryToXML(int sessionID, 
 			OrderEntryWebSvc.POSReceiptDataSet.POSReceiptDataRow posReceiptDataRow, 
 			OrderEntryWebSvc.EndOfDayCountInfoDataSet endOfDayCount, 
 			OrderEntryWebSvc.EndOfDayEmployeeInfoDataSet endOfDayEmployee, 
