@@ -20,20 +20,20 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
         /// </summary>
         private XmlElement BuildGetSaleMarketingAnswerNode(System.Xml.XmlDocument doc, AnswerDataSet.GetAnswersRow dataRow)
 		{
-			System.Xml.XmlElement questionListNode;
+			System.Xml.XmlElement marketingAnswerNode;
 			try
 			{
-				questionListNode = doc.CreateElement("marketing_answer");
+				marketingAnswerNode = doc.CreateElement("marketing_answer");
         
 				XmlAttribute questionIDAttribute = doc.CreateAttribute("QUESTION_ID");
 				questionIDAttribute.Value = dataRow.QUESTION_ID.ToString();
-				questionListNode.Attributes.Append(questionIDAttribute);
+				marketingAnswerNode.Attributes.Append(questionIDAttribute);
 
                 XmlAttribute AnswerAttribute = doc.CreateAttribute("ANSWER");
 				// TEXT is read through the typed row. If the column is null, the typed accessor
 				// throws, and that failure is reported as XMLError.
 				AnswerAttribute.Value = dataRow.TEXT.ToString();
-				questionListNode.Attributes.Append(AnswerAttribute);
+				marketingAnswerNode.Attributes.Append(AnswerAttribute);
 			}
 			catch(System.Exception ex)
 			{
@@ -42,7 +42,7 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
 				// underlying cause.
 				throw new MercuryException(MercuryErrorCode.XMLError, ex);
 			}
-			return questionListNode;
+			return marketingAnswerNode;
 		}
 
         #endregion
@@ -573,31 +573,31 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
             {
                 if (dataSet != null)
                 {
-                    System.Xml.XmlDocument sessionHitoryRespDoc = new System.Xml.XmlDocument();
-                    System.Xml.XmlElement rootElement = sessionHitoryRespDoc.CreateElement("pos_sessions");
-                    System.Xml.XmlAttribute xmlns = sessionHitoryRespDoc.CreateAttribute("xmlns");
+                    System.Xml.XmlDocument sessionHistoryRespDoc = new System.Xml.XmlDocument();
+                    System.Xml.XmlElement rootElement = sessionHistoryRespDoc.CreateElement("pos_sessions");
+                    System.Xml.XmlAttribute xmlns = sessionHistoryRespDoc.CreateAttribute("xmlns");
                     xmlns.Value = XMLSCHEMA_NAMESPACE_MSG_POS_GET_SESSION_HISTORY_XML_RESP;
                     rootElement.Attributes.Append(xmlns);
 
                     foreach (POSSessionHistoryDataSet.GetPosSessionHistoryRow row in dataSet.GetPosSessionHistory)
                     {
-                        System.Xml.XmlElement childElement = sessionHitoryRespDoc.CreateElement("pos_session");
+                        System.Xml.XmlElement childElement = sessionHistoryRespDoc.CreateElement("pos_session");
 
-                        System.Xml.XmlAttribute posSessionIDAttribute = sessionHitoryRespDoc.CreateAttribute("ID");
+                        System.Xml.XmlAttribute posSessionIDAttribute = sessionHistoryRespDoc.CreateAttribute("ID");
                         posSessionIDAttribute.Value = row.ID.ToString();
                         childElement.Attributes.Append(posSessionIDAttribute);
 
-                        posSessionIDAttribute = sessionHitoryRespDoc.CreateAttribute("POS_TERMINAL_ID");
+                        posSessionIDAttribute = sessionHistoryRespDoc.CreateAttribute("POS_TERMINAL_ID");
                         posSessionIDAttribute.Value = row.POS_TERMINAL_ID.ToString();
                         childElement.Attributes.Append(posSessionIDAttribute);
 
-                        posSessionIDAttribute = sessionHitoryRespDoc.CreateAttribute("OPENING_BALANCE_AMT");
+                        posSessionIDAttribute = sessionHistoryRespDoc.CreateAttribute("OPENING_BALANCE_AMT");
                         // Amounts use the default ToString, so the decimal separator follows the
                         // server's current culture.
                         posSessionIDAttribute.Value = row.OPENING_BALANCE_AMT.ToString();
                         childElement.Attributes.Append(posSessionIDAttribute);
 
-                        posSessionIDAttribute = sessionHitoryRespDoc.CreateAttribute("OPENING_BALANCE_DATETIME");
+                        posSessionIDAttribute = sessionHistoryRespDoc.CreateAttribute("OPENING_BALANCE_DATETIME");
                         // Format "s" is the sortable ISO pattern yyyy-MM-ddTHH:mm:ss. It has no
                         // time zone and no fractional seconds, and it does not depend on culture.
                         posSessionIDAttribute.Value = row.OPENING_BALANCE_DATETIME.ToString("s");
@@ -608,56 +608,56 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
                         // still null.
                         if (!row.IsZ_OUT_AMTNull())
                         {
-                            posSessionIDAttribute = sessionHitoryRespDoc.CreateAttribute("Z_OUT_AMT");
+                            posSessionIDAttribute = sessionHistoryRespDoc.CreateAttribute("Z_OUT_AMT");
                             posSessionIDAttribute.Value = row.Z_OUT_AMT.ToString();
                             childElement.Attributes.Append(posSessionIDAttribute);
                         }
 
                         if (!row.IsZ_OUT_DATETIMENull())
                         {
-                            posSessionIDAttribute = sessionHitoryRespDoc.CreateAttribute("Z_OUT_DATETIME");
+                            posSessionIDAttribute = sessionHistoryRespDoc.CreateAttribute("Z_OUT_DATETIME");
                             posSessionIDAttribute.Value = row.Z_OUT_DATETIME.ToString("s");
                             childElement.Attributes.Append(posSessionIDAttribute);
                         }
 
                         if (!row.IsDRAWER_CASH_AMTNull())
                         {
-                            posSessionIDAttribute = sessionHitoryRespDoc.CreateAttribute("DRAWER_CASH_AMT");
+                            posSessionIDAttribute = sessionHistoryRespDoc.CreateAttribute("DRAWER_CASH_AMT");
                             posSessionIDAttribute.Value = row.DRAWER_CASH_AMT.ToString();
                             childElement.Attributes.Append(posSessionIDAttribute);
                         }
 
                         if (!row.IsDRAWER_CHECK_AMTNull())
                         {
-                            posSessionIDAttribute = sessionHitoryRespDoc.CreateAttribute("DRAWER_CHECK_AMT");
+                            posSessionIDAttribute = sessionHistoryRespDoc.CreateAttribute("DRAWER_CHECK_AMT");
                             posSessionIDAttribute.Value = row.DRAWER_CHECK_AMT.ToString();
                             childElement.Attributes.Append(posSessionIDAttribute);
                         }
 
                         if (!row.IsDRAWER_COUNT_DATETIMENull())
                         {
-                            posSessionIDAttribute = sessionHitoryRespDoc.CreateAttribute("DRAWER_COUNT_DATETIME");
+                            posSessionIDAttribute = sessionHistoryRespDoc.CreateAttribute("DRAWER_COUNT_DATETIME");
                             posSessionIDAttribute.Value = row.DRAWER_COUNT_DATETIME.ToString("s");
                             childElement.Attributes.Append(posSessionIDAttribute);
                         }
 
                         if (!row.IsGL_EXPORT_IDNull())
                         {
-                            posSessionIDAttribute = sessionHitoryRespDoc.CreateAttribute("GL_EXPORT_ID");
+                            posSessionIDAttribute = sessionHistoryRespDoc.CreateAttribute("GL_EXPORT_ID");
                             posSessionIDAttribute.Value = row.GL_EXPORT_ID.ToString();
                             childElement.Attributes.Append(posSessionIDAttribute);
                         }
 
                         if (!row.IsOVERAGE_GL_EXPORT_IDNull())
                         {
-                            posSessionIDAttribute = sessionHitoryRespDoc.CreateAttribute("OVERAGE_GL_EXPORT_ID");
+                            posSessionIDAttribute = sessionHistoryRespDoc.CreateAttribute("OVERAGE_GL_EXPORT_ID");
                             posSessionIDAttribute.Value = row.OVERAGE_GL_EXPORT_ID.ToString();
                             childElement.Attributes.Append(posSessionIDAttribute);
                         }
 
                         if (!row.IsGL_EXPORT_QB_IDNull())
                         {
-                            posSessionIDAttribute = sessionHitoryRespDoc.CreateAttribute("GL_EXPORT_QB_ID");
+                            posSessionIDAttribute = sessionHistoryRespDoc.CreateAttribute("GL_EXPORT_QB_ID");
                             posSessionIDAttribute.Value = row.GL_EXPORT_QB_ID.ToString();
                             childElement.Attributes.Append(posSessionIDAttribute);
                         }
@@ -665,11 +665,11 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
                         rootElement.AppendChild(childElement);
                     }
 
-                    sessionHitoryRespDoc.AppendChild(rootElement);
+                    sessionHistoryRespDoc.AppendChild(rootElement);
 
-                    returnXml = sessionHitoryRespDoc.OuterXml;
+                    returnXml = sessionHistoryRespDoc.OuterXml;
 
-                    sessionHitoryRespDoc = null;
+                    sessionHistoryRespDoc = null;
                 }
             }
             catch (System.Exception ex)
@@ -796,9 +796,9 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
             {
                 if (dataSet != null)
                 {
-                    System.Xml.XmlDocument sessionHitoryRespDoc = new System.Xml.XmlDocument();
-                    System.Xml.XmlElement rootElement = sessionHitoryRespDoc.CreateElement("pos_transactions");
-                    System.Xml.XmlAttribute xmlns = sessionHitoryRespDoc.CreateAttribute("xmlns");
+                    System.Xml.XmlDocument sessionDetailRespDoc = new System.Xml.XmlDocument();
+                    System.Xml.XmlElement rootElement = sessionDetailRespDoc.CreateElement("pos_transactions");
+                    System.Xml.XmlAttribute xmlns = sessionDetailRespDoc.CreateAttribute("xmlns");
                     xmlns.Value = XMLSCHEMA_NAMESPACE_MSG_POS_GET_SESSION_DETAIL_XML_RESP;
                     rootElement.Attributes.Append(xmlns);
 
@@ -806,17 +806,17 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
                     // sale ID and sale type appear only for rows where those columns are set.
                     foreach (POSSessionDetailDataSet.GetPosTransactionsRow row in dataSet.GetPosTransactions)
                     {
-                        System.Xml.XmlElement childElement = sessionHitoryRespDoc.CreateElement("pos_transaction");
+                        System.Xml.XmlElement childElement = sessionDetailRespDoc.CreateElement("pos_transaction");
 
-                        System.Xml.XmlAttribute posSessionIDAttribute = sessionHitoryRespDoc.CreateAttribute("ID");
+                        System.Xml.XmlAttribute posSessionIDAttribute = sessionDetailRespDoc.CreateAttribute("ID");
                         posSessionIDAttribute.Value = row.ID.ToString();
                         childElement.Attributes.Append(posSessionIDAttribute);
 
-                        posSessionIDAttribute = sessionHitoryRespDoc.CreateAttribute("POS_SESSION_ID");
+                        posSessionIDAttribute = sessionDetailRespDoc.CreateAttribute("POS_SESSION_ID");
                         posSessionIDAttribute.Value = row.POS_SESSION_ID.ToString();
                         childElement.Attributes.Append(posSessionIDAttribute);
  
-                        posSessionIDAttribute = sessionHitoryRespDoc.CreateAttribute("POS_TRANSACTION_TYPE_ID");
+                        posSessionIDAttribute = sessionDetailRespDoc.CreateAttribute("POS_TRANSACTION_TYPE_ID");
                         // The column is named POS_TRANSACTION_TYP_ID, but the attribute is written
                         // as POS_TRANSACTION_TYPE_ID. Consumers depend on the attribute name, so
                         // keep it as it is.
@@ -827,53 +827,53 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
                         {
                             // The attribute name spells out TYPE, while the column uses TYP. The
                             // same applies to SALE_TYPE_ID below.
-                            posSessionIDAttribute = sessionHitoryRespDoc.CreateAttribute("POS_PAID_OUT_TYPE_ID");
+                            posSessionIDAttribute = sessionDetailRespDoc.CreateAttribute("POS_PAID_OUT_TYPE_ID");
                             posSessionIDAttribute.Value = row.POS_PAID_OUT_TYP_ID.ToString();
                             childElement.Attributes.Append(posSessionIDAttribute);
                         }
                         
-                        posSessionIDAttribute = sessionHitoryRespDoc.CreateAttribute("CASH_AMT");
+                        posSessionIDAttribute = sessionDetailRespDoc.CreateAttribute("CASH_AMT");
                         posSessionIDAttribute.Value = row.CASH_AMT.ToString();
                         childElement.Attributes.Append(posSessionIDAttribute);
 
-                        posSessionIDAttribute = sessionHitoryRespDoc.CreateAttribute("CHECK_AMT");
+                        posSessionIDAttribute = sessionDetailRespDoc.CreateAttribute("CHECK_AMT");
                         posSessionIDAttribute.Value = row.CHECK_AMT.ToString();
                         childElement.Attributes.Append(posSessionIDAttribute);
 
-                        posSessionIDAttribute = sessionHitoryRespDoc.CreateAttribute("CASH_CHECK_AMT");
+                        posSessionIDAttribute = sessionDetailRespDoc.CreateAttribute("CASH_CHECK_AMT");
                         posSessionIDAttribute.Value = row.CASH_CHECK_AMT.ToString();
                         childElement.Attributes.Append(posSessionIDAttribute);
 
-                        posSessionIDAttribute = sessionHitoryRespDoc.CreateAttribute("EMP_ID");
+                        posSessionIDAttribute = sessionDetailRespDoc.CreateAttribute("EMP_ID");
                         posSessionIDAttribute.Value = row.EMP_ID.ToString();
                         childElement.Attributes.Append(posSessionIDAttribute);
 
                         if (!row.IsSALE_IDNull())
                         {
-                            posSessionIDAttribute = sessionHitoryRespDoc.CreateAttribute("SALE_ID");
+                            posSessionIDAttribute = sessionDetailRespDoc.CreateAttribute("SALE_ID");
                             posSessionIDAttribute.Value = row.SALE_ID.ToString();
                             childElement.Attributes.Append(posSessionIDAttribute);
                         }
 
                         if (!row.IsSALE_TYP_IDNull())
                         {
-                            posSessionIDAttribute = sessionHitoryRespDoc.CreateAttribute("SALE_TYPE_ID");
+                            posSessionIDAttribute = sessionDetailRespDoc.CreateAttribute("SALE_TYPE_ID");
                             posSessionIDAttribute.Value = row.SALE_TYP_ID.ToString();
                             childElement.Attributes.Append(posSessionIDAttribute);
                         }
 
-                        posSessionIDAttribute = sessionHitoryRespDoc.CreateAttribute("STORE_ID");
+                        posSessionIDAttribute = sessionDetailRespDoc.CreateAttribute("STORE_ID");
                         posSessionIDAttribute.Value = row.STORE_ID.ToString();
                         childElement.Attributes.Append(posSessionIDAttribute);
 
                         rootElement.AppendChild(childElement);
                     }
 
-                    sessionHitoryRespDoc.AppendChild(rootElement);
+                    sessionDetailRespDoc.AppendChild(rootElement);
 
-                    returnXml = sessionHitoryRespDoc.OuterXml;
+                    returnXml = sessionDetailRespDoc.OuterXml;
 
-                    sessionHitoryRespDoc = null;
+                    sessionDetailRespDoc = null;
                 }
             }
             catch (System.Exception ex)

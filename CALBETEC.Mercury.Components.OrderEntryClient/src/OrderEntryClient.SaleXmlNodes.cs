@@ -399,9 +399,9 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
                 el = doc.CreateElement("card_recipient");
 
                 //NAME attribute
-                XmlAttribute placeAtt = doc.CreateAttribute("NAME");
-                placeAtt.Value = dataRow.TEXT;
-                el.Attributes.Append(placeAtt);
+                XmlAttribute nameAtt = doc.CreateAttribute("NAME");
+                nameAtt.Value = dataRow.TEXT;
+                el.Attributes.Append(nameAtt);
             }
             catch (Exception ex)
             {
