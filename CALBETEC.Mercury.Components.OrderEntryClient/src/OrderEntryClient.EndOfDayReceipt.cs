@@ -340,7 +340,7 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
             {
                 // Only transaction type 8 is titled X-Out; every other type, including unexpected
                 // ones, prints as Z-Out.
-                if (dataRow.POS_TRANSACTION_TYP_ID == 8)
+                if (dataRow.POS_TRANSACTION_TYP_ID == (int)TransactionTypeEnum.X_Out)
                 {
                     xOutZOut = "X-Out";
                 }

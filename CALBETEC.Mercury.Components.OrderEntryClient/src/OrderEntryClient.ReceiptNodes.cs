@@ -36,7 +36,7 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
             {
                 // Sale status 4 counts as voided. It only matters together with a cancelled or
                 // voided transaction type in the status-message test below.
-                bool isSaleStatusVoided = (dataRow.SALE_STATUS_ID == 4) ? true : false;
+                bool isSaleStatusVoided = (dataRow.SALE_STATUS_ID == (int)SaleStatusEnum.CancelledVoided) ? true : false;
                 int saleID = dataRow.SALE_ID;
                 int posTransactionTypeID = dataRow.POS_TRANSACTION_TYP_ID;
                 PaymentDataSet payments = GetPayments(saleID);
@@ -53,16 +53,16 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
                 // 17.00.
                 foreach (ItemDataSet._ItemRow item in items._Item)
                 {
-                    if (item.PRODUCT_STATEMENT_CATEGORY_ID != 3 && item.PRODUCT_STATEMENT_CATEGORY_ID != 4 && item.ITEM_TYP == "P")
+                    if (item.PRODUCT_STATEMENT_CATEGORY_ID != 3 && item.PRODUCT_STATEMENT_CATEGORY_ID != 4 && item.ITEM_TYP == ITEM_TYPE_PRODUCT)
                     {
                         subtotal = subtotal + item.LINE_ITEM_AMT;
                     }
-                    else if (item.PRODUCT_STATEMENT_CATEGORY_ID == 4 && item.ITEM_TYP == "P")
+                    else if (item.PRODUCT_STATEMENT_CATEGORY_ID == 4 && item.ITEM_TYP == ITEM_TYPE_PRODUCT)
                     {
                         hasDeliveryCharges = true;
                         deliveryCharges = deliveryCharges + item.LINE_ITEM_AMT;
                     }
-                    else if (item.PRODUCT_STATEMENT_CATEGORY_ID == 3 && item.ITEM_TYP == "P")
+                    else if (item.PRODUCT_STATEMENT_CATEGORY_ID == 3 && item.ITEM_TYP == ITEM_TYPE_PRODUCT)
                     {
                         hasRelayCharges = true;
                         relayCharges = relayCharges + item.LINE_ITEM_AMT;

@@ -29,7 +29,7 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
                 int TicketID = dataRow.ID;
                 WireTicketDataSet ds = this.GetWireOutInfo(TicketID);
                 // These comments are fetched, but no attribute below reads them.
-                CommentsDataSet recDS = this.GetComments(TicketID, 'A', "FLCON");
+                CommentsDataSet recDS = this.GetComments(TicketID, REF_TYPE_TICKET_TABLE, "FLCON");
                 
                 // A new element is created for each wire row and replaces the previous one. When
                 // the data set has several rows, only the element built from the last row is
@@ -353,7 +353,7 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
             try
             {
                 int TicketID = dataRow.ID;
-                CommentsDataSet ds = this.GetComments(TicketID, 'A', COMMENT_TYPE_MULTIPLE_RECIP);
+                CommentsDataSet ds = this.GetComments(TicketID, REF_TYPE_TICKET_TABLE, COMMENT_TYPE_MULTIPLE_RECIP);
 
                 // The container element exists only when there are comments. With no comments the
                 // method returns null and the loop below does not run.
@@ -471,7 +471,7 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
             int productID = -1;
             try
             {
-                if(dataRow.ITEM_TYP == "T")
+                if(dataRow.ITEM_TYP == ITEM_TYPE_TAX)
                 {
                     itemIsTax = 1;
                 }
@@ -774,7 +774,7 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
                 }
                 
                 //APPROVED_IND & PROCESSED_IND attributes
-                if (dataRow.PAYMENT_TYP_ID == 2)
+                if (dataRow.PAYMENT_TYP_ID == PAYMENT_TYPE_CREDIT)
                 {
                     // The lookup is keyed by sale, not by payment. It runs once for each type-2
                     // payment row and returns all card payments of the sale.
@@ -831,7 +831,7 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
                         }
                     }
                 }
-                else if (dataRow.PAYMENT_TYP_ID == 5)
+                else if (dataRow.PAYMENT_TYP_ID == PAYMENT_TYPE_DEBIT)
                 {
                     att = doc.CreateAttribute("APPROVED_IND");
                     att.Value = "1";
@@ -930,7 +930,7 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
             {
                 saleID = dataRow.ID;
                 // Answers are fetched for this sale with type "X".
-                ds = this.GetAnswers(saleID, "X");
+                ds = this.GetAnswers(saleID, REF_TYPE_SALE_TABLE);
 
                 // The element is created only when answers exist. The wasSet check below sets the
                 // result back to null if the loop adds nothing, so an empty container is never

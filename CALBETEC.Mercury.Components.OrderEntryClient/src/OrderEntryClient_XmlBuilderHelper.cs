@@ -141,7 +141,7 @@ public partial class OrderEntryClient : MercuryComponentBase
       {
         // Only a type 2 payment that is not approved is left out of the total; every other payment
         // type counts whatever its APPROVED_IND is.
-        if (row.PAYMENT_TYP_ID != 2 || row.APPROVED_IND != 0)  
+        if (row.PAYMENT_TYP_ID != PAYMENT_TYPE_CREDIT || row.APPROVED_IND != 0)  
         {
           // Payment amounts are negated before summing, so rows with AMT -50 and -25 give
           // totalPayment 75.
@@ -154,7 +154,7 @@ public partial class OrderEntryClient : MercuryComponentBase
         {
           // The first type 2 row adds the node even if that payment is not approved. The node is
           // built from the receipt row, not from the payment row.
-          if (signatureReceiptFirstCC && row.PAYMENT_TYP_ID == 2)
+          if (signatureReceiptFirstCC && row.PAYMENT_TYP_ID == PAYMENT_TYPE_CREDIT)
           {
             xmlElement.AppendChild(Build_Credit_Card_Node(doc, dataRow));
             signatureReceiptFirstCC = false;
