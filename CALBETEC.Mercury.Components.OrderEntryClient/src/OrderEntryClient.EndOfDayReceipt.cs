@@ -697,12 +697,12 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
                     }
                     else
                     {
-                        POSTerminalListXMLString = MercuryErrorXML.FormatMercuryXMLError("No Records Found", 1);
+                        POSTerminalListXMLString = MercuryErrorXML.FormatMercuryXMLError("No Records Found", MercuryErrorXML.DB_NOT_FOUND);
                     }
                 }
                 else
                 {
-                    POSTerminalListXMLString = MercuryErrorXML.FormatMercuryXMLError("POSTerminalList dataset is null.", 9999);
+                    POSTerminalListXMLString = MercuryErrorXML.FormatMercuryXMLError("POSTerminalList dataset is null.", MercuryErrorXML.SERVICE_LAYER_UNEXPECTED_FAIL);
                 }
 
             }
