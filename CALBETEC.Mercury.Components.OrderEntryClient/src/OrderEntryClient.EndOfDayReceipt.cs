@@ -340,7 +340,7 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
             {
                 // Only transaction type 8 is titled X-Out; every other type, including unexpected
                 // ones, prints as Z-Out.
-                if (dataRow.POS_TRANSACTION_TYP_ID == 8)
+                if (dataRow.POS_TRANSACTION_TYP_ID == (int)TransactionTypeEnum.X_Out)
                 {
                     xOutZOut = "X-Out";
                 }
@@ -697,12 +697,12 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
                     }
                     else
                     {
-                        POSTerminalListXMLString = MercuryErrorXML.FormatMercuryXMLError("No Records Found", 1);
+                        POSTerminalListXMLString = MercuryErrorXML.FormatMercuryXMLError("No Records Found", MercuryErrorXML.DB_NOT_FOUND);
                     }
                 }
                 else
                 {
-                    POSTerminalListXMLString = MercuryErrorXML.FormatMercuryXMLError("POSTerminalList dataset is null.", 9999);
+                    POSTerminalListXMLString = MercuryErrorXML.FormatMercuryXMLError("POSTerminalList dataset is null.", MercuryErrorXML.SERVICE_LAYER_UNEXPECTED_FAIL);
                 }
 
             }
