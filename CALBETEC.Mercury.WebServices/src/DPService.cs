@@ -192,12 +192,12 @@ namespace CALBETEC.Mercury.WebServices
 				TimingStart();
                 
 				// create a DataAccess object
-				StoreDataAccess dataAccesss = new StoreDataAccess ();
+				StoreDataAccess dataAccess = new StoreDataAccess ();
                 Log.Write (LogLevel.INFORMATION,"Delivery Web Service: Calling the Load() method of the Store Data Access class.");
 					
 				// call the Load method of the Store Data Access class and 
 				// return the result
-				return dataAccesss.Load ();
+				return dataAccess.Load ();
 			}
 			catch (MercuryException MercEx)
 			{
@@ -255,12 +255,12 @@ namespace CALBETEC.Mercury.WebServices
 				TimingStart();
                 
 				// create a DataAccess object
-				StoreDataAccess dataAccesss = new StoreDataAccess ();
+				StoreDataAccess dataAccess = new StoreDataAccess ();
                 Log.Write (LogLevel.INFORMATION,"Delivery Web Service: Calling the PriorityLoad() method of the Store Data Access class.");
 					
 				// call the LoadPriority method of the Store Data Access class and 
 				// return the result
-				return dataAccesss.LoadPriority();
+				return dataAccess.LoadPriority();
 			}
 			catch (MercuryException MercEx)
 			{
@@ -309,12 +309,12 @@ namespace CALBETEC.Mercury.WebServices
 				TimingStart();
                 
 				// create a DataAccess object
-				StoreDataAccess dataAccesss = new StoreDataAccess ();
+				StoreDataAccess dataAccess = new StoreDataAccess ();
                 Log.Write (LogLevel.INFORMATION,"Delivery Web Service: Calling the LoadMain() method of the Store Data Access class.");
 					
 				// call the LoadMain method of the Store Data Access class and 
 				// return the result
-				return dataAccesss.LoadMain();
+				return dataAccess.LoadMain();
 			}
 			catch (MercuryException MercEx)
 			{
@@ -1643,12 +1643,12 @@ namespace CALBETEC.Mercury.WebServices
 				TimingStart();
 
 				// create a DataAccess object
-				ZoneDataAccess dataAccesss = new ZoneDataAccess ();
+				ZoneDataAccess dataAccess = new ZoneDataAccess ();
                 Log.Write (LogLevel.INFORMATION,"Delivery Web Service: Calling the GetTaxCodeList() method of the Zone Data Access class.");
 					
 				// call the GetTaxCodeList method of the Zone Data Access 
 				// class and return the result
-				return dataAccesss.GetTaxCodeList ();
+				return dataAccess.GetTaxCodeList ();
 			}
 			catch (MercuryException MercEx)
 			{
@@ -2284,11 +2284,11 @@ namespace CALBETEC.Mercury.WebServices
 
 
 				// create a DataAccess object
-				RouteDataAccess dataAccesss = new RouteDataAccess ();
+				RouteDataAccess dataAccess = new RouteDataAccess ();
                 Log.Write (LogLevel.INFORMATION,"Delivery Web Service: Calling the Save() method of the Route Data Access class.");
 					
 				// call the Save method of the Route Data Access class
-				dataAccesss.Save (routeDataSet, stopDataSet, overwrite);
+				dataAccess.Save (routeDataSet, stopDataSet, overwrite);
 				// Changes are accepted only when neither dataset reports row errors. The ref
 				// datasets then travel back to the caller with their error rows and pending state
 				// intact, so the caller can see what failed.
