@@ -104,14 +104,14 @@ namespace CALBETEC.Mercury.WebServices
                Log.Write(LogLevel.DEBUG, "Delivery Address Verification Web Service: Calling the InitializeLibraries() private method.");
                // Create a chunk of code that is synchronized.  This way we won't have multiple threads attempting
                // to initialize the libraries at the same time.
-               bool booResult = true;
-               bool booMultipleThreadsNotRunningIniitalization = false;
+               bool booInitiallyOwned = true;
+               bool booMultipleThreadsNotRunningInitialization = false;
 
-               System.Threading.Mutex objMutex = new System.Threading.Mutex(booResult , "AddressVerification" , out booMultipleThreadsNotRunningIniitalization);
+               System.Threading.Mutex objMutex = new System.Threading.Mutex(booInitiallyOwned , "AddressVerification" , out booMultipleThreadsNotRunningInitialization);
 
                try
                {
-                  if( booResult == false || booMultipleThreadsNotRunningIniitalization == false )
+                  if( booInitiallyOwned == false || booMultipleThreadsNotRunningInitialization == false )
                   {
                      Log.Write(LogLevel.DEBUG, "Waiting on the Geostan and SpatialPlus libraries initialization from a different thread");
                      // The named mutex lets one thread in the process initialize while the others
@@ -228,7 +228,7 @@ namespace CALBETEC.Mercury.WebServices
 				if (country == DEFAULT_COUNTRY && postalCode != string.Empty)
 				{
 					#region Validate the input Postal Code
-					bool booInvalidPaster = false;
+					bool isPostalCodeRejected = false;
 					//Encahse IF statements logically for Data Validation
 
 					//1.  Check if the input Postal Code contains
@@ -250,14 +250,14 @@ namespace CALBETEC.Mercury.WebServices
 
 					if (isInvalidPostalCode)      //Postal Code contains alpha chars.
 					{
-						booInvalidPaster = true;
+						isPostalCodeRejected = true;
 					}
 					else if (System.Convert.ToInt32(postalCode) <= 0)  //Input Postal Code is less than or equal to zero. This is not valid.
 					{
-						booInvalidPaster = true;
+						isPostalCodeRejected = true;
 					}
 					//Check if the input Postal Code is invalid
-					if (booInvalidPaster)
+					if (isPostalCodeRejected)
 					{
 						//Set the error message.
 						string errorStr = this.webserviceBase.GetErrorDescription(DPAddressVerificationWebserviceError.ErrorInvalidPostalCode);
@@ -404,7 +404,7 @@ namespace CALBETEC.Mercury.WebServices
 				//declare variables
             string inputCountry					= string.Empty;
 				bool isInvalidPostalCode			= false;
-				bool isPostalCodeDefaultCountry	= false;
+				bool isPostalCodeRejected	= false;
 
 				//Hold the country that was passed in
 				inputCountry = country;
@@ -459,17 +459,17 @@ namespace CALBETEC.Mercury.WebServices
 
                if (isInvalidPostalCode == true)
                {
-                  isPostalCodeDefaultCountry = true;
+                  isPostalCodeRejected = true;
                }
                // If the postal code is not > 0, then mark the postal code as invalid.
                else if (Convert.ToInt32(postalCode) <= 0)
                {
-                  isPostalCodeDefaultCountry = true;
+                  isPostalCodeRejected = true;
                }
             }
 
 				//check if invalid postal code
-				if(isPostalCodeDefaultCountry)
+				if(isPostalCodeRejected)
 				{
 					//Set the error message.
 					string errorMessage = webserviceBase.GetErrorDescription(DPAddressVerificationWebserviceError.ErrorInvalidPostalCode);
@@ -804,7 +804,7 @@ namespace CALBETEC.Mercury.WebServices
 				//declare variables
             string inputCountry                   = string.Empty;
 				bool isInvalidPostalCode				= false;
-				bool isPostalCodeDefaultCountry		= false;
+				bool isPostalCodeRejected		= false;
 
 				//Hold the country that was passed in
 				inputCountry = country;
@@ -848,16 +848,16 @@ namespace CALBETEC.Mercury.WebServices
                //Postal Code contains alpha chars.
                if (isInvalidPostalCode)
                {
-                  isPostalCodeDefaultCountry = true;
+                  isPostalCodeRejected = true;
                }
                //Input Postal Code is less than or equal to zero. This is not valid.
                else if (Convert.ToInt32(postalCode) <= 0)
                {
-                  isPostalCodeDefaultCountry = true;
+                  isPostalCodeRejected = true;
                }
             }
             //Check if the input Postal Code is invalid
-            if (isPostalCodeDefaultCountry)
+            if (isPostalCodeRejected)
             {
 
                //Set the error message.
@@ -1268,7 +1268,7 @@ namespace CALBETEC.Mercury.WebServices
 			string[] carriageReturnToken = tempAddressLine1.Split('\n');
 
 			ArrayList removedLines		= new ArrayList();
-			string tempAddressLine2		= addressLine1.Trim();
+			string remainingAddressLine1		= addressLine1.Trim();
 			AddressResult addressResult	= new AddressResult();
 
 			// Leading lines of line 1 are dropped one at a time and the remainder is re-verified.
@@ -1279,7 +1279,7 @@ namespace CALBETEC.Mercury.WebServices
 			{
 				removedLines.Add(carriageReturnToken[index] + "\n");
 
-				int indexOfRemoved=tempAddressLine2.IndexOf((string)removedLines[index]);
+				int indexOfRemoved=remainingAddressLine1.IndexOf((string)removedLines[index]);
 				if(indexOfRemoved<0)
 				{
 					// Stops if the accumulated dropped line is no longer found in the trimmed
@@ -1287,9 +1287,9 @@ namespace CALBETEC.Mercury.WebServices
 					break;
 				}
 
-				tempAddressLine2=tempAddressLine2.Remove(indexOfRemoved, ((string)removedLines[index]).Length);
+				remainingAddressLine1=remainingAddressLine1.Remove(indexOfRemoved, ((string)removedLines[index]).Length);
 
-				addressResult=GetValidatedAddress(firmName, tempAddressLine2, addressLine2, city, state, postalCode, country, false, upgradeToMostProbableMatch);
+				addressResult=GetValidatedAddress(firmName, remainingAddressLine1, addressLine2, city, state, postalCode, country, false, upgradeToMostProbableMatch);
 					
 				if(addressResult.NumberOfItems>1)
 				{
@@ -1755,13 +1755,13 @@ namespace CALBETEC.Mercury.WebServices
 								//If Postcode List is not null then Split the postalcodes in the PostCode List.
 								string[] postalCodeList	  = deliveryZoneRow.ZONE_POSTAL_CODE_LIST.Split(',');
 								//For each item in the Post Code List.
-								foreach (string zoneCounty in postalCodeList)
+								foreach (string zonePostalCode in postalCodeList)
 								{
 									// For USA addresses, only the first 5 characters of the postal
 									// code are compared. A code shorter than 5 characters matches
 									// no postal zone.
 									if ((address.Country.ToUpper() == "USA") && (address.PostalCode.Length >= 5) &&
-										(zoneCounty == address.PostalCode.Substring(0, 5)))
+										(zonePostalCode == address.PostalCode.Substring(0, 5)))
 									{
 										zoneResult.ZoneID = deliveryZoneRow.DELIVERY_ZONE_ID;
 										zoneResult.ZoneCode = deliveryZoneRow.IsCODENull()?"":deliveryZoneRow.CODE;
@@ -1770,7 +1770,7 @@ namespace CALBETEC.Mercury.WebServices
 										matchedZoneArrayList.Add(zoneResult);
 										break;
 									}
-									else if ((address.Country.ToUpper() == "CANADA") && (CompareCanadianPostalCodes(zoneCounty.ToUpper(), address.PostalCode.ToUpper())))
+									else if ((address.Country.ToUpper() == "CANADA") && (CompareCanadianPostalCodes(zonePostalCode.ToUpper(), address.PostalCode.ToUpper())))
 									{
 										zoneResult.ZoneID = deliveryZoneRow.DELIVERY_ZONE_ID;
 										zoneResult.ZoneCode = deliveryZoneRow.IsCODENull()?"":deliveryZoneRow.CODE;
@@ -1982,7 +1982,7 @@ namespace CALBETEC.Mercury.WebServices
 		private string IdentifyCountryFromPostalCode(ref string postalCode)
 		{
 			string country = string.Empty;
-			bool isInvalidPostalCode = false;
+			bool isValidPostalCode = false;
 
 			//Check for correct Postal Code.
 			//Check for the first occurence of the length of 5 with ZIP code:
@@ -1993,17 +1993,17 @@ namespace CALBETEC.Mercury.WebServices
 				// Five leading digits mean USA, and the code is cut to 5 characters.
 				if ((postalCode[index] <= '9') && (postalCode[index] >= '0'))
 				{					
-					isInvalidPostalCode = true;
+					isValidPostalCode = true;
 				}
 				else
 				{
-					isInvalidPostalCode = false;
+					isValidPostalCode = false;
 					break;
 				}
 			}
 
 
-			if (isInvalidPostalCode)
+			if (isValidPostalCode)
 			{
 				country = "USA";				
 				postalCode = postalCode.Substring(0, 5);
@@ -2023,22 +2023,22 @@ namespace CALBETEC.Mercury.WebServices
 					{
 						if ((postalCode[index + 1] <= '9') && (postalCode[index + 1] >= '0'))  
 						{
-							isInvalidPostalCode = true;
+							isValidPostalCode = true;
 						}
 						else
 						{
-							isInvalidPostalCode = false;
+							isValidPostalCode = false;
 							break;
 						}
 					}
 					else
 					{
-						isInvalidPostalCode = false;
+						isValidPostalCode = false;
                   break;
 					}
 				}
 
-				if (isInvalidPostalCode)
+				if (isValidPostalCode)
 				{
 					country			= "CANADA";
 					postalCode		= postalCode.Substring(0, 6);					
