@@ -1264,8 +1264,7 @@ namespace CALBETEC.Mercury.WebServices
 			//THE CITY MATCHED.  WHICH MAY BE A GOOD CLUE, BUT THEY ASKED FOR THIS >:D	
  			
 			//split the address addresslines ad diminish
-			string tempAddressLine1	 = addressLine1.Trim();
-			string[] carriageReturnToken = tempAddressLine1.Split('\n');
+			string[] carriageReturnToken = addressLine1.Trim().Split('\n');
 
 			ArrayList removedLines		= new ArrayList();
 			string remainingAddressLine1		= addressLine1.Trim();
