@@ -30,7 +30,7 @@ namespace CALBETEC.Mercury.WebServices
                 {
                     // The resource key is "IDLS_" plus the enum member name, so renaming a member
                     // needs a matching CommonStrings entry.
-                    messageLabel = "IDLS_" + Enum.GetName(typeof(DPAddressVerificationWebserviceError), errorCode).ToString();
+                    messageLabel = "IDLS_" + Enum.GetName(typeof(DPAddressVerificationWebserviceError), errorCode);
                     returnMessage = rm.GetString(messageLabel);
                 }
                 else
