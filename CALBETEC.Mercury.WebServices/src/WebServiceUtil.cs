@@ -115,7 +115,7 @@ namespace CALBETEC.Mercury.WebServices
 				// a MERCURY_RESOURCE
 				int j=0;
                 IEnumerator rowEnum = ds.Tables[0].Rows.GetEnumerator();
-				int minValue = MinimumMercuryResponseEnumValue;
+				int minValue = MinimumMercuryResourceEnumValue;
                 
                 while (rowEnum.MoveNext())
 				{
@@ -173,7 +173,7 @@ namespace CALBETEC.Mercury.WebServices
 		/// <summary>
 		/// Gets the minimum value of the mercury resource enumeration.
 		/// </summary> 
-		static int MinimumMercuryResponseEnumValue
+		static int MinimumMercuryResourceEnumValue
 		{	
 			get
 			{
