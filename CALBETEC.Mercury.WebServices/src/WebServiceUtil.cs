@@ -79,7 +79,7 @@ namespace CALBETEC.Mercury.WebServices
 		/// </exception>
 		internal static int AuthenticateUser(string userName, string password)
 		{
-            int success;
+            int userID;
             byte[] encryptedPWD;
 			try
 			{
@@ -93,9 +93,9 @@ namespace CALBETEC.Mercury.WebServices
                                                };
 
                 // Acutal Check 
-                success = (int)DataAccess.ExecuteScalar(Database.MercuryData, CommandType.StoredProcedure, "EmployeeLogin",
+                userID = (int)DataAccess.ExecuteScalar(Database.MercuryData, CommandType.StoredProcedure, "EmployeeLogin",
                                         paramList);
-                return success;
+                return userID;
 			}
 			catch (Exception ex)
 			{
