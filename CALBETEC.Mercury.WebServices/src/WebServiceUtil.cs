@@ -79,7 +79,7 @@ namespace CALBETEC.Mercury.WebServices
 		/// </exception>
 		internal static int AuthenticateUser(string userName, string password)
 		{
-            int success;
+            int userID;
             byte[] encryptedPWD;
 			try
 			{
@@ -93,9 +93,9 @@ namespace CALBETEC.Mercury.WebServices
                                                };
 
                 // Acutal Check 
-                success = (int)DataAccess.ExecuteScalar(Database.MercuryData, CommandType.StoredProcedure, "EmployeeLogin",
+                userID = (int)DataAccess.ExecuteScalar(Database.MercuryData, CommandType.StoredProcedure, "EmployeeLogin",
                                         paramList);
-                return success;
+                return userID;
 			}
 			catch (Exception ex)
 			{
@@ -115,7 +115,7 @@ namespace CALBETEC.Mercury.WebServices
 				// a MERCURY_RESOURCE
 				int j=0;
                 IEnumerator rowEnum = ds.Tables[0].Rows.GetEnumerator();
-				int minValue = MinimumMercuryResponseEnumValue;
+				int minValue = MinimumMercuryResourceEnumValue;
                 
                 while (rowEnum.MoveNext())
 				{
@@ -173,7 +173,7 @@ namespace CALBETEC.Mercury.WebServices
 		/// <summary>
 		/// Gets the minimum value of the mercury resource enumeration.
 		/// </summary> 
-		static int MinimumMercuryResponseEnumValue
+		static int MinimumMercuryResourceEnumValue
 		{	
 			get
 			{
