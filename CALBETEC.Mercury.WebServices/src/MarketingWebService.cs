@@ -658,15 +658,15 @@ namespace CALBETEC.Mercury.WebServices
 			}
 			catch (MercuryException me)
 			{
-				string roErrorDescription = GetErrorDescription(WSMarketingError.WsErrorLoadReferralCodeReportDetail);
-				Log.Write(LogLevel.CRITICAL ,roErrorDescription, me);
-				throw new MercurySoapException(roErrorDescription, Context, me);
+				string lsErrorDescription = GetErrorDescription(WSMarketingError.WsErrorLoadReferralCodeReportDetail);
+				Log.Write(LogLevel.CRITICAL ,lsErrorDescription, me);
+				throw new MercurySoapException(lsErrorDescription, Context, me);
 			}
 			catch (Exception ex)
 			{
-				string roErrorDescription = GetErrorDescription(WSMarketingError.WsErrorUnexpected);
-				Log.Write(LogLevel.CRITICAL, roErrorDescription, ex);
-				throw new MercurySoapException(roErrorDescription, Context, ex);
+				string lsErrorDescription = GetErrorDescription(WSMarketingError.WsErrorUnexpected);
+				Log.Write(LogLevel.CRITICAL, lsErrorDescription, ex);
+				throw new MercurySoapException(lsErrorDescription, Context, ex);
 			}
 			finally
 			{
@@ -1019,8 +1019,8 @@ namespace CALBETEC.Mercury.WebServices
                 var campaignObject = new CampaignDataAccess();
                 var campaignScheduleAccess = new CampaignScheduleDataAccess();
                 var schedulerObject = new ScheduleDataAccess();
-                var outputObject = new CriteriaDataAccess();
-                var selectedOutputFiledDataAccess = new OutputFieldDataAccess();
+                var criteriaObject = new CriteriaDataAccess();
+                var outputObject = new OutputFieldDataAccess();
 
                 Log.Write(LogLevel.VERBOSE, "Marketing Web Service: Calling the Save(campaignDataset,isUpdate) method of the CampaignDataAccess class.");
                 campaignObject.Save(campaignDataset, mercuryTransaction);
@@ -1101,7 +1101,7 @@ namespace CALBETEC.Mercury.WebServices
                 }
 
                 Log.Write(LogLevel.VERBOSE, "Marketing Web Service: Calling the Save(SelectedCriteriaDataSet) method of the CriteriaDataAccess class to save selecte Criteria values..");
-                outputObject.Save(criteriaDataset, mercuryTransaction);
+                criteriaObject.Save(criteriaDataset, mercuryTransaction);
 
 
                 if (isUpdate == false)
@@ -1113,7 +1113,7 @@ namespace CALBETEC.Mercury.WebServices
                 }
 
                 Log.Write(LogLevel.VERBOSE, "Marketing Web Service: Calling the Save(SelectedOutputFieldsDataSet) method of the OutputFieldsDataAccess class to save selected output fields.");
-                selectedOutputFiledDataAccess.Save(outputFieldsDataset, mercuryTransaction);
+                outputObject.Save(outputFieldsDataset, mercuryTransaction);
 
                 mercuryTransaction.Commit();
             }
