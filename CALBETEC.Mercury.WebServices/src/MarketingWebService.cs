@@ -1317,9 +1317,9 @@ namespace CALBETEC.Mercury.WebServices
             try
             {
                 ResourceManager rm = new ResourceManager(this.GetType().Namespace + ".CommonStrings", Assembly.GetExecutingAssembly());
-                if (Enum.IsDefined(typeof(WSMarketingError), (WSMarketingError)errorCode))
+                if (Enum.IsDefined(typeof(WSMarketingError), errorCode))
                 {
-                    lsKey = "IDLS_" + Enum.GetName(typeof(WSMarketingError), (WSMarketingError)errorCode);
+                    lsKey = "IDLS_" + Enum.GetName(typeof(WSMarketingError), errorCode);
                     lsReturn = rm.GetString(lsKey);
                 }
                 else
