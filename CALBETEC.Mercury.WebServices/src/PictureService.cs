@@ -255,13 +255,13 @@ namespace CALBETEC.Mercury.WebServices
             Log.Write(LogLevel.VERBOSE, "Start CreateAskMessage method.");
             // Stays false when authentication or the data call throws, so false covers both "not
             // created" and "failed".
-            bool creatAskMessage = false;
+            bool askMessageCreated = false;
             try 
             {
                 TimingStart();
                 CheckSoapAuthentication(this.Authentication, this.Context );
                 Log.Write(LogLevel.DEBUG, "Picture Webservice: Calling the CreateAskMessage for url:{0}",url);
-                creatAskMessage = _pictureDataAccess.CreateASKMessage(pictureTicketData, url, pictureType, operatorID);
+                askMessageCreated = _pictureDataAccess.CreateASKMessage(pictureTicketData, url, pictureType, operatorID);
 
             }
             catch(MercuryException mex)
@@ -278,7 +278,7 @@ namespace CALBETEC.Mercury.WebServices
             }
             // Runs after the finally block on every path, since no exception leaves the try.
             Log.Write(LogLevel.VERBOSE, "End CreateAskMessage method.");
-            return creatAskMessage;
+            return askMessageCreated;
         }
 
 
