@@ -179,7 +179,7 @@ namespace CALBETEC.Mercury.Components.MercuryMessage
         /// Saves a received pending ZC message (msgID is its MSG row); a ticketID of 0 is none.
         /// </summary>
         public void SaveRecPending(long msgID, long ticketID, string fillingFlorist, string sendingFlorist, int empID, double orderAmt,
-            string recipientName, DateTime deliveryDate, int occassionID, long storeID, bool relistedOrder, string contactName, double wireExchangeRate)
+            string recipientName, DateTime deliveryDate, int occasionID, long storeID, bool relistedOrder, string contactName, double wireExchangeRate)
         {
             DataAccess.ExecuteNonQuery(Database, CommandType.Text, SAVE_REC_PENDING_SQL,
                 DataAccess.CreateParameter(Database, "@msgID", msgID),
@@ -190,7 +190,7 @@ namespace CALBETEC.Mercury.Components.MercuryMessage
                 DataAccess.CreateParameter(Database, "@orderAmt", orderAmt),
                 DataAccess.CreateParameter(Database, "@recipientName", recipientName),
                 DataAccess.CreateParameter(Database, "@deliveryDate", deliveryDate),
-                DataAccess.CreateParameter(Database, "@occasionID", occassionID),
+                DataAccess.CreateParameter(Database, "@occasionID", occasionID),
                 DataAccess.CreateParameter(Database, "@storeID", storeID),
                 DataAccess.CreateParameter(Database, "@relisted", relistedOrder ? 1 : 0),
                 DataAccess.CreateParameter(Database, "@contactName", contactName),
