@@ -73,11 +73,11 @@ namespace CALBETEC.Mercury.WebServices
 
                 CheckSoapAuthentication(Authentication, Context);
 
-                int DEBUGddd = WebServiceUtil.AuthenticateUser(userName, password);
+                int userID = WebServiceUtil.AuthenticateUser(userName, password);
 
                 TimingStop("AuthenticateUser");
 
-                return DEBUGddd;
+                return userID;
             }
             catch(MercuryException me)
             {
