@@ -114,33 +114,33 @@ namespace CALBETEC.Mercury.WebServices
                     {
                         // Merge Template Paramater [template name].
                         // Error Check for Document Center file extension. .XSL
-                        string tmpTemplateName = string.Empty;
-                        tmpTemplateName = emailData.TemplateName.ToString();
+                        string templateFileName = string.Empty;
+                        templateFileName = emailData.TemplateName.ToString();
                         // Names that already end in ".xsl" are used as given. Any other name gets
                         // the extension appended, so "Invoice" becomes
                         // "<app>DocCenter\xsl\Invoice.xsl".
-                        if (tmpTemplateName.EndsWith(DOC_CENTER_XSL_EXT)) 
+                        if (templateFileName.EndsWith(DOC_CENTER_XSL_EXT)) 
                         {	
                             // Doc Center Templates
-                            tmpTemplateName = LocalConfiguration.GetMercuryApplicationPath() + DOC_CENTER_XSL_PATH + tmpTemplateName;
+                            templateFileName = LocalConfiguration.GetMercuryApplicationPath() + DOC_CENTER_XSL_PATH + templateFileName;
                         }
                         else
                         {
                             // System Letters Templates (and most all others)
-                            tmpTemplateName = LocalConfiguration.GetMercuryApplicationPath() + DOC_CENTER_XSL_PATH + tmpTemplateName + DOC_CENTER_XSL_EXT;
+                            templateFileName = LocalConfiguration.GetMercuryApplicationPath() + DOC_CENTER_XSL_PATH + templateFileName + DOC_CENTER_XSL_EXT;
                         }
 
-                        Log.Write(LogLevel.DEBUG, "templateFileName value [{0}]", tmpTemplateName);
+                        Log.Write(LogLevel.DEBUG, "templateFileName value [{0}]", templateFileName);
                         // This check comes after the path is built and before any file access, so
                         // no template outside DocCenter\xsl is ever opened.
-                        if (!IsInFolder(LocalConfiguration.GetMercuryApplicationPath() + DOC_CENTER_XSL_PATH, tmpTemplateName))
+                        if (!IsInFolder(LocalConfiguration.GetMercuryApplicationPath() + DOC_CENTER_XSL_PATH, templateFileName))
                         {
-                            Log.Write(LogLevel.ERROR, "An error occurred in MergeDocument method the XSL file is outside the template folder [{0}]", tmpTemplateName);
+                            Log.Write(LogLevel.ERROR, "An error occurred in MergeDocument method the XSL file is outside the template folder [{0}]", templateFileName);
                             throw new MercuryException("Unable to execute a merge document the XSL file is not in the template folder.");
                         }
-                        if (!System.IO.File.Exists(tmpTemplateName))
+                        if (!System.IO.File.Exists(templateFileName))
                         {
-                            Log.Write(LogLevel.ERROR, "An error occurred in MergeDocument method the XSL file missing [{0}]", tmpTemplateName);
+                            Log.Write(LogLevel.ERROR, "An error occurred in MergeDocument method the XSL file missing [{0}]", templateFileName);
                             throw new MercuryException("Unable to execute a merge document the XSL file missing.");
                         }
 
@@ -153,7 +153,7 @@ namespace CALBETEC.Mercury.WebServices
                         xslDoc.XmlResolver = null;
 
                         // Load the contents of an xml or xslt file
-                        xslDoc.Load(tmpTemplateName);
+                        xslDoc.Load(templateFileName);
 
                         // Edit the XML Nodes
                         XmlNode root = xslDoc.DocumentElement;
@@ -211,8 +211,8 @@ namespace CALBETEC.Mercury.WebServices
             catch(Exception ex) 
             {
                 Log.Write(LogLevel.ERROR, "Unexpected error occured.", ex);
-                MercuryException el = new MercuryException(MercuryErrorCode.UnknownError);
-                throw new MercurySoapException(Resources.GetString("ERROR_UPDATING_DATA"), Context, el);
+                MercuryException mex = new MercuryException(MercuryErrorCode.UnknownError);
+                throw new MercurySoapException(Resources.GetString("ERROR_UPDATING_DATA"), Context, mex);
             }
             // Timing is recorded only on success, because every failure path throws before this
             // line.
@@ -232,14 +232,14 @@ namespace CALBETEC.Mercury.WebServices
             TimingStart();
 			CheckSoapAuthentication(this.Authentication, Context);
 			EmailDataSet ds = null;
-            EmailDataAccess vda = null;
+            EmailDataAccess eda = null;
 			try
 			{
                 // When the module is not licensed, null is returned instead of a data set.
                 if(WebServiceUtil.IsModuleLicensed(Context,LicenseModule.FaxAndEmail)) 
                 {
-                    vda = new EmailDataAccess();
-                    ds = vda.Load();
+                    eda = new EmailDataAccess();
+                    ds = eda.Load();
                 }
                 TimingStop("LoadEmailJobs");
                 return ds;
@@ -251,8 +251,8 @@ namespace CALBETEC.Mercury.WebServices
 			catch(Exception ex) 
 			{
 				Log.Write(LogLevel.ERROR, "Unexpected error occured.", ex);
-				MercuryException el = new MercuryException(MercuryErrorCode.UnknownError);
-				throw new MercurySoapException(Resources.GetString("ERROR_LOADING_DATA"), Context, el);
+				MercuryException mex = new MercuryException(MercuryErrorCode.UnknownError);
+				throw new MercurySoapException(Resources.GetString("ERROR_LOADING_DATA"), Context, mex);
 			}
 		}
 
@@ -288,8 +288,8 @@ namespace CALBETEC.Mercury.WebServices
             catch(Exception ex) 
             {
                 Log.Write(LogLevel.ERROR, "Unexpected error occured.", ex);
-                MercuryException el = new MercuryException(MercuryErrorCode.UnknownError);
-                throw new MercurySoapException(Resources.GetString("ERROR_DELETING_DATA"), Context, el);
+                MercuryException mex = new MercuryException(MercuryErrorCode.UnknownError);
+                throw new MercurySoapException(Resources.GetString("ERROR_DELETING_DATA"), Context, mex);
             }
         }
 
@@ -325,8 +325,8 @@ namespace CALBETEC.Mercury.WebServices
             catch(Exception ex) 
             {
                 Log.Write(LogLevel.ERROR, "Unexpected error occured.", ex);
-                MercuryException el = new MercuryException(MercuryErrorCode.UnknownError);
-                throw new MercurySoapException(Resources.GetString("ERROR_UPDATING_DATA"), Context, el);
+                MercuryException mex = new MercuryException(MercuryErrorCode.UnknownError);
+                throw new MercurySoapException(Resources.GetString("ERROR_UPDATING_DATA"), Context, mex);
             }
         }
 
@@ -416,8 +416,8 @@ namespace CALBETEC.Mercury.WebServices
             catch(Exception ex) 
             {
                 Log.Write(LogLevel.ERROR, "Unexpected error occured.", ex);
-                MercuryException el = new MercuryException(MercuryErrorCode.UnknownError);
-                throw new MercurySoapException(Resources.GetString("ERROR_UPDATING_DATA"), Context, el);
+                MercuryException mex = new MercuryException(MercuryErrorCode.UnknownError);
+                throw new MercurySoapException(Resources.GetString("ERROR_UPDATING_DATA"), Context, mex);
             }
 			TimingStop("UpdateEmailAddress");
 			// The returned data set holds the updated row as saved.

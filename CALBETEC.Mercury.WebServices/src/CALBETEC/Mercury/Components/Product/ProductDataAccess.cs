@@ -27,7 +27,7 @@ namespace CALBETEC.Mercury.Components.Product
         /// picks; inactive products are left out unless showInActive is 1.
         /// </summary>
         public ProductDataset ProductSearch(int storeID, string prodCode, int prodCatTyp, int prodCatID, float prodPrice,
-            int prodOccaionID, int prodQuickPick, int showInActive, int topN)
+            int prodOccasionID, int prodQuickPick, int showInActive, int topN)
         {
             SearchFilter filter = new SearchFilter(Database, SEARCH_SQL);
             filter.Append("", "@storeID", storeID);
@@ -35,7 +35,7 @@ namespace CALBETEC.Mercury.Components.Product
             filter.And("c.PRODUCT_CATEGORY_TYP_ID = @prodCatTyp", "@prodCatTyp", prodCatTyp > 0 ? (object)prodCatTyp : null);
             filter.And("p.PRODUCT_CATEGORY_ID = @prodCatID", "@prodCatID", prodCatID > 0 ? (object)prodCatID : null);
             filter.And("p.PRICE <= @prodPrice", "@prodPrice", prodPrice > 0 ? (object)(decimal)prodPrice : null);
-            filter.And("p.OCCASION_ID = @occasionID", "@occasionID", prodOccaionID > 0 ? (object)prodOccaionID : null);
+            filter.And("p.OCCASION_ID = @occasionID", "@occasionID", prodOccasionID > 0 ? (object)prodOccasionID : null);
             if (prodQuickPick == 1)
             {
                 filter.And("p.QUICK_PICK_IND = 1");
