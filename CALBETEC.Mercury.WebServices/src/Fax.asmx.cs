@@ -291,7 +291,7 @@ namespace CALBETEC.Mercury.WebServices
 							// Statuses 0, 1 and 2 are treated as locked: the log text describes
 							// them as in process or completed, so the number is changed only for
 							// any other status.
-							if (faxRow.FAX_STATUS_ID == 2 || faxRow.FAX_STATUS_ID == 1 || faxRow.FAX_STATUS_ID == 0)
+							if (faxRow.FAX_STATUS_ID == (int)FaxDataAccess.FaxStatus.Sent || faxRow.FAX_STATUS_ID == (int)FaxDataAccess.FaxStatus.Sending || faxRow.FAX_STATUS_ID == (int)FaxDataAccess.FaxStatus.InProcess)
 							{
 								Log.Write(LogLevel.FatalError, "The fax record for ID {0} can not be modified since it is either already in process or has already been completed.  It currently has a status of {1}.", faxID, faxRow.FAX_STATUS_ID);
 								isError = true;
