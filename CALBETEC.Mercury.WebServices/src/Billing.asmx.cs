@@ -148,7 +148,7 @@ namespace CALBETEC.Mercury.WebServices
 			{            
 				if (Enum.IsDefined(typeof(WSBillingError), errorCode))
 				{                
-					errorCodeName = "IDLS_" + Enum.GetName(typeof(WSBillingError), errorCode).ToString();
+					errorCodeName = "IDLS_" + Enum.GetName(typeof(WSBillingError), errorCode);
 					errorCodeDescription = resMgr.GetString(errorCodeName);
 				}
 				else

@@ -163,13 +163,13 @@ namespace CALBETEC.Mercury.WebServices
                         XmlNode node = root.SelectSingleNode("//html/head/title");
                         if (node != null)
                         {
-                            tmpEmailSubject = node.InnerText.ToString();
+                            tmpEmailSubject = node.InnerText;
                         }
 
                         // Check for Subject
                         if (tmpEmailSubject.Length > 0)
                         {
-                            r.SUBJECT = tmpEmailSubject.ToString();
+                            r.SUBJECT = tmpEmailSubject;
                         }
                     }
 

@@ -348,7 +348,7 @@ namespace CALBETEC.Mercury.WebServices
 				// An undefined value such as a cast integer gets a fixed text instead of a lookup.
 				if(Enum.IsDefined(typeof(WSFloristError), errorCode))
 				{
-					resourceKeyStr = "IDLS_"+Enum.GetName(typeof(WSFloristError), errorCode).ToString();
+					resourceKeyStr = "IDLS_"+Enum.GetName(typeof(WSFloristError), errorCode);
 					// ResourceManager returns null for a missing key, so the caller may log a null
 					// message.
 					errorDesc = rm.GetString(resourceKeyStr);
