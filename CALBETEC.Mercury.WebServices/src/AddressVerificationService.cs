@@ -11,8 +11,6 @@ using System.ComponentModel;
 using CALBETEC.Mercury.Common;
 using CALBETEC.Mercury.Components.Delivery;
 
-using Resources = CALBETEC.Mercury.WebServices.AddressVerification.Properties.Resources;
-
 namespace CALBETEC.Mercury.WebServices
 {
 	[WebService(Description="Mercury 5.1 - Delivery Processing - Address Verification Web Service",Namespace="http://webservices.example/")]
