@@ -536,7 +536,7 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
 
 		#endregion
 
-		#region SaveStandingOrderTempate
+		#region SaveStandingOrderTemplate
 
 		/// <summary>
 		///     This method builds the StandingOrderDataSet object from the input
@@ -674,7 +674,7 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
 			string parms = "InputXML: " + inputXML;
 			int returnValue = -1;
 			StandingOrderScheduleDataSet standingOrderSchedule = new StandingOrderScheduleDataSet();
-			StandingOrderScheduleDataSet.StandingOrderGetSchedulerDataRow sotr = standingOrderSchedule.StandingOrderGetSchedulerData.NewStandingOrderGetSchedulerDataRow();
+			StandingOrderScheduleDataSet.StandingOrderGetSchedulerDataRow sosr = standingOrderSchedule.StandingOrderGetSchedulerData.NewStandingOrderGetSchedulerDataRow();
 			try
 			{
 				XmlDocument xmlDoc = new XmlDocument();
@@ -686,35 +686,35 @@ namespace CALBETEC.Mercury.Components.OrderEntryClient
 				// These optional reads are overwritten by the unconditional reads that follow.
 				if (xmlAttribs["STANDING_ORDER_ID"] != null)
 				{
-					sotr.ID = Convert.ToInt32( xmlAttribs["STANDING_ORDER_ID"].Value );
+					sosr.ID = Convert.ToInt32( xmlAttribs["STANDING_ORDER_ID"].Value );
 				}
 				if (xmlAttribs["CUST_ID"]!= null)
 				{
-					sotr.CUST_ID = Convert.ToInt32( xmlAttribs["CUST_ID"].Value );
+					sosr.CUST_ID = Convert.ToInt32( xmlAttribs["CUST_ID"].Value );
 				}
 				if (xmlAttribs["STORE_ID"] != null)
 				{
-					sotr.STORE_ID = Convert.ToInt32( xmlAttribs["STORE_ID"].Value );
+					sosr.STORE_ID = Convert.ToInt32( xmlAttribs["STORE_ID"].Value );
 				}
 				// These reads run whether or not the optional reads above did, and they overwrite
 				// them. The row ID comes from the ID attribute, not STANDING_ORDER_ID, and CUST_ID
 				// and STORE_ID must be present or a NullReferenceException is raised.
-				sotr.ID = Convert.ToInt32( xmlAttribs["ID"].Value );
-				sotr.CUST_ID = Convert.ToInt32( xmlAttribs["CUST_ID"].Value );
-				sotr.STORE_ID = Convert.ToInt32( xmlAttribs["STORE_ID"].Value );
-				sotr.START_DATE = Convert.ToDateTime( xmlAttribs["START_DATE"].Value );
-				sotr.END_DATE = Convert.ToDateTime( xmlAttribs["END_DATE"].Value );
+				sosr.ID = Convert.ToInt32( xmlAttribs["ID"].Value );
+				sosr.CUST_ID = Convert.ToInt32( xmlAttribs["CUST_ID"].Value );
+				sosr.STORE_ID = Convert.ToInt32( xmlAttribs["STORE_ID"].Value );
+				sosr.START_DATE = Convert.ToDateTime( xmlAttribs["START_DATE"].Value );
+				sosr.END_DATE = Convert.ToDateTime( xmlAttribs["END_DATE"].Value );
 				// The attribute name is spelled REOCCURENCE_IND in the request. The value must fit
 				// in a 16-bit integer or Convert throws OverflowException.
-				sotr.RECURRENCE_IND = Convert.ToInt16( xmlAttribs["REOCCURENCE_IND"].Value );
-				sotr.DAY_OF_WEEK_ID = Convert.ToInt32( xmlAttribs["DAY_OF_WEEK_ID"].Value );
+				sosr.RECURRENCE_IND = Convert.ToInt16( xmlAttribs["REOCCURENCE_IND"].Value );
+				sosr.DAY_OF_WEEK_ID = Convert.ToInt32( xmlAttribs["DAY_OF_WEEK_ID"].Value );
 				// DELIVERY_DATES is passed on as the raw attribute text, with no parsing.
-				sotr.DELIVERY_DATES = Convert.ToString( xmlAttribs["DELIVERY_DATES"].Value );
+				sosr.DELIVERY_DATES = Convert.ToString( xmlAttribs["DELIVERY_DATES"].Value );
                 
-				standingOrderSchedule.StandingOrderGetSchedulerData.AddStandingOrderGetSchedulerDataRow(sotr);
+				standingOrderSchedule.StandingOrderGetSchedulerData.AddStandingOrderGetSchedulerDataRow(sosr);
 
 				parms = String.Format("StandingOrderID: {0}, CustID: {1}, StoreID: {2}, StartDate: {3}, EndDate: {4}, ReCurrenceInd: {5}, Day of the week ind: {6}, Delivery Dates: {7}.",
-					sotr.ID, sotr.CUST_ID, sotr.STORE_ID, sotr.START_DATE, sotr.END_DATE, sotr.RECURRENCE_IND, sotr.DAY_OF_WEEK_ID, sotr.DELIVERY_DATES);
+					sosr.ID, sosr.CUST_ID, sosr.STORE_ID, sosr.START_DATE, sosr.END_DATE, sosr.RECURRENCE_IND, sosr.DAY_OF_WEEK_ID, sosr.DELIVERY_DATES);
 
 				Log.Write(LogLevel.DEBUG, "Save Standing Order ID for " + parms , null);
 
